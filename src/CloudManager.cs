@@ -1,0 +1,677 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using telvelio.shared;
+using telvelio.shared.RPC;
+using Xamarin.Forms;
+
+namespace telvelio
+{
+	static class CloudManager
+	{
+		static PackableFile<CloudInfo> cloudFile = new PackableFile<CloudInfo>("Cloud.lst", 2, IO.Storage.DocumentStorage);
+		static CloudInfo cloudInfo = new CloudInfo();
+
+		static bool checkingSync = false;
+		static bool checkingTickerSync = false;
+
+		static CloudManager()
+		{
+			cloudFile.Load();
+			cloudInfo = cloudFile.Item;
+		}
+
+		public static bool IsCloudEnabled
+		{
+			get
+			{
+				// Both a signed-in user and the persisted flag are needed. Signing out disables
+				// the cloud without changing the file.
+				return CoreInfo.GetUser() != null && cloudInfo.Enabled;
+			}
+		}
+
+		public static long LatestSyncId
+		{
+			get
+			{
+				return cloudInfo.LatestSyncId;
+			}
+		}
+
+		public static async Task<bool> TryEnableCloud()
+		{
+			var request = new RPCCloudDataRequest();
+			request.Device = CoreInfo.GetDevice();
+			request.Session = CoreInfo.GetUserSession();
+			request.UserId = CoreInfo.GetUserId(0);
+
+			var response = await App.Instance.Post(request);
+			var data = response.Result;
+			if (data != null)
+			{
+				var enable = new RPCCloudEnableRequest();
+				enable.Device = CoreInfo.GetDevice();
+				enable.Session = CoreInfo.GetUserSession();
+				enable.UserId = CoreInfo.GetUserId(0);
+
+				var items = new Dictionary<long, RPCCloudEnableItem>();
+
+				foreach (var ticker in TickerManager.GetTickers())
+				{
+					var item = new RPCCloudEnableItem();
+					item.TickerId = ticker.TickerId;
+
+					foreach (var feed in ticker.Data.Feeds)
+					{
+						if (feed.IsSubscribed)
+						{
+							item.Subscriptions.Add(feed.FeedId);
+
+							if (feed.Data.HasPush)
+							{
+								item.Notifications.Add(feed.FeedId);
+							}
+						}
+					}
+
+					items[ticker.TickerId] = item;
+				}
+
+				foreach (var ticker in data.Tickers)
+				{
+					var item = default(RPCCloudEnableItem);
+
+					items.TryGetValue(ticker.TickerId, out item);
+
+					var tickerInfo = await TickerManager.AddTicker(ticker);
+
+					if (tickerInfo != null)
+					{
+						foreach (var cloudTicker in data.Data)
+						{
+							if (cloudTicker.TickerId == ticker.TickerId)
+							{
+								foreach (var sub in cloudTicker.Subscriptions)
+								{
+									var feedInfo = tickerInfo.GetFeed(sub);
+
+									if (feedInfo != null)
+									{
+										feedInfo.IsSubscribed = true;
+									}
+								}
+
+								foreach (var notification in cloudTicker.Notifications)
+								{
+									var feedInfo = tickerInfo.GetFeed(notification);
+
+									if (feedInfo != null)
+									{
+										// A notification implies a subscription, so the feed is
+										// subscribed as well. A notification id for a feed the
+										// ticker lacks is ignored.
+										feedInfo.IsSubscribed = true;
+										feedInfo.HasNotification = true;
+									}
+								}
+
+								foreach (var favourite in cloudTicker.favourites)
+								{
+									var message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == favourite);
+
+									if (message != null)
+									{
+										message.IsFavourite = true;
+									}
+								}
+							}
+						}
+
+						// Local subscriptions and notifications are merged after the cloud ones,
+						// so the result is the union of both. The merge never clears a flag that
+						// either side had set.
+						if (item != null)
+						{
+							foreach (var subscription in item.Subscriptions)
+							{
+								var feedInfo = tickerInfo.GetFeed(subscription);
+
+								if (feedInfo != null)
+								{
+									feedInfo.IsSubscribed = true;
+								}
+							}
+
+							foreach (var notification in item.Notifications)
+							{
+								var feedInfo = tickerInfo.GetFeed(notification);
+
+								if (feedInfo != null)
+								{
+									feedInfo.IsSubscribed = true;
+									feedInfo.HasNotification = true;
+								}
+							}
+						}
+
+						// Only tickers that AddTicker reports as new are saved to storage. Both
+						// flags are reset either way, so later code sees the ticker as unchanged.
+						if (tickerInfo.IsChanged)
+						{
+							if (tickerInfo.IsNew)
+							{
+								await tickerInfo.Save();
+							}
+
+							tickerInfo.IsChanged = false;
+							tickerInfo.IsNew = false;
+						}
+					}
+				}
+			}
+
+			// A second enable request is built and posted here, separate from the one filled in
+			// above. Cloud is marked enabled only when the data fetch succeeded and this post
+			// returns true; otherwise local tickers may already be merged but the method returns
+			// false.
+			if (data != null && (await App.Instance.Post(new RPCCloudEnableRequest()
+			{
+				Device = CoreInfo.GetDevice(),
+				Session = CoreInfo.GetUserSession(),
+				UserId = CoreInfo.GetUserId(0)
+			})).Result)
+			{
+				EnableCloud(data.LatestSyncId);
+
+				return true;
+			}
+
+			return false;
+		}
+
+		static async Task SyncData(List<RPCCloudSyncData.RPCCloudSyncItem> syncData, List<RPCMessage> favourites)
+		{
+			foreach (var item in syncData)
+			{
+				if (item.SyncTypeId == RPCCloudSyncType.Subscription)
+				{
+					var tickerId = item.TickerId;
+					var feedId = item.ObjectId;
+					var tickerInfo = await TickerManager.EnsureTicker(tickerId);
+					var feed = tickerInfo.GetFeed(feedId);
+
+					if (item.Changed == RPCCloudSyncChanged.Delete)
+					{
+						if (feed != null)
+						{
+							feed.IsSubscribed = false;
+							feed.HasNotification = false;
+
+							tickerInfo.IsChanged = true;
+						}
+					}
+					else if (item.Changed == RPCCloudSyncChanged.New)
+					{
+						// add subscription if they don't have one, if they have one then update it
+						if (feed == null)
+						{
+							// A feed unknown to the ticker is created only when Protocol knows its
+							// id, and it takes the first protocol in the list. With no protocols
+							// the change is dropped.
+							var protocols = Protocol.GetProtocols(feedId);
+
+							if (protocols != null)
+							{
+								feed = new FeedInfo();
+
+								feed.FeedId = feedId;
+								feed.IsSubscribed = true;
+								feed.HasNotification = false;
+
+								feed.Data = Feed.GetFeed(CoreInfo.GetUserLanguageCode(), feed.FeedId, protocols[0].ProtocolType, protocols[0].Format, 0, 0, 0);
+
+								tickerInfo.Data.Feeds.Add(feed);
+
+								// New only ever turns notifications on. An existing notification
+								// is not cleared when item.Notification is false.
+								if (item.Notification)
+								{
+									feed.HasNotification = true;
+								}
+
+								tickerInfo.IsChanged = true;
+							}
+						}
+						else
+						{
+							feed.IsSubscribed = true;
+
+							if (item.Notification)
+							{
+								feed.HasNotification = true;
+							}
+
+							tickerInfo.IsChanged = true;
+						}
+					}
+					else if (item.Changed == RPCCloudSyncChanged.UpdatedNotification)
+					{
+						// update notification if the subscription exists
+						if (feed != null)
+						{
+							feed.HasNotification = item.Notification;
+
+							tickerInfo.IsChanged = true;
+						}
+					}
+				}
+				else if (item.SyncTypeId == RPCCloudSyncType.Favourite)
+				{
+					var tickerId = item.TickerId;
+					var objectId = item.ObjectId;
+					var tickerInfo = await TickerManager.EnsureTicker(tickerId);
+					var message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == objectId);
+
+					if (item.Changed == RPCCloudSyncChanged.Delete)
+					{
+						if (message != null)
+						{
+							message.IsFavourite = false;
+
+							tickerInfo.IsChanged = true;
+						}
+					}
+					else if (item.Changed == RPCCloudSyncChanged.New)
+					{
+						// A favourite can only be added when the message body is in the favourites
+						// list sent with the sync. An id with no matching body is skipped.
+						var newMessage = favourites.FirstOrDefault(x => x.MessageId == objectId);
+
+						if (newMessage != null)
+						{
+							message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == objectId);
+
+							if (message == null)
+							{
+								tickerInfo.Messages.Add(newMessage);
+
+								// The message is looked up again after adding it, so the flag is
+								// set on whatever instance the ticker's collection holds.
+								message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == objectId);
+							}
+
+							message.IsFavourite = true;
+
+							tickerInfo.IsChanged = true;
+						}
+					}
+				}
+			}
+		}
+
+		public static async Task Sync(IRPCCloudSyncResponse syncItems = null, bool includeTickers = true)
+		{
+			if (cloudInfo.Enabled)
+			{
+				// The guard drops a call rather than queueing it, so a sync requested while
+				// another is running is lost. The flag is cleared only on normal completion; if a
+				// post or handler throws, it stays set and every later Sync is skipped.
+				if (!checkingSync)
+				{
+					checkingSync = true;
+
+					if (syncItems != null)
+					{
+						await SyncData(syncItems.CloudSyncData, syncItems.Favourites);
+
+						TickerManager.Save();
+
+						await PubSub.PublishAsync(new CloudSyncUpdatedEvent());
+					}
+					else
+					{
+						// The flag is set before the request so that a failed or null response
+						// leaves it true. OnActivated then retries the sync on the next
+						// activation.
+						cloudInfo.CloudSyncRequired = true;
+
+						var syncData = new RPCCloudSyncDataRequest();
+						syncData.LatestSyncId = LatestSyncId;
+						syncData.IncludeTickers = includeTickers;
+						syncData.Device = CoreInfo.GetDevice();
+						syncData.Session = CoreInfo.GetUserSession();
+						syncData.UserId = CoreInfo.GetUserId(0);
+
+						var response = await App.Instance.Post(syncData);
+
+						var data = response.Result;
+
+						if (data != null)
+						{
+							cloudInfo.CloudSyncRequired = false;
+
+							foreach (var item in data.TickerList)
+							{
+								// AddTicker is not awaited, so tickers may still be in flight
+								// while SyncData runs. SyncData uses EnsureTicker to get each
+								// ticker it touches.
+								TickerManager.AddTicker(item);
+							}
+
+							await SyncData(data.SyncList, data.FavouritesList);
+
+						    TickerManager.Save();
+
+							await PubSub.PublishAsync(new CloudSyncUpdatedEvent());
+						}
+					}
+
+					Save();
+
+					checkingSync = false;
+				}
+			}
+		}
+
+		static async Task SyncTickers()
+		{
+			if (!checkingTickerSync)
+			{
+				checkingTickerSync = true;
+
+				// This works the same way as CloudSyncRequired: it stays true unless
+				// TickerManager.Sync succeeds. It lives only in memory.
+				cloudInfo.TickerSyncRequired = true;
+
+				if (await TickerManager.Sync())
+				{
+					cloudInfo.TickerSyncRequired = false;
+				}
+
+				Save();
+
+				checkingTickerSync = false;
+			}
+		}
+
+		public static void OnActivated()
+		{
+			// A pending cloud sync takes priority. The ticker sync is attempted on a later
+			// activation only if no cloud sync is pending.
+			if (cloudInfo.CloudSyncRequired)
+			{
+				Device.BeginInvokeOnMainThread(async () =>
+				{
+					await Sync();
+				});
+			}
+			else if (cloudInfo.TickerSyncRequired)
+			{
+				Device.BeginInvokeOnMainThread(async () =>
+				{
+					await SyncTickers();
+				});
+			}
+		}
+
+		static void EnableCloud(long latestSyncId)
+		{
+			cloudInfo.Enabled = true;
+
+			cloudInfo.LatestSyncId = latestSyncId;
+			cloudInfo.CloudSyncRequired = false;
+
+			// The local record of cloud items is cleared so it is rebuilt from later updates.
+			// Items recorded before enabling do not carry over.
+			cloudInfo.CloudTickers.Clear();
+
+			cloudFile.Save();
+		}
+
+		public static async Task DisableCloud()
+		{
+			cloudInfo.Enabled = false;
+			cloudInfo.CloudTickers.Clear();
+
+			// The file is saved before LatestSyncId is reset to 0, so the persisted id stays stale
+			// until the next Save.
+			cloudFile.Save();
+
+			cloudInfo.LatestSyncId = 0;
+
+			Device.BeginInvokeOnMainThread(async () => { await SyncTickers(); });
+
+			await PubSub.PublishAsync(new CloudSyncUpdatedEvent());
+		}
+
+		class TickerInfo : IPackable
+		{
+			public long TickerId;
+
+			public HashSet<long> Subscriptions = new HashSet<long>();
+			public HashSet<long> Notifications = new HashSet<long>();
+			public HashSet<long> Favourites = new HashSet<long>();
+
+			public void Pack(PackWriter writer)
+			{
+				writer.Write(TickerId);
+				writer.Write(Subscriptions, PackWriter.Long);
+				writer.Write(Notifications, PackWriter.Long);
+
+				// Favourites are written and read only when the pack version is 2 or higher. A
+				// file packed at version 1 unpacks with an empty Favourites set rather than
+				// failing to read.
+				if (writer.PackVersion >= 2) { writer.Write(Favourites, PackWriter.Long); }
+			}
+
+			public void UnPack(PackReader reader)
+			{
+				reader.Read(out TickerId);
+				Subscriptions = reader.ReadHashSet(PackReader.Long);
+				Notifications = reader.ReadHashSet(PackReader.Long);
+
+				if (reader.PackVersion >= 2) { Favourites = reader.ReadHashSet(PackReader.Long); }
+			}
+		}
+
+		class CloudInfo : IPackable
+		{
+			public bool Enabled;
+			public long LatestSyncId;
+			public bool CloudSyncRequired, TickerSyncRequired;
+
+			public Dictionary<long, TickerInfo> CloudTickers = new Dictionary<long, TickerInfo>();
+
+			public void Pack(PackWriter writer)
+			{
+				writer.Write(Enabled);
+				writer.Write(CloudSyncRequired);
+				writer.Write(LatestSyncId);
+				// TickerSyncRequired is never packed or unpacked, so a pending ticker sync is not
+				// remembered across restarts. Only CloudSyncRequired survives.
+				writer.Write(CloudTickers, PackWriter.Long);
+			}
+
+			public void UnPack(PackReader reader)
+			{
+				reader.Read(out Enabled);
+				reader.Read(out CloudSyncRequired);
+				reader.Read(out LatestSyncId);
+				CloudTickers = reader.ReadDict<long, TickerInfo>(PackReader.Long);
+			}
+		}
+
+		public static void UpdateFavourite(long tickerId, long messageId, bool enable, bool save = true)
+		{
+			if (!IsCloudEnabled)
+			{
+				return;
+			}
+
+			if (!cloudInfo.CloudTickers.ContainsKey(tickerId))
+			{
+				cloudInfo.CloudTickers[tickerId] = new TickerInfo();
+			}
+
+			var tickerInfo = cloudInfo.CloudTickers[tickerId];
+
+			if (enable)
+			{
+				tickerInfo.Favourites.Add(messageId);
+			}
+			else
+			{
+				tickerInfo.Favourites.Remove(messageId);
+			}
+
+			// Pass save = false when batching several updates, then call Save once at the end.
+			if (save)
+			{
+				cloudFile.Save();
+			}
+		}
+
+		public static void UpdateSubscription(long tickerId, long feedId, bool enable, bool save = true)
+		{
+			if (!IsCloudEnabled)
+			{
+				return;
+			}
+
+			if (!cloudInfo.CloudTickers.ContainsKey(tickerId))
+			{
+				cloudInfo.CloudTickers[tickerId] = new TickerInfo();
+			}
+
+			var tickerInfo = cloudInfo.CloudTickers[tickerId];
+
+			if (enable)
+			{
+				tickerInfo.Subscriptions.Add(feedId);
+			}
+			else
+			{
+				// Unsubscribing also removes the notification, keeping the notifications a subset
+				// of the subscriptions.
+				tickerInfo.Subscriptions.Remove(feedId);
+				tickerInfo.Notifications.Remove(feedId);
+			}
+
+			if (save)
+			{
+				cloudFile.Save();
+			}
+		}
+
+		public static void UpdateNotification(long tickerId, long feedId, bool enable, bool save = true)
+		{
+			if (!IsCloudEnabled)
+			{
+				return;
+			}
+
+			if (!cloudInfo.CloudTickers.ContainsKey(tickerId))
+			{
+				cloudInfo.CloudTickers[tickerId] = new TickerInfo();
+			}
+
+			var tickerInfo = cloudInfo.CloudTickers[tickerId];
+
+			if (enable)
+			{
+				tickerInfo.Notifications.Add(feedId);
+			}
+			else
+			{
+				tickerInfo.Notifications.Remove(feedId);
+			}
+
+			if (save)
+			{
+				cloudFile.Save();
+			}
+		}
+
+		public static void Save()
+		{
+			cloudFile.Save();
+		}
+
+		static bool IsCloudTicker(long tickerId)
+		{
+			try
+			{
+				// Exceptions are swallowed, so a failing lookup reads as "not a cloud item"
+				// instead of throwing to the caller.
+				return cloudInfo.CloudTickers.ContainsKey(tickerId);
+			}
+			catch { }
+			return false;
+		}
+
+		public static bool IsCloudSubscription(long tickerId, long feedId)
+		{
+			if (IsCloudTicker(tickerId))
+			{
+				try
+				{
+					return cloudInfo.CloudTickers[tickerId].Subscriptions.Contains(feedId);
+				}
+				catch { }
+			}
+			return false;
+		}
+
+		public static bool IsCloudNotification(long tickerId, long feedId)
+		{
+			if (IsCloudTicker(tickerId))
+			{
+				try
+				{
+					return cloudInfo.CloudTickers[tickerId].Notifications.Contains(feedId);
+				}
+				catch { }
+			}
+			return false;
+		}
+
+		public static bool IsCloudFavourite(long tickerId, long messageId)
+		{
+			if (IsCloudTicker(tickerId))
+			{
+				try
+				{
+					return cloudInfo.CloudTickers[tickerId].Favourites.Contains(messageId);
+				}
+				catch { }
+			}
+			return false;
+		}
+		
+		public static bool AutoSyncSubscriptions
+		{
+			get
+			{
+				return CoreInfo.Settings.AutoSyncSubscriptions;
+			}
+		}
+
+		public static bool AutoSyncNotifications
+		{
+			get
+			{
+				return CoreInfo.Settings.AutoSyncNotifications;
+			}
+		}
+
+		public static bool AutoSyncFavourites
+		{
+			get
+			{
+				return CoreInfo.Settings.AutoSyncFavourites;
+			}
+		}
+	}
+}

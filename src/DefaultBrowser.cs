@@ -1,0 +1,11 @@
+namespace telvelio
+{
+    /// <summary>
+    /// Browser used to open links.
+    /// </summary>
+    enum DefaultBrowser
+    {
+        AppleSafari,
+        GoogleChrome
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using Xamarin.Forms;
+
+using telvelio;
+using telvelio.shared.RPC;
+
+namespace telvelio
+{
+	class Settings
+	{
+		/// <summary>
+		/// Set only after the first-run screen finishes registration and the user taps Next.
+		/// </summary>
+		public bool AppReady = false;
+
+		public bool ShowAdultContent = false;
+
+		public bool TimeLineImagesDisabled = false;
+
+		/// <summary>
+		/// Default 4. The code here does not show how it is used.
+		/// </summary>
+		public int TimelineTrendingRate = 4;
+
+		public bool TimelineShowSendMessage = false;
+
+		public bool TimelineEnableMarkAsRead = false;
+
+		/// <summary>
+		/// Zero is the default value.
+		/// </summary>
+		public Int64 DoNotDisturb = 0;
+
+		public bool TrendingShowFullMessage = false;
+
+		public bool BrowserDisableImages = false;
+
+		public bool AutoRemoveNotifications = false;
+
+		public bool ShowTickerHelp = true;
+
+		public bool UseInternalBrowser = true;
+
+		public DefaultBrowser Browser = DefaultBrowser.Default;
+
+		public DateTime LastTrendExcerptUpdate = DateTime.MinValue;
+
+		public bool AutoSyncSubscriptions = true;
+
+		public bool AutoSyncNotifications = true;
+
+		public bool AutoSyncFavourites = true;
+	}
+}

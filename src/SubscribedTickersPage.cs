@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace telvelio
+{
+    internal class SubscribedTickersPage : TickerListPageBase2
+    {
+        public SubscribedTickersPage() : base()
+        {
+        }
+
+        /// <summary>
+        /// Wraps each subscription's ticker in a view item, keeping the subscription order; no
+        /// subscriptions give an empty list.
+        /// </summary>
+        protected async override Task<List<TickerExcerptViewItem>> GetTickers()
+        {
+            var subscribedTickers = await TickerManager.GetSubscriptons();
+            var webTickers = new List<TickerExcerptViewItem>();
+
+            for (int i = 0; i < subscribedTickers.Count; i++)
+            {
+                var webTicker = subscribedTickers[i];
+                telvelio.shared.RPC.RPCTicker ticker = webTicker.Ticker;
+                webTickers.Add(new TickerExcerptViewItem(ticker));
+            }
+
+            return webTickers;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace telvelio
+{
+    /// <summary>
+    /// Kind of trend entry: a normal message or an advertisement.
+    /// </summary>
+    enum TrendType
+    {
+        Message, Advertising
+    }
+}

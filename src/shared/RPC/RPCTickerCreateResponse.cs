@@ -1,0 +1,6 @@
+namespace telvelio.shared.RPC
+{
+     class RPCTickerCreateResponse : RPCResponse<RPCTickerEx>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace telvelio.shared.RPC
+{
+     /// <summary>
+     /// The reply carries the updated extended ticker.
+     /// </summary>
+     class RPCTickerUserAddResponse : RPCResponse<RPCTickerEx>
+    {
+    }
+}

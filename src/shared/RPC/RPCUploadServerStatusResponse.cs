@@ -1,0 +1,11 @@
+namespace telvelio.shared.RPC
+{
+    /// <summary>
+    /// Wraps one RPCUploadServerStatus result.
+    /// </summary>
+    internal class RPCUploadServerStatusResponse : RPCResponse<RPCUploadServerStatus>
+    {
+        public RPCUploadServerStatusResponse() : base()
+        {}
+    }
+}

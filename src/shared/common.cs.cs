@@ -1,0 +1,42 @@
+using Newtonsoft.Json;
+using System;
+using System.Linq;
+
+namespace telvelio.shared
+{
+	public static class Json
+	{
+		public static string ToJson(object data)
+		{
+			return JsonConvert.SerializeObject(data);
+		}
+
+		public static string ToNiceJson(object data)
+		{
+			return JsonConvert.SerializeObject(data, Formatting.Indented);
+		}
+
+		/// <summary>
+		/// Serializes only writable properties minus the given names; an empty ignore list keeps
+		/// every writable property.
+		/// </summary>
+		public static string ToJsonWriteablePropertiesOnly(Object data, params string[] ignoreList)
+		{
+			return JsonConvert.SerializeObject(data, new JsonSerializerSettings { ContractResolver = new WriteableOnlyContractResolver(ignoreList.ToArray()) });
+		}
+
+		/// <summary>
+		/// Plain Newtonsoft round trip with default settings; read-only properties written by
+		/// ToJson are skipped when read back only if they have no setter.
+		/// </summary>
+		public static T ToObject<T>(string json)
+		{
+			return JsonConvert.DeserializeObject<T>(json);
+		}
+
+		public static object ToObject(Type type, string json)
+		{
+			return JsonConvert.DeserializeObject(json, type);
+		}
+	}
+}

@@ -1,5 +1,4 @@
 using telvelio.shared;
-using telvelio.services;
 using telvelio.system;
 
 namespace telvelio.bridgeservice

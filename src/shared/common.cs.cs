@@ -11,7 +11,7 @@ namespace telvelio.shared
 			return JsonConvert.SerializeObject(data);
 		}
 
-		public static string ToNiceJson(object data)
+		public static string ToNiceJson(this object data)
 		{
 			return JsonConvert.SerializeObject(data, Formatting.Indented);
 		}
@@ -20,7 +20,7 @@ namespace telvelio.shared
 		/// Serializes only writable properties minus the given names; an empty ignore list keeps
 		/// every writable property.
 		/// </summary>
-		public static string ToJsonWriteablePropertiesOnly(Object data, params string[] ignoreList)
+		public static string ToJsonWriteablePropertiesOnly(this Object data, params string[] ignoreList)
 		{
 			return JsonConvert.SerializeObject(data, new JsonSerializerSettings { ContractResolver = new WriteableOnlyContractResolver(ignoreList.ToArray()) });
 		}
@@ -29,7 +29,7 @@ namespace telvelio.shared
 		/// Plain Newtonsoft round trip with default settings; read-only properties written by
 		/// ToJson are skipped when read back only if they have no setter.
 		/// </summary>
-		public static T ToObject<T>(string json)
+		public static T ToObject<T>(this string json)
 		{
 			return JsonConvert.DeserializeObject<T>(json);
 		}

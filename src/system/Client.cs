@@ -25,9 +25,32 @@ namespace telvelio.system
 
         private bool useEncryption = true;
 
+        private RPCRequest request;
+        private bool encrypt;
+        private CancellationTokenSource cancelSource = new CancellationTokenSource();
+
 
         public Client()
         { }
+
+        /// <summary>
+        /// A client for one request, sent by Post and stopped by Cancel.
+        /// </summary>
+        public Client(RPCRequest request, bool encrypt, bool showActivity, CancellationToken token)
+        {
+            this.request = request;
+            this.encrypt = encrypt;
+        }
+
+        public Task<T> Post<T>() where T : IRPCResponse, new()
+        {
+            return SendRequest<T>(request, encrypt, cancelSource.Token);
+        }
+
+        public void Cancel()
+        {
+            cancelSource.Cancel();
+        }
 
         /// <summary>
         /// Decodes the body according to its content type. When both the curl result and the HTTP
@@ -190,13 +213,9 @@ namespace telvelio.system
             }
 
 
-            var memStream = new MemoryStream();
-            var br = new BinaryWriter(memStream);
-            // The array is taken from a stream that is still empty, so the posted body has no
-            // bytes.
-            var content = new ByteArrayContent(memStream.ToArray());
+            packed = Packable.Pack(rpcRequest, RPCVersion.ApiVersion);
+            var content = new ByteArrayContent(packed);
 
-            content.Headers.Add("Content-Encoding", "application/octet-stream");
             content.Headers.Add("Content-Type", "application/octet-stream");
 
             Uri uri = null;
@@ -212,7 +231,7 @@ namespace telvelio.system
                 {
                     content.LoadIntoBuffer();
 
-                    uri = new Uri(Resolver.ResolveRequest(rpcRequest));
+                    uri = new Uri(Resolver.Resolve(rpcRequest));
                     curlRequest = new CurlPost (uri, CurlPost.CURL_MIME_ENCODER_MULTIPART);
                     curlRequest.Add (content);
 
@@ -223,7 +242,7 @@ namespace telvelio.system
                     curlRequest.Add (new CurlPostPart ("md5", rpcRequest.Attachment.MD5));
                 }
                 else
-                    uri = new Uri(Resolver.ResolveRequest(rpcRequest));
+                    uri = new Uri(Resolver.Resolve(rpcRequest));
             }
             catch (Exception ex)
             {
@@ -235,7 +254,7 @@ namespace telvelio.system
 
             // The native post runs only when it was set up above.
             if (curlRequest != default(CurlPost))
-                curlResponse = await curlRequest.ProcessRequest(Resolver.ResolveTimeOut(rpcRequest)).ConfigureAwait(false);
+                curlResponse = await curlRequest.ProcessRequest(Resolver.RequestTimeOut(rpcRequest)).ConfigureAwait(false);
 
 
             HttpResponseMessage httpResponse = null;
@@ -252,11 +271,11 @@ namespace telvelio.system
                         {
                             // Cancellation and the per-request timeout both apply; either surfaces
                             // as an exception handled below as an aborted request.
-                            httpResponse = await http.PostAsync(uri, content).WithCancellation(token).WithTimeout(Resolver.ResolveTimeOut(rpcRequest)).ConfigureAwait(false);
+                            httpResponse = await http.PostAsync(uri, content).WithCancellation(token).WithTimeout(Resolver.RequestTimeOut(rpcRequest)).ConfigureAwait(false);
                         }
                         catch (TaskCanceledException ex)
                         {
-                            EH.Handle (ex, typeof(Client), rpcRequest);
+                            EH.Handle (ex, typeof(Client), GetExceptionPayload(rpcRequest));
 
                             exe.ErrorType = "request_aborted";
                             exe.Code = 12;
@@ -280,7 +299,7 @@ namespace telvelio.system
                         }
                         catch (TimeoutException ex)
                         {
-                            EH.Handle (ex, typeof(Client), rpcRequest);
+                            EH.Handle (ex, typeof(Client), GetExceptionPayload(rpcRequest));
 
                             exe.ErrorType = "request_aborted";
                             exe.Code = 12;
@@ -301,7 +320,7 @@ namespace telvelio.system
                             // An error response is built here, but it is replaced by the
                             // HandleResponse result further on.
                             response = new T();
-                            response.Error = exe;
+                            response.SetError(exe);
                         }
                         catch (Exception ex)
                         {
@@ -312,7 +331,7 @@ namespace telvelio.system
                             exe.Payload = GetExceptionPayload(rpcRequest);
 
                             response = new T();
-                            response.Error = exe;
+                            response.SetError(exe);
                         }
                     }
                 }
@@ -362,7 +381,7 @@ namespace telvelio.system
                         }
 
                         response = new T();
-                        response.Error = exe;
+                        response.SetError(exe);
 
                         return response;
                     }
@@ -376,7 +395,7 @@ namespace telvelio.system
                     exe.SetException (ex, JsonQueryErrorTypes.badr);
                     
                     response = new T();
-                    response.Error = exe;
+                    response.SetError(exe);
                     return response;
                 }
             }

@@ -30,6 +30,57 @@ namespace telvelio.system
         {
             get { return CurlCode == CurlResult.Ok && ResponseData != null; }
         }
+
+        public byte[] Data
+        {
+            get { return ResponseData; }
+        }
+
+        public bool HasError()
+        {
+            return !IsSuccessDownload;
+        }
+    }
+
+    /// <summary>
+    /// Download through Curl; without curl (Curl.Download gives null) the result is a failed one.
+    /// </summary>
+    public class CurlDownload
+    {
+        private Uri uri;
+
+        public CurlDownload(Uri uri)
+        {
+            this.uri = uri;
+        }
+
+        public async Task<CurlDownloadResult> Send()
+        {
+            return await new Curl().Download(uri).ConfigureAwait(false) ?? new CurlDownloadResult((int)CurlResult.TimeOut, null);
+        }
+    }
+
+    /// <summary>
+    /// One part of a multipart post: a named value, or named data with its file name and type.
+    /// </summary>
+    public class CurlPostPart
+    {
+        public string Name, Value, FileName, ContentType;
+        public byte[] Data;
+
+        public CurlPostPart(string name, byte[] data, string fileName, string contentType)
+        {
+            Name = name;
+            Data = data;
+            FileName = fileName;
+            ContentType = contentType;
+        }
+
+        public CurlPostPart(string name, string value)
+        {
+            Name = name;
+            Value = value;
+        }
     }
 
     /// <summary>
@@ -38,8 +89,36 @@ namespace telvelio.system
     /// </summary>
     public class CurlPost : IDisposable
     {
+        public const int CURL_MIME_ENCODER_MULTIPART = 1;
+
+        private Uri uri;
+        private List<object> parts = new List<object>();
+
         public CurlPost()
         {
+        }
+
+        public CurlPost(Uri uri, int encoder)
+        {
+            this.uri = uri;
+        }
+
+        public void Add(HttpContent content)
+        {
+            parts.Add(content);
+        }
+
+        public void Add(CurlPostPart part)
+        {
+            parts.Add(part);
+        }
+
+        /// <summary>
+        /// Posts through Curl; null when curl is not there.
+        /// </summary>
+        public Task<CurlPostResponse> ProcessRequest(TimeSpan timeout)
+        {
+            return new Curl { TimeOut = (int)timeout.TotalSeconds }.Post(this, uri);
         }
 
         public string[] Headers
@@ -121,6 +200,21 @@ namespace telvelio.system
             {
                 return null;
             }
+        }
+
+        public string ContentType
+        {
+            get { return Headers != null && Headers.ContainsKey("Content-Type") ? Headers["Content-Type"] : null; }
+        }
+
+        public bool HasError()
+        {
+            return CurlCode != CurlResult.Ok;
+        }
+
+        public string GetStatusLine()
+        {
+            return ResponseStatuString;
         }
 
         /// <summary>

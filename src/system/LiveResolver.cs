@@ -66,7 +66,7 @@ namespace telvelio.system
             }
             catch (Exception ex)
             {
-                EH.Handle(ex: ex, sender: GetType());
+                EH.Handle(ex, GetType());
                 return null;
             }
         }

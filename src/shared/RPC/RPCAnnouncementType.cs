@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using telvelio.shared.Magic;
-using telvelio.services;
 
 namespace telvelio.shared.RPC
 {

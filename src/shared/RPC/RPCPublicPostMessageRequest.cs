@@ -52,7 +52,7 @@ namespace telvelio.shared.RPC
                 }
                 catch (Exception ex)
                 {
-                    system.EH.Handle (ex: ex, sender: this.GetType());
+                    system.EH.Handle (ex, this.GetType());
                     RPCError.AddError(ref err, "imageurl", "imageurl is invalid");
                 }
             }
@@ -80,7 +80,7 @@ namespace telvelio.shared.RPC
             }
             catch (Exception ex)
             {
-                system.EH.Handle (ex: ex, sender: typeof (RPCPublicPostMessageRequest));
+                system.EH.Handle (ex, typeof (RPCPublicPostMessageRequest));
                 return null;
             }
 

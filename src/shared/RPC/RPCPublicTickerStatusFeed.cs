@@ -1,5 +1,4 @@
 using System;
-using telvelio.core;
 
 namespace telvelio.shared.RPC
 {

@@ -12,6 +12,7 @@ namespace telvelio.shared.RPC
 		public readonly string Path;
 		public long AnnoucementReceiver;
 		public List<RPCFileInfo> Files;
+		public RPCAttachment Attachment;
 
 		/// <summary>
 		/// get API Version

@@ -367,7 +367,7 @@ namespace telvelio
       var currentTimeKey = 0;
 
       if (currentTimeKeyResponse.HasResult ()) {
-        currentTimeKey = currentTimeKeyResponse.Result.Data;
+        currentTimeKey = (int)currentTimeKeyResponse.Result.Data;
       }
 
       // load the current time bucket locally if the server hasn't supplied one (clock issue)

@@ -744,7 +744,7 @@ namespace telvelio
             }
         }
 
-        public static CountryCodes RegionCode(bool mapUnknownToUnitedStates)
+        public static CountryCodes RegionCode(bool mapUnknownToUnitedStates = false)
         {
             if (mapUnknownToUnitedStates && CountryCode == CountryCodes.Unknown)
                 return CountryCodes.UnitedStates;
@@ -984,8 +984,8 @@ namespace telvelio
             var req = new RPCDeviceHelloRequest();
             req.Device = dev;
             req.AnnoucementReceiver = CoreInfo.GetUserId();
-			req.LanguageCode = Language.GetLangaugeCodeString(LanguageCode, "en");
-			req.CountryCode = Language.GetCountryCodeString(CountryCode, "--");
+			req.LanguageCode = Language.GetLanguageString(LanguageCode, "en");
+			req.CountryCode = Language.GetCountryString(CountryCode, "--");
 
 
             // ignoreCancelToken is true, so app-wide token resets cannot cancel the hello. Error
@@ -1173,7 +1173,7 @@ namespace telvelio
         /// Bold maps to Regular and Italic to ExtraLight (Thin on Windows). Everything else gets
         /// Light. Bold is checked first, so Bold|Italic gets Regular.
         /// </summary>
-        public static string DefaultFont(FontAttributes fontAttributes)
+        public static string DefaultFont(FontAttributes fontAttributes = FontAttributes.None)
         {
             if ((fontAttributes & FontAttributes.Bold) != 0)
             {
@@ -1715,7 +1715,7 @@ namespace telvelio
 
         #region auth / account
 
-        public void LoginSuccess(RPCUser user, RPCSession session, long currentAnnouncementId)
+        public void LoginSuccess(RPCUser user, RPCSession session, long currentAnnouncementId = 0)
         {
             CoreInfo.SetUser(user, session);
             if(session == null)

@@ -361,7 +361,7 @@ namespace telvelio {
 			ErrorMessage(rpcError.Codes, depth);
 		}
 
-		async public Task<T> Post<T>(RPCRequest request, bool showErrorMessage, bool encrypted = false) where T : IRPCResponse, new() {
+		async public Task<T> Post<T>(RPCRequest request, bool showErrorMessage = true, bool encrypted = false) where T : IRPCResponse, new() {
 			// If the request is invalid, it is never sent. The first error is shown, and a
 			// response carrying that error is returned instead.
 			var error = request.HasError();
@@ -384,7 +384,7 @@ namespace telvelio {
 			return response;
 		}
 
-		async public Task<T> PostEncrypted<T>(RPCRequest request, bool showErrorMessage) where T : IRPCResponse, new() {
+		async public Task<T> PostEncrypted<T>(RPCRequest request, bool showErrorMessage = true) where T : IRPCResponse, new() {
 			return await Post<T>(request, showErrorMessage, true);
 		}
 

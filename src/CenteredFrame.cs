@@ -54,7 +54,7 @@ namespace telvelio
         /// Centers the frame.
         /// </summary>
         /// <param name="visible">if set to <c>true</c> [visible].</param>
-        public void ShowCenteredFrame (bool visible)
+        public void ShowCenteredFrame (bool visible = true)
         {
             // IsShown mirrors the last request, so calling this with true twice adds the frame to
             // the layout twice.

@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using telvelio.shared.RPC;
+using telvelio.shared;
 
 namespace telvelio
 {

@@ -285,7 +285,7 @@ namespace telvelio
 			EndSection(section, false);
 
 			//--
-			AddSubmitButton("Send", Send);
+			AddSubmitButton("Send", (Func<Task>)Send);
 		}
 
 		// -----------------------------------------------------------

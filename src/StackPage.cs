@@ -107,7 +107,7 @@ namespace telvelio
             return label;
         }
 
-        public ExtendedLabel AddInfoLabel(string name)
+        public ExtendedLabel AddInfoLabel(string name = null)
         {
             var label = AddLabel(name);
             label.FontSize = App.NormalTextSize;
@@ -367,7 +367,7 @@ namespace telvelio
         /// index counts every child of the root StackLayout, not just sections. An index above the
         /// child count makes Insert throw.
         /// </summary>
-        public Section AddSection(string name, Section section = null, int index = -1)
+        public Section AddSection(string name = "", Section section = null, int index = -1)
         {
             if (section == null)
             {
@@ -697,7 +697,7 @@ namespace telvelio
             return new IconButton() { Label = button.Label, Layout=button.Layout, Ruler = button.Ruler, IconContainer = button.IconContainer };
         }
 
-        protected ExtendedEntry AddEntry(string name)
+        protected ExtendedEntry AddEntry(string name = null)
         {
             var entry = new ExtendedEntry();
             bool found = false;

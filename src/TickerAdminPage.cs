@@ -17,7 +17,7 @@ namespace telvelio
     private TickerAdminEvents  listEvents;
     private bool  refresh;
     //--------------------------------------------------------------
-    public TickerAdminPage(RPCTickerEx ticker, bool refresh,TickerAdminEvents events) : base("TickerAdminPage",true)
+    public TickerAdminPage(RPCTickerEx ticker, bool refresh = false,TickerAdminEvents events = null) : base("TickerAdminPage",true)
     {
  this.listEvents = events;
       this.ticker=ticker;
@@ -281,7 +281,7 @@ namespace telvelio
  Section  editSection=AddSection("EditSection");
 
  // The warning shows when the category, logo or description is missing.
- if (ticker.Category==telvelio.shared.TickerCategory.None || ticker.Logo==null || String.IsNullOrEmpty(ticker.Description) == true)
+ if (ticker.Category==RPCTickerCategory.None || ticker.Logo==null || String.IsNullOrEmpty(ticker.Description) == true)
  {
   ExtendedLabel  warningLabel=AddLabel("TickerWarning");
   warningLabel.TextColor=Color.Red;

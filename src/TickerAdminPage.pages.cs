@@ -11,7 +11,7 @@ namespace telvelio
     {
         private TickerAdminEvents events;
 
-        public CreateTickerPage(TickerAdminEvents events) : base("CreateTickerPage", true)
+        public CreateTickerPage(TickerAdminEvents events = null) : base("CreateTickerPage", true)
         {
             this.events = events;
 

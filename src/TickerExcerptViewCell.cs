@@ -23,7 +23,7 @@ namespace telvelio
 			}
 			else
 			{
-				tickerView = new TickerExcerptView(item.Ticker, listWidth: 0, leftAligned: true);
+				tickerView = new TickerExcerptView(item.Ticker, 0, true);
 				item.TickerExcerptView = tickerView;
 				View = tickerView;
 				// Height follows the view's HeightRequest, so it must be set by the view's

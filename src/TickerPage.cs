@@ -18,7 +18,7 @@ namespace telvelio
 
 		private List<TickerSwitches> tickerSwitches = new List<TickerSwitches>();
 
-		public TickerPage (long tickerId, int revision, long feedId = 0) : base("TickerPage", scrollable: true)
+		public TickerPage (long tickerId, int revision = -1, long feedId = 0) : base("TickerPage")
 		{
 			this.tickerId = tickerId;
 			this.revision = revision;
@@ -28,7 +28,7 @@ namespace telvelio
 			LockPage ();
 		}
 
-		public TickerPage(string tickerIdentifier, long feedId = 0) : base("TickerPage", scrollable: true)
+		public TickerPage(string tickerIdentifier, long feedId = 0) : base("TickerPage")
 		{
 			this.tickerIdentifier = tickerIdentifier;
 
@@ -37,7 +37,7 @@ namespace telvelio
 			LockPage ();
 		}
 
-		TickerPage (TickerManager.TickerInfo tickerInfo) : base("TickerPage", scrollable: true)
+		TickerPage (TickerManager.TickerInfo tickerInfo) : base("TickerPage")
 		{
 			this.tickerInfo = tickerInfo;
 
@@ -50,7 +50,7 @@ namespace telvelio
 		List<RPCMessage> singleFeedMessages = null;
 		RPCFeed singleFeed = null;
 		long singleFeedId = 0;
-		TickerPage (TickerManager.TickerInfo tickerInfo, RPCFeed feed, List<RPCMessage> feedMessages = null) : base("TickerPage", scrollable: true)
+		TickerPage (TickerManager.TickerInfo tickerInfo, RPCFeed feed, List<RPCMessage> feedMessages = null) : base("TickerPage")
 		{
 			this.tickerInfo = tickerInfo;
 			this.singleFeed = feed;

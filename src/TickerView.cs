@@ -213,7 +213,7 @@ namespace telvelio
 		/// Pass autoInit false when a subclass has to set its own fields before Init, since Init
 		/// calls the virtual UpdateDescription.
 		/// </summary>
-		public TickerView(RPCTicker ticker, bool inCell, bool autoInit = true)
+		public TickerView(RPCTicker ticker, bool inCell = false, bool autoInit = true)
 		{
 			this.inCell = inCell;
 			this.ticker = ticker;

@@ -98,7 +98,7 @@ namespace telvelio
 	                    DeviceId = device.DeviceId,
 	                };
 
-	                var r = await Post<RPCBoolResponse>(request, useCache: false);
+	                var r = await Post<RPCBoolResponse>(request);
 
 	                if (r.Success)
 	                    await CloudManager.DisableCloud();
@@ -118,7 +118,7 @@ namespace telvelio
 
 	            // The logout request is sent even when sync was never enabled; the cache is
 	            // bypassed so a stale response can't stand in for the server's answer.
-	            var result = await Post<RPCUserLogoutResponse>(req, useCache: false);
+	            var result = await Post<RPCUserLogoutResponse>(req);
 
 	            UnlockPage();
 

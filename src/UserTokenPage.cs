@@ -8,7 +8,7 @@ namespace telvelio
 	class UserTokenPage : StackPage
 	{
 		public UserTokenPage()
-			: base("UserTokenPage", push: true)
+			: base("UserTokenPage")
 		{
 			AddSpacer(0.5);
 			LockPage();

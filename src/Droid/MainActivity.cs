@@ -201,7 +201,7 @@ namespace telvelio.Droid
 						{
 							try
 							{
-								await App.Instance.SwitchToTimeLine(animated: true);
+								await App.Instance.SwitchToTimeLine();
 							}
 							catch { }
 						});
@@ -230,7 +230,7 @@ namespace telvelio.Droid
 							{
 								try
 								{
-									await TimeLinePage.Instance.CheckLaunchInfo(ignoreLastCheck: false);
+									await TimeLinePage.Instance.CheckLaunchInfo();
 								}
 								catch { }
 							});

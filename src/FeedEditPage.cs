@@ -95,7 +95,7 @@ namespace telvelio
             await Navigation.PushAsync(new BridgeConfigPage(config, new BridgeConfigEvent() { Modified = BridgeModified } ));
         }
 
-        void BridgeModified(BridgeConfig bridgeConfig)
+        protected void BridgeModified(BridgeConfig bridgeConfig)
         {
             config = bridgeConfig;
             if (config == null)

@@ -18,7 +18,7 @@ namespace telvelio
 		where I : IGenericListViewItem<I>
 		where C : GenericViewCell<I>
 	{
-		public ListViewLayout(BaseContentPage page, AbsoluteLayout Absolute, bool recyleCells, ListView newListView = null)
+		public ListViewLayout(BaseContentPage page, AbsoluteLayout Absolute, bool recyleCells = false, ListView newListView = null)
 		{
 			if (newListView == null) {
 				ListView = new ExtendedListView(recyleCells);

@@ -59,6 +59,9 @@ namespace telvelio
 				dict.Add(t.TickerId.ToString(), t.Name);
 			}
 
+			// Read before the ticker is chosen below: TickerChanged fills the feed picker and
+			// preselects this last feed.
+			savedFeedSelection=App.Instance.GetProp<long>("POSTFEEDID", 0);
 			tickerPicker=new ExtendedPicker(dict);
 			tickerPicker.SelectedIndexChanged += TickerChanged;
 
@@ -74,10 +77,6 @@ namespace telvelio
 			else {
 				tickerPicker.SelectedIndex=0;
 			}
-
-			// Only stored here; the feed picker is filled by TickerChanged, which is expected to
-			// use this value to preselect the last feed.
-			savedFeedSelection=App.Instance.GetProp<long>("POSTFEEDID", 0);
 
 			AddView(tickerPicker);	
 			AddRuler();

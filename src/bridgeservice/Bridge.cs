@@ -157,7 +157,7 @@ namespace telvelio.bridgeservice
 
                             Helper.FireAndForget(Task.Run(async delegate
                             {
-                                foreach (var urlData in hostData.UrlData)
+                                foreach (var urlData in hostData.UrlDataList)
                                 {
                                     await processor.ProcessUrlData(urlData).ConfigureAwait(false);
                                 }

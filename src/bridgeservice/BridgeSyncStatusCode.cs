@@ -12,5 +12,7 @@ namespace telvelio.bridgeservice
         EmptyMessage,
         Timeout,
         Removed,
+        Unknown,
+        NoResponse,
     }
 }

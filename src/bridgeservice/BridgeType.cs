@@ -19,6 +19,7 @@ namespace telvelio.bridgeservice
         DeviantArt,
         Instagram,
         Facebook,
-        Twitter
+        Twitter,
+        Ticker
     }
 }

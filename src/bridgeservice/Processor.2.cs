@@ -33,9 +33,9 @@ namespace telvelio.bridgeservice
             var config = urlData.Items.First().Config;
 
             CurlDownloadResult downloadResult = null;
-            if (config.UseCurl)
+            if (BridgeManager.UseCurl)
             {
-                downloadResult = await CurlHelper.DownloadStringAsync(urlData.Url).ConfigureAwait(false);
+                downloadResult = await new CurlDownload(new Uri(urlData.Url)).Send().ConfigureAwait(false);
             }
             else
             {

@@ -14,7 +14,7 @@ namespace telvelio.bridgeservice
             Message msg = new Message();
             if (item.Title != null)
             {
-                msg.Title = CleanTitle(item.Title);
+                msg.Title = Processor.CleanTitle(item.Title);
             }
             var summary = item.Summary;
             if (summary != null)

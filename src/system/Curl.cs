@@ -31,6 +31,11 @@ namespace telvelio.system
             get { return CurlCode == CurlResult.Ok && ResponseData != null; }
         }
 
+        public int StatusCode
+        {
+            get { return (int)CurlCode; }
+        }
+
         public byte[] Data
         {
             get { return ResponseData; }

@@ -281,6 +281,8 @@ namespace telvelio.shared.RPC
 		public LanguageCodes LanguageCode;
 		public bool TopTickersOnly;
 
+		public RPCExploreListRequestV3() : base("explore/listv3") { }
+
 		public override void Pack(PackWriter writer)
 		{
 			base.Pack(writer);

@@ -16,6 +16,14 @@ namespace telvelio.shared.RPC
         public abstract bool HasResult();
 
         /// <summary>
+        /// A note the server adds to a result, shown to the user; null when there is none.
+        /// </summary>
+        public virtual RPCStatus GetStatus()
+        {
+            return null;
+        }
+
+        /// <summary>
         /// Default size hint of 1 KB, which subclasses may override.
         /// </summary>
         public virtual int EstimatedSize()
@@ -111,9 +119,61 @@ namespace telvelio.shared.RPC
         }
     }
 
-    internal class RPCResponse<R> : IRPCResponse where R : IPackable, new()
+    /// <summary>
+    /// The text of a server note, a translation key.
+    /// </summary>
+    internal class RPCStatus : IPackable
     {
-        public R Result;
+        public string Text;
+
+        public void Pack(PackWriter writer)
+        {
+            writer.Write(Text);
+        }
+
+        public void UnPack(PackReader reader)
+        {
+            Text = reader.ReadString();
+        }
+    }
+
+    /// <summary>
+    /// A response with a result of any type. StatusTime is set on arrival and is not packed; the
+    /// status follows the header.
+    /// </summary>
+    internal abstract class RPCResponse : IRPCResponse
+    {
+        public DateTime StatusTime;
+        public RPCStatus Status;
+
+        public object Result
+        {
+            get { return GetResult(); }
+        }
+
+        protected abstract object GetResult();
+
+        public override RPCStatus GetStatus()
+        {
+            return Status;
+        }
+
+        public override void Pack(PackWriter writer)
+        {
+            base.Pack(writer);
+            writer.WriteEx(Status);
+        }
+
+        public override void UnPack(PackReader reader)
+        {
+            base.UnPack(reader);
+            Status = reader.ReadObjectEx<RPCStatus>();
+        }
+    }
+
+    internal class RPCResponse<R> : RPCResponse where R : IPackable, new()
+    {
+        public new R Result;
 
         public RPCResponse()
         { }
@@ -128,6 +188,10 @@ namespace telvelio.shared.RPC
             return Result != null;
         }
 
+        protected override object GetResult()
+        {
+            return Result;
+        }
 
         /// <summary>
         /// The result is written only when there is no error. UnPack tests the same condition after

@@ -60,6 +60,7 @@ namespace telvelio.shared.RPC
     enum RPCTickerCategory
     {
         Unknown,
+        None = Unknown,
         Adult,
         Arts,
         Business,
@@ -92,7 +93,8 @@ namespace telvelio.shared.RPC
         New,
         NewAndPopular,
         Popular,
-        Trending        
+        Trending,
+        BasedOnYourViews
     }
 
     /// <summary>

@@ -9,6 +9,8 @@ namespace telvelio.shared.RPC
     {
         NewFeedback,
         CloudUpdate,
-        CloudRemoveDevice        
+        CloudRemoveDevice,
+        FeedbackReply,
+        HelpPage
     }
 }

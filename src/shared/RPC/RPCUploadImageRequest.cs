@@ -6,6 +6,10 @@ namespace telvelio.shared.RPC
     internal class RPCUploadImageRequest : RPCUploadImageRequestBase
     {
         public byte[] TokenData;
+        /// <summary>
+        /// The image itself: read from the first file info when packed.
+        /// </summary>
+        public byte[] Data;
 
         
         public RPCUploadImageRequest() : base("upload/image")
@@ -29,12 +33,14 @@ namespace telvelio.shared.RPC
         {
             base.Pack(writer);
             writer.Write (TokenData);
+            writer.Write(Files != null && Files.Count > 0 ? System.IO.File.ReadAllBytes(Files[0].LocalFile) : Data);
         }
 
         public override void UnPack(PackReader reader)
         {
             base.UnPack(reader);
             reader.Read(out TokenData);
+            reader.Read(out Data);
         }
     }
 }

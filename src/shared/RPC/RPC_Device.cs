@@ -104,6 +104,8 @@ namespace telvelio.shared.RPC
 	class RPCDeviceHelloRequest : RPCRequest
 	{
 		public RPCDeviceEx Device;
+		public string LanguageCode;
+		public string CountryCode;
 
 		public RPCDeviceHelloRequest()
 			: base("device/hello")
@@ -114,12 +116,16 @@ namespace telvelio.shared.RPC
 		{
 			base.Pack(writer);
 			writer.WriteEx<RPCDeviceEx>(Device);
+			writer.Write(LanguageCode);
+			writer.Write(CountryCode);
 		}
 
 		public override void UnPack(PackReader reader)
 		{
 			base.UnPack(reader);
 			Device = reader.ReadObjectEx<RPCDeviceEx>();
+			reader.Read(out LanguageCode);
+			reader.Read(out CountryCode);
 		}
 	}
 
@@ -743,6 +749,9 @@ namespace telvelio.shared.RPC
 	class RPCDeviceDataRequest : RPCDeviceRequestBase
 	{
 		public bool IncludeTickers = true;
+		public long UserId;
+		public RPCSession Session;
+		public HashSet<long> TickerIds;
 
 		public RPCDeviceDataRequest()
 			: base("device/data")
@@ -754,12 +763,18 @@ namespace telvelio.shared.RPC
 		{
 			base.Pack(writer);
 			writer.Write(IncludeTickers);
+			writer.Write(UserId);
+			writer.WriteEx(Session);
+			writer.Write<long>(TickerIds, PackWriter.Long);
 		}
 
 		public override void UnPack(PackReader reader)
 		{
 			base.UnPack(reader);
 			reader.Read(out IncludeTickers);
+			reader.Read(out UserId);
+			reader.Read(out Session);
+			TickerIds = reader.ReadHashSet(PackReader.Long);
 		}
 	}
 

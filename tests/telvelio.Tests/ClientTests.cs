@@ -10,6 +10,7 @@ using Xunit;
 
 namespace telvelio.Tests
 {
+    [Collection("Resolver")]
     public class ClientTests
     {
         static int FreePort()

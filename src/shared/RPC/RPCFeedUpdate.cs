@@ -61,7 +61,7 @@ namespace telvelio.shared.RPC
                     if (value != null && value.Length > 255)
                         RPCError.AddError(ref error, ErrorCode.DescriptionTooLong, "255");
                 }
-                else if (field == MatureContentField)
+                else if (field == MatureContentField || field == BridgeTypeField || field == BridgeDataField)
                 {
                     // No check needed
                 }

@@ -20,6 +20,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Application = Xamarin.Forms.Application;
 using ResultCode = Android.App.Result;
+using File = System.IO.File;
 
 namespace telvelio
 {

@@ -7,6 +7,7 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using telvelio.Droid;
 using NavigationPage = Xamarin.Forms.NavigationPage;
 using Page = Xamarin.Forms.Page;
+using TabbedPage = Xamarin.Forms.TabbedPage;
 
 namespace telvelio
 {

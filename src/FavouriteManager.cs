@@ -16,6 +16,7 @@ using telvelio.client;
 using telvelio.system;
 using telvelio.shared.RPC;
 using telvelio.IO;
+using File = System.IO.File;
 
 namespace telvelio
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Switch = Xamarin.Forms.Switch;
 
 namespace telvelio
 {

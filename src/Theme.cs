@@ -46,7 +46,7 @@ namespace telvelio
         {
             switch (color)
             {
-                case ThemeColor.Text:
+                case ThemeColor.TextColor:
                     return TextColor;
                 case ThemeColor.TickerNameColor:
                     return TickerNameColor;

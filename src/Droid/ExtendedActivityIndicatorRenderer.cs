@@ -2,6 +2,7 @@ using System;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using ProgressBar = Android.Widget.ProgressBar;
 
 namespace telvelio.Droid
 {

@@ -76,6 +76,18 @@ namespace telvelio.shared
 			}
 		}
 
+		/// <summary>
+		/// Reads the stream from its current position to the end.
+		/// </summary>
+		public static byte[] ToByteArray(this Stream stream)
+		{
+			using (var memory = new MemoryStream())
+			{
+				stream.CopyTo(memory);
+				return memory.ToArray();
+			}
+		}
+
 		public static void LoadIntoBuffer(this HttpContent content)
 		{
 			content.LoadIntoBufferAsync().Wait();

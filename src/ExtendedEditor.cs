@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace telvelio
+{
+    /// <summary>
+    /// Editor drawn by ExtendedEditorRenderer.
+    /// </summary>
+    class ExtendedEditor : Editor
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace telvelio
+{
+    /// <summary>
+    /// Entry drawn by ExtendedEntryRenderer.
+    /// </summary>
+    class ExtendedEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace telvelio
+{
+    class ExtendedScrollView : ScrollView
+    {
+    }
+}

@@ -28,7 +28,7 @@ namespace telvelio
 				{
 					// Any failure here, including a failed download or decode, falls through to
 					// return null.
-					using (var stream = await ExternalImageLoader.GetImage(uriImageSource.Uri.OriginalString, uriImageSource.CacheInMemory).ConfigureAwait(false))
+					using (var stream = await ExternalImageLoader.GetImage(uriImageSource.Uri.OriginalString, uriImageSource.CacheInMemory, uriImageSource.LifeTime).ConfigureAwait(false))
 					{
 						// Reads the whole stream in one call, so the stream must be seekable with
 						// a known Length.

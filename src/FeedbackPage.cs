@@ -7,6 +7,12 @@ using Xamarin.Forms;
 
 namespace telvelio
 {
+    class FeedbackEvents
+    {
+        public Action<RPCFeedback> Add;
+        public Action<RPCFeedback> Update;
+    }
+
     class FeedbackPage : StackPage
     {
         RPCTicker ticker;

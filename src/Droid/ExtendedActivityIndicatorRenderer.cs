@@ -21,7 +21,7 @@ namespace telvelio.Droid
 			// creating its own.
 			if (Control == null)
 			{
-				ProgressBar bar = new ProgressBar(Context, null, Android.Resource.Attribute.ProgressBarStyleHorizontal) { Indeterminate = true };
+				Android.Widget.ProgressBar bar = new Android.Widget.ProgressBar(Context, null, Android.Resource.Attribute.ProgressBarStyleHorizontal) { Indeterminate = true };
 				SetNativeControl(bar);
 			}
 			base.OnElementChanged (e);

@@ -1,0 +1,263 @@
+// Stands in for Android.App of Mono.Android: Activity and its lifecycle (driven by the Launcher), services,
+// the notification manager (notifications go to the Launcher) and the activity and intent attributes.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+
+namespace Android.App
+{
+	public enum Result
+	{
+		Canceled = 0,
+		Ok = -1,
+		FirstUser = 1,
+	}
+
+	/// <summary>
+	/// A screen of the app. The Launcher runs its lifecycle through the Perform methods, as Android does.
+	/// </summary>
+	public class Activity : ContextWrapper
+	{
+		public Activity()
+		{
+			Window = new Window(this);
+		}
+
+		public Intent Intent { get; set; }
+		public Window Window { get; }
+		public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
+		public bool IsFinishing { get; private set; }
+		public bool IsResumed { get; private set; }
+
+		public virtual void SetTheme(int resid)
+		{
+			Resources.App.CurrentTheme = new Resources.Theme(resid);
+		}
+
+		public void StartActivityForResult(Intent intent, int requestCode)
+		{
+			Host.StartForResult(this, intent, requestCode);
+		}
+
+		/// <summary>
+		/// Sends the app to the background: the activity pauses and stops.
+		/// </summary>
+		public bool MoveTaskToBack(bool nonRoot)
+		{
+			if (IsResumed)
+				PerformPause();
+			PerformStop();
+			Host.Show("moved to back");
+			return true;
+		}
+
+		public virtual void OnBackPressed()
+		{
+			Finish();
+		}
+
+		public void Finish()
+		{
+			IsFinishing = true;
+			Host.Show("finished");
+		}
+
+		protected virtual void OnCreate(Bundle savedInstanceState)
+		{
+		}
+
+		protected virtual void OnStart()
+		{
+		}
+
+		protected virtual void OnResume()
+		{
+		}
+
+		protected virtual void OnPause()
+		{
+		}
+
+		protected virtual void OnStop()
+		{
+		}
+
+		protected virtual void OnNewIntent(Intent intent)
+		{
+		}
+
+		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
+		{
+		}
+
+		/// <summary>
+		/// Creates the activity on the calling thread, which becomes the main thread.
+		/// </summary>
+		public void PerformCreate(Bundle savedInstanceState)
+		{
+			Looper.MainLooper.Prepare();
+			OnCreate(savedInstanceState);
+		}
+
+		public void PerformStart() => OnStart();
+
+		public void PerformResume()
+		{
+			OnResume();
+			IsResumed = true;
+		}
+
+		public void PerformPause()
+		{
+			IsResumed = false;
+			OnPause();
+		}
+
+		public void PerformStop() => OnStop();
+
+		public void PerformNewIntent(Intent intent)
+		{
+			Intent = intent;
+			OnNewIntent(intent);
+		}
+
+		/// <summary>
+		/// Gives the answer of an activity started for a result.
+		/// </summary>
+		public void DispatchActivityResult(int requestCode, Result resultCode, Intent data)
+		{
+			OnActivityResult(requestCode, resultCode, data);
+		}
+	}
+
+	public enum StartCommandResult
+	{
+		NotSticky = 2,
+	}
+
+	[Flags]
+	public enum StartCommandFlags
+	{
+		None = 0,
+	}
+
+	public abstract class Service : ContextWrapper
+	{
+		public virtual void OnCreate()
+		{
+		}
+
+		public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+		{
+			return StartCommandResult.NotSticky;
+		}
+	}
+
+	/// <summary>
+	/// A service that handles each intent on a worker thread.
+	/// </summary>
+	public abstract class IntentService : Service
+	{
+		protected abstract void OnHandleIntent(Intent intent);
+
+		public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+		{
+			Task.Run(() => OnHandleIntent(intent));
+			return StartCommandResult.NotSticky;
+		}
+	}
+
+	/// <summary>
+	/// A notification's title and text.
+	/// </summary>
+	public sealed class Notification : Java.Lang.Object
+	{
+		public string Title { get; private set; }
+		public string Text { get; private set; }
+
+		public sealed class Builder
+		{
+			readonly Notification notification = new Notification();
+
+			public Builder(Context context)
+			{
+			}
+
+			public Builder SetContentTitle(string title)
+			{
+				notification.Title = title;
+				return this;
+			}
+
+			public Builder SetContentText(string text)
+			{
+				notification.Text = text;
+				return this;
+			}
+
+			public Notification Build() => notification;
+		}
+	}
+
+	/// <summary>
+	/// The notification tray: a posted notification is shown to the user through the Launcher.
+	/// </summary>
+	public class NotificationManager : Java.Lang.Object
+	{
+		readonly Dictionary<int, Notification> active = new Dictionary<int, Notification>();
+
+		public IReadOnlyDictionary<int, Notification> Active => active;
+
+		public void Notify(int id, Notification notification)
+		{
+			lock (active)
+				active[id] = notification;
+			Host.Show("notification: " + notification.Title + ": " + notification.Text);
+		}
+
+		public void Cancel(int id)
+		{
+			lock (active)
+				active.Remove(id);
+		}
+
+		public void CancelAll()
+		{
+			lock (active)
+				active.Clear();
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ActivityAttribute : Attribute
+	{
+		public bool AlwaysRetainTaskState { get; set; }
+		public ConfigChanges ConfigurationChanges { get; set; }
+		public string Icon { get; set; }
+		public string Label { get; set; }
+		public LaunchMode LaunchMode { get; set; }
+		public bool MainLauncher { get; set; }
+		public string Theme { get; set; }
+	}
+
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class IntentFilterAttribute : Attribute
+	{
+		public IntentFilterAttribute(string[] actions)
+		{
+			Actions = actions;
+		}
+
+		public string[] Actions { get; }
+		public bool AutoVerify { get; set; }
+		public string[] Categories { get; set; }
+		public string DataHost { get; set; }
+		public string DataPathPrefix { get; set; }
+		public string DataScheme { get; set; }
+	}
+}

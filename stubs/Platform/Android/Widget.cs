@@ -11,7 +11,9 @@ namespace Android.Widget
 {
 	public class TextView : View
 	{
+#pragma warning disable CS0169
 		int mCursorDrawableRes;
+#pragma warning restore CS0169
 
 		public TextView(Context context) : base(context)
 		{

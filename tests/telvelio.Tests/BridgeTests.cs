@@ -14,6 +14,7 @@ namespace telvelio.Tests
     /// <summary>
     /// The Test button of the connector page: BridgeConfigExtension.TestConfig on a config of each type.
     /// </summary>
+    [Collection("Resolver")]
     public class BridgeTests
     {
         const string Rss = "<rss><channel><item><title>T</title><link>http://a.b/1</link><description>D</description></item></channel></rss>";

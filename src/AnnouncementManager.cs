@@ -77,23 +77,22 @@ namespace telvelio
 			req.Session = CoreInfo.GetUserSession();
 			req.UserId = CoreInfo.GetUserId();
 			// Sends the last seen id with the query.
-			req.Id = LatestAnnoucementId;
+			req.LocalAnnouncementId = LatestAnnoucementId;
 
 			App app = App.Instance;
 			RPCAnnouncementsResponse resp = await app.Post<RPCAnnouncementsResponse>(req, false, true, background);
 			
-			if (resp.List.Count > 0)
+			if (resp.Announcements.Count > 0)
 			{
 				bool containsFeedbackReplyAnnouncement = false;
-				bool notificationAdded = false;
 
-				foreach (RPCAnnoucementQuery annoucement in resp.List)
+				foreach (RPCAnnoucementQuery annoucement in resp.Announcements)
 				{
-					if (annoucement.Type == RPCAnnouncementType.FeedbackReply)
+					if (annoucement.AnnouncementType == RPCAnnouncementType.FeedbackReply)
 					{
 						containsFeedbackReplyAnnouncement = true;
 					}
-					else if (annoucement.Type == RPCAnnouncementType.HelpPage)
+					else if (annoucement.AnnouncementType == RPCAnnouncementType.HelpPage)
 					{
 						app.AddHelpPage();
 					}
@@ -105,9 +104,6 @@ namespace telvelio
 				{
 					TickerManager.PingLocal(true);
 				}
-
-				if (notificationAdded)
-					NotificationManager.Instance.ExecuteSaveLater();
 			}
 		}
 	}

@@ -760,7 +760,7 @@ namespace telvelio
         /// optional toast. When ignoreCancelToken is false, cancelling token calls Client.Cancel,
         /// and the registration is removed once the post returns.
         /// </summary>
-        public async Task<T> Post<T>(RPCRequest request, bool showActivity, bool encrypt, bool showErrorToasts = true, System.Threading.CancellationToken token = new System.Threading.CancellationToken(), bool ignoreCancelToken = false) where T : IRPCResponse, new()
+        public async Task<T> Post<T>(RPCRequest request, bool showActivity = false, bool encrypt = false, bool showErrorToasts = true, System.Threading.CancellationToken token = new System.Threading.CancellationToken(), bool ignoreCancelToken = false) where T : IRPCResponse, new()
         {
             Client client = new Client(request, encrypt, showActivity, token);
             T result = new T();
@@ -1450,6 +1450,20 @@ namespace telvelio
             }
         }
 
+
+        /// <summary>
+        /// A help-page announcement puts the About page, with its contact and help links, into
+        /// the side menu, once.
+        /// </summary>
+        public void AddHelpPage()
+        {
+            if (MainMasterDetailPage != null && !helpPageAdded)
+            {
+                helpPageAdded = true;
+                MainMasterDetailPage.MenuPage.AddPage(typeof(AboutPage), "AboutPage.Title", "\ue915", 13);
+            }
+        }
+        private bool helpPageAdded;
 
         public async Task SwitchToTimeLine(bool popToRoot = true)
         {

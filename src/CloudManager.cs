@@ -38,6 +38,10 @@ namespace telvelio
 			{
 				return cloudInfo.LatestSyncId;
 			}
+			set
+			{
+				cloudInfo.LatestSyncId = value;
+			}
 		}
 
 		public static async Task<bool> TryEnableCloud()
@@ -47,7 +51,7 @@ namespace telvelio
 			request.Session = CoreInfo.GetUserSession();
 			request.UserId = CoreInfo.GetUserId(0);
 
-			var response = await App.Instance.Post(request);
+			var response = await App.Instance.Post<RPCCloudDataResponse>(request);
 			var data = response.Result;
 			if (data != null)
 			{
@@ -56,136 +60,44 @@ namespace telvelio
 				enable.Session = CoreInfo.GetUserSession();
 				enable.UserId = CoreInfo.GetUserId(0);
 
-				var items = new Dictionary<long, RPCCloudEnableItem>();
+				// The local subscriptions go to the cloud; the cloud's are merged in locally, so
+				// both sides end with the union. The merge never clears a flag either side had set.
+				enable.NewSubscriptions = TickerManager.GetAllSubscriptions().Values.ToList();
 
-				foreach (var ticker in TickerManager.GetTickers())
+				foreach (var ticker in data.TickerList)
+					TickerManager.AddTicker(ticker);
+
+				foreach (var sub in data.SubscriptionList)
 				{
-					var item = new RPCCloudEnableItem();
-					item.TickerId = ticker.TickerId;
-
-					foreach (var feed in ticker.Data.Feeds)
-					{
-						if (feed.IsSubscribed)
-						{
-							item.Subscriptions.Add(feed.FeedId);
-
-							if (feed.Data.HasPush)
-							{
-								item.Notifications.Add(feed.FeedId);
-							}
-						}
-					}
-
-					items[ticker.TickerId] = item;
+					var tickerInfo = TickerManager.GetTickerInfo(sub.TickerId, 0);
+					if (tickerInfo != null)
+						tickerInfo.FeedSubscription(sub.FeedId, true);
 				}
 
-				foreach (var ticker in data.Tickers)
+				foreach (var notification in data.NotificationList)
 				{
-					var item = default(RPCCloudEnableItem);
-
-					items.TryGetValue(ticker.TickerId, out item);
-
-					var tickerInfo = await TickerManager.AddTicker(ticker);
-
+					// A notification implies a subscription, so the feed is subscribed as well.
+					var tickerInfo = TickerManager.GetTickerInfo(notification.TickerId, 0);
 					if (tickerInfo != null)
 					{
-						foreach (var cloudTicker in data.Data)
-						{
-							if (cloudTicker.TickerId == ticker.TickerId)
-							{
-								foreach (var sub in cloudTicker.Subscriptions)
-								{
-									var feedInfo = tickerInfo.GetFeed(sub);
-
-									if (feedInfo != null)
-									{
-										feedInfo.IsSubscribed = true;
-									}
-								}
-
-								foreach (var notification in cloudTicker.Notifications)
-								{
-									var feedInfo = tickerInfo.GetFeed(notification);
-
-									if (feedInfo != null)
-									{
-										// A notification implies a subscription, so the feed is
-										// subscribed as well. A notification id for a feed the
-										// ticker lacks is ignored.
-										feedInfo.IsSubscribed = true;
-										feedInfo.HasNotification = true;
-									}
-								}
-
-								foreach (var favourite in cloudTicker.favourites)
-								{
-									var message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == favourite);
-
-									if (message != null)
-									{
-										message.IsFavourite = true;
-									}
-								}
-							}
-						}
-
-						// Local subscriptions and notifications are merged after the cloud ones,
-						// so the result is the union of both. The merge never clears a flag that
-						// either side had set.
-						if (item != null)
-						{
-							foreach (var subscription in item.Subscriptions)
-							{
-								var feedInfo = tickerInfo.GetFeed(subscription);
-
-								if (feedInfo != null)
-								{
-									feedInfo.IsSubscribed = true;
-								}
-							}
-
-							foreach (var notification in item.Notifications)
-							{
-								var feedInfo = tickerInfo.GetFeed(notification);
-
-								if (feedInfo != null)
-								{
-									feedInfo.IsSubscribed = true;
-									feedInfo.HasNotification = true;
-								}
-							}
-						}
-
-						// Only tickers that AddTicker reports as new are saved to storage. Both
-						// flags are reset either way, so later code sees the ticker as unchanged.
-						if (tickerInfo.IsChanged)
-						{
-							if (tickerInfo.IsNew)
-							{
-								await tickerInfo.Save();
-							}
-
-							tickerInfo.IsChanged = false;
-							tickerInfo.IsNew = false;
-						}
+						tickerInfo.FeedSubscription(notification.FeedId, true);
+						tickerInfo.FeedNotification(notification.FeedId, true);
 					}
 				}
-			}
 
-			// A second enable request is built and posted here, separate from the one filled in
-			// above. Cloud is marked enabled only when the data fetch succeeded and this post
-			// returns true; otherwise local tickers may already be merged but the method returns
-			// false.
-			if (data != null && (await App.Instance.Post(new RPCCloudEnableRequest()
-			{
-				Device = CoreInfo.GetDevice(),
-				Session = CoreInfo.GetUserSession(),
-				UserId = CoreInfo.GetUserId(0)
-			})).Result)
-			{
-				EnableCloud(data.LatestSyncId);
+				foreach (var favourite in data.FavouritesList)
+					await FavouriteManager.AddFavourite(favourite.TickerId, favourite.MessageId, favourite);
 
-				return true;
+				TickerManager.Save();
+
+				// Cloud is marked enabled only when this post returns true; otherwise the cloud
+				// tickers may already be merged but the method returns false.
+				if ((await App.Instance.Post<RPCBoolResponse>(enable)).Success)
+				{
+					EnableCloud(data.LatestSyncId);
+
+					return true;
+				}
 			}
 
 			return false;
@@ -195,118 +107,39 @@ namespace telvelio
 		{
 			foreach (var item in syncData)
 			{
-				if (item.SyncTypeId == RPCCloudSyncType.Subscription)
+				var tickerInfo = await TickerManager.GetTickerInfoAsync(item.TickerId, 0);
+				LatestSyncId = Math.Max(LatestSyncId, item.SyncId);
+				if (tickerInfo == null)
+					continue;
+
+				switch (item.SyncType)
 				{
-					var tickerId = item.TickerId;
-					var feedId = item.ObjectId;
-					var tickerInfo = await TickerManager.EnsureTicker(tickerId);
-					var feed = tickerInfo.GetFeed(feedId);
-
-					if (item.Changed == RPCCloudSyncChanged.Delete)
-					{
-						if (feed != null)
-						{
-							feed.IsSubscribed = false;
-							feed.HasNotification = false;
-
-							tickerInfo.IsChanged = true;
-						}
-					}
-					else if (item.Changed == RPCCloudSyncChanged.New)
-					{
-						// add subscription if they don't have one, if they have one then update it
-						if (feed == null)
-						{
-							// A feed unknown to the ticker is created only when Protocol knows its
-							// id, and it takes the first protocol in the list. With no protocols
-							// the change is dropped.
-							var protocols = Protocol.GetProtocols(feedId);
-
-							if (protocols != null)
-							{
-								feed = new FeedInfo();
-
-								feed.FeedId = feedId;
-								feed.IsSubscribed = true;
-								feed.HasNotification = false;
-
-								feed.Data = Feed.GetFeed(CoreInfo.GetUserLanguageCode(), feed.FeedId, protocols[0].ProtocolType, protocols[0].Format, 0, 0, 0);
-
-								tickerInfo.Data.Feeds.Add(feed);
-
-								// New only ever turns notifications on. An existing notification
-								// is not cleared when item.Notification is false.
-								if (item.Notification)
-								{
-									feed.HasNotification = true;
-								}
-
-								tickerInfo.IsChanged = true;
-							}
-						}
-						else
-						{
-							feed.IsSubscribed = true;
-
-							if (item.Notification)
-							{
-								feed.HasNotification = true;
-							}
-
-							tickerInfo.IsChanged = true;
-						}
-					}
-					else if (item.Changed == RPCCloudSyncChanged.UpdatedNotification)
-					{
-						// update notification if the subscription exists
-						if (feed != null)
-						{
-							feed.HasNotification = item.Notification;
-
-							tickerInfo.IsChanged = true;
-						}
-					}
-				}
-				else if (item.SyncTypeId == RPCCloudSyncType.Favourite)
-				{
-					var tickerId = item.TickerId;
-					var objectId = item.ObjectId;
-					var tickerInfo = await TickerManager.EnsureTicker(tickerId);
-					var message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == objectId);
-
-					if (item.Changed == RPCCloudSyncChanged.Delete)
-					{
-						if (message != null)
-						{
-							message.IsFavourite = false;
-
-							tickerInfo.IsChanged = true;
-						}
-					}
-					else if (item.Changed == RPCCloudSyncChanged.New)
-					{
+					case RPCCloudSyncType.AddFeedSubscription:
+						tickerInfo.FeedSubscription(item.ObjectId, true);
+						break;
+					case RPCCloudSyncType.RemoveFeedSubscription:
+						tickerInfo.FeedSubscription(item.ObjectId, false);
+						break;
+					case RPCCloudSyncType.AddFeedNotification:
+						tickerInfo.FeedSubscription(item.ObjectId, true);
+						tickerInfo.FeedNotification(item.ObjectId, true);
+						break;
+					case RPCCloudSyncType.RemoveFeedNotification:
+						tickerInfo.FeedNotification(item.ObjectId, false);
+						break;
+					case RPCCloudSyncType.RemoveTicker:
+						tickerInfo.ClearSubscriptions();
+						break;
+					case RPCCloudSyncType.AddFavorite:
 						// A favourite can only be added when the message body is in the favourites
 						// list sent with the sync. An id with no matching body is skipped.
-						var newMessage = favourites.FirstOrDefault(x => x.MessageId == objectId);
-
-						if (newMessage != null)
-						{
-							message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == objectId);
-
-							if (message == null)
-							{
-								tickerInfo.Messages.Add(newMessage);
-
-								// The message is looked up again after adding it, so the flag is
-								// set on whatever instance the ticker's collection holds.
-								message = tickerInfo.Messages.FirstOrDefault(x => x.MessageId == objectId);
-							}
-
-							message.IsFavourite = true;
-
-							tickerInfo.IsChanged = true;
-						}
-					}
+						var message = favourites.FirstOrDefault(x => x.MessageId == item.ObjectId);
+						if (message != null)
+							await FavouriteManager.AddFavourite(item.TickerId, item.ObjectId, message);
+						break;
+					case RPCCloudSyncType.RemoveFavorite:
+						await FavouriteManager.RemoveFavourite(item.TickerId, item.ObjectId);
+						break;
 				}
 			}
 		}
@@ -344,7 +177,7 @@ namespace telvelio
 						syncData.Session = CoreInfo.GetUserSession();
 						syncData.UserId = CoreInfo.GetUserId(0);
 
-						var response = await App.Instance.Post(syncData);
+						var response = await App.Instance.Post<RPCCloudSyncDataResponse>(syncData);
 
 						var data = response.Result;
 
@@ -354,9 +187,8 @@ namespace telvelio
 
 							foreach (var item in data.TickerList)
 							{
-								// AddTicker is not awaited, so tickers may still be in flight
-								// while SyncData runs. SyncData uses EnsureTicker to get each
-								// ticker it touches.
+								// SyncData looks up each ticker it touches, fetching any that is
+								// still missing.
 								TickerManager.AddTicker(item);
 							}
 

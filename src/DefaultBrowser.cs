@@ -6,6 +6,7 @@ namespace telvelio
     enum DefaultBrowser
     {
         AppleSafari,
-        GoogleChrome
+        GoogleChrome,
+        Default
     }
 }

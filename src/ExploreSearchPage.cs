@@ -56,7 +56,7 @@ namespace telvelio
                 request.Category = category;
                 request.IncludeAdultContent = CoreInfo.Settings.ShowAdultContent;
 
-                RPCExploreSearchTickerResponse response = await Post(request);
+                RPCExploreSearchTickerResponse response = await Post<RPCExploreSearchTickerResponse>(request);
 
                 int count = 0;
                 // A missing result or null list counts as zero hits, so the list is cleared and

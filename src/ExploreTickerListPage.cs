@@ -46,7 +46,7 @@ namespace telvelio
             request.CountryCode = App.RegionCode(true);
 
             // get response
-            RPCExploreListResponse response = await Post(request);
+            RPCExploreListResponse response = await Post<RPCExploreListResponse>(request);
             // An empty list is returned when there is no result or its count is zero, never null.
             if (response.HasResult() && response.Result.Count > 0)
             {

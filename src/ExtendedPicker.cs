@@ -16,6 +16,17 @@ namespace telvelio
 
         public ExtendedPicker(Dictionary<string, string> items)
         {
+            SetItems(items);
+        }
+
+        /// <summary>
+        /// Replaces the items; nothing is selected afterwards.
+        /// </summary>
+        public void SetItems(Dictionary<string, string> items)
+        {
+            SelectedIndex = -1;
+            keys.Clear();
+            Items.Clear();
             foreach (var item in items)
             {
                 keys.Add(item.Key);

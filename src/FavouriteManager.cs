@@ -12,7 +12,6 @@ using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 
 using telvelio.shared;
-using telvelio.client;
 using telvelio.system;
 using telvelio.shared.RPC;
 using telvelio.IO;

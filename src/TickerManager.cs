@@ -131,7 +131,7 @@ namespace telvelio
 				var request = new RPCDeviceGetTickerListRequest();
 				request.Device = device;
 				request.TickerIds = ids;
-				var response = await App.Instance.Post(request).ConfigureAwait(false);
+				var response = await App.Instance.Post<RPCDeviceGetTickerListResponse>(request).ConfigureAwait(false);
 				if (response.HasResult())
 				{
 					var tickerList = response.Result.List;
@@ -177,6 +177,17 @@ namespace telvelio
 			}
 
 			return false;
+		}
+
+		/// <summary>
+		/// Refreshes the local tickers: with all set, every held ticker is marked for the update.
+		/// </summary>
+		public static void PingLocal(bool all)
+		{
+			if (all)
+				lock (tickerLock)
+					dirtyTickers.UnionWith(Instance.Tickers.Keys);
+			UpdateDirtyTrackers();
 		}
 
 		///<summary>
@@ -249,17 +260,17 @@ namespace telvelio
 						dirtyTickers.Remove(ticker.TickerId);
 					}
 				}
-				response = await App.Instance.Post(request);
+				response = await App.Instance.Post<RPCDeviceDataResponse>(request);
 				if (response != null && response.HasResult())
 				{
-					RPCCloudData data = response.Data;
-					if (data.Tuples != null)
+					RPCCloudData data = response.Result;
+					if (data.SubscriptionList != null)
 					{
 						// maj de la date svg
-						CloudManager.LatestSyncId = data.SyncId; 
+						CloudManager.LatestSyncId = data.LatestSyncId; 
 
 						// reçus de la maj des données côté clients
-						foreach (RPCTicker ticker in data.Tickers)
+						foreach (RPCTicker ticker in data.TickerList)
 						{
 							// Revision 0 looks up without marking the ticker dirty; tickers not
 							// held locally are skipped.
@@ -269,22 +280,11 @@ namespace telvelio
 								continue;
 							}
 
-							// Every tuple is applied to every returned ticker, with type 0 for
-							// feed subscriptions and type 1 for notifications; other types are
-							// ignored.
-							foreach (var tuple in data.Tuples)
-							{
-								switch (tuple.Type)
-								{
-									case 0: // subscriptions
-										info.FeedSubscription(tuple.Id, tuple.State);
-										break;
-
-									case 1: // notifications
-										info.FeedNotification(tuple.Id, tuple.State);
-										break;
-								}
-							}
+							// The ticker's feed subscriptions and notifications are applied.
+							foreach (var tuple in data.SubscriptionList.Where(t => t.TickerId == ticker.TickerId))
+								info.FeedSubscription(tuple.FeedId, true);
+							foreach (var tuple in data.NotificationList.Where(t => t.TickerId == ticker.TickerId))
+								info.FeedNotification(tuple.FeedId, true);
 						}
 					}
 
@@ -339,7 +339,7 @@ namespace telvelio
 			request.TickerId = tickerid;
 			request.TickerIdentifier = identifier;
 			request.AnnoucementReceiver = CoreInfo.GetUserId();
-			RPCDeviceGetTickerResponse response = await App.Instance.Post(request);
+			RPCDeviceGetTickerResponse response = await App.Instance.Post<RPCDeviceGetTickerResponse>(request);
 			// Only LastUpdated is touched here; replacing the stored ticker data is left to the
 			// caller.
 			if (response.Result != null)

@@ -62,8 +62,8 @@ namespace telvelio
 
 			if (App.SkipPreviewImages)
 			{
-				// Clears only the PREVIEW bit and leaves any other requested options as they are.
-				options &= ~RPCMediaOptions.PREVIEW;   // remove preview flag
+				// Clears only the SMALLPREVIEW bit and leaves any other requested options as they are.
+				options &= ~RPCMediaOptions.SMALLPREVIEW;   // remove preview flag
 			}
 
 			var uri = Resolver.Resolve(media, options);

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using telvelio.shared.Contents;
 using telvelio.shared.RPC;
 using Xamarin.Forms;
 

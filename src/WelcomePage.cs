@@ -193,7 +193,7 @@ namespace telvelio
 
 				// Uses the same 4-attempt backoff as registration. A failed featured-sources list
 				// does not block setup; it just leaves out the ticker section.
-				highlights = await Post(request);
+				highlights = await Post<RPCExploreListResponse>(request);
 				if (highlights.HasResult())
 				{
 					break;

@@ -84,7 +84,7 @@ namespace telvelio.bridgeservice
 
         public static System.Net.Http.HttpClientHandler NewHttpClientHandler
         {
-            get { return (System.Net.Http.HttpClientHandler)Type.GetType("telvelio.App").GetMethod("NewClientHandler").Invoke(null, null); }
+            get { return App.NewClientHandler(); }
         }
 
         public static bool UseCurl

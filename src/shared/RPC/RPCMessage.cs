@@ -24,10 +24,6 @@ namespace telvelio.shared.RPC
         public string Url;
         public int TickerRevision;
         public int FavoriteCount;
-        /// <summary>
-        /// Kept on this side only; not packed.
-        /// </summary>
-        public bool IsFavourite;
 
         public int CompareTo(RPCMessage message)
         {

@@ -78,6 +78,13 @@ namespace telvelio.server
 
         public static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "proxy")
+            {
+                var proxy = Environment.GetEnvironmentVariable("TELVELIO_PROXY") ?? "http://*:5081/";
+                new SiteProxy().Start(proxy, Environment.GetEnvironmentVariable("TELVELIO_SITES") ?? "sites");
+                Console.WriteLine("telvelio site proxy listening on " + proxy);
+                Thread.Sleep(Timeout.Infinite);
+            }
             var prefix = Environment.GetEnvironmentVariable("TELVELIO_API");
             if (string.IsNullOrEmpty(prefix))
                 prefix = "http://127.0.0.1:5080/";

@@ -1,12 +1,15 @@
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
+using Newtonsoft.Json;
+using telvelio.shared.RPC;
 
 namespace telvelio.Droid
 {
 	/// <summary>
 	/// Shows pushed messages as notifications: each on its own, or, when the notification settings
-	/// group them, as one notification (id 333) that counts them. NotificationCleared forgets the
+	/// group them, as one notification (id 333) that counts them. Tapping one opens its message in
+	/// MainActivity; tapping the group of several opens the timeline. NotificationCleared forgets the
 	/// grouped ones once the user has seen or dismissed them.
 	/// </summary>
 	internal static class NotificationHandler
@@ -16,12 +19,13 @@ namespace telvelio.Droid
 		static readonly List<string> grouped = new List<string>();
 		static int nextId = GroupId + 1;
 
-		public static void Show(Context context, string title, string text)
+		public static void Show(Context context, string title, string text, PushInfoEx push)
 		{
 			var settings = new AndroidSettings();
 			settings.Load(context);
 			var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
 
+			int id = GroupId;
 			if (settings.GroupNotifications)
 			{
 				int count;
@@ -31,13 +35,30 @@ namespace telvelio.Droid
 					count = grouped.Count;
 				}
 				if (count > 1)
+				{
 					title = Tr.Get("Notifications.NewMessages", count);
-				notificationManager.Notify(GroupId, new Notification.Builder(context).SetContentTitle(title).SetContentText(text).Build());
+					push = null;
+				}
 			}
 			else
 			{
-				notificationManager.Notify(nextId++, new Notification.Builder(context).SetContentTitle(title).SetContentText(text).Build());
+				id = nextId++;
 			}
+			notificationManager.Notify(id, new Notification.Builder(context).SetContentTitle(title).SetContentText(text).SetContentIntent(OpenIntent(context, id, push)).Build());
+		}
+
+		/// <summary>
+		/// The intent MainActivity gets when the notification is tapped: the message's push data,
+		/// or, without one, the timeline.
+		/// </summary>
+		static PendingIntent OpenIntent(Context context, int id, PushInfoEx push)
+		{
+			var intent = new Intent(context, typeof(MainActivity));
+			if (push == null)
+				intent.SetAction("NotificationOpenAction");
+			else
+				intent.SetAction("NotificationOpenSingleAction").PutExtra("pushdata", JsonConvert.SerializeObject(push)).PutExtra("notificationid", id);
+			return PendingIntent.GetActivity(context, id, intent, PendingIntentFlags.UpdateCurrent);
 		}
 
 		public static void NotificationCleared(Context context)

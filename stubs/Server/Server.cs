@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -175,6 +176,11 @@ namespace telvelio.server
                     return Packable.Pack(new RPCAdvertisingDataResponse(), RPCVersion.ApiVersion);
                 if (path == "push/fetch")
                 {
+                    foreach (var device in devices.Values.Where(d => d.Info.PushId == id && d.DoNotDisturbUntil < Now))
+                    {
+                        device.Held.ForEach(m => Push(device, m));
+                        device.Held.Clear();
+                    }
                     Queue<byte[]> queue;
                     if (id != null && pushes.TryGetValue(id, out queue) && queue.Count > 0)
                         return queue.Dequeue();

@@ -23,6 +23,10 @@ namespace telvelio.server
             public HashSet<long> Notifications = new HashSet<long>();
             public HashSet<long> Favourites = new HashSet<long>();
             public HashSet<long> Viewed = new HashSet<long>();
+            /// <summary>
+            /// Messages pushed while do-not-disturb is on, sent once it ends.
+            /// </summary>
+            public List<RemoteMessage> Held = new List<RemoteMessage>();
         }
 
         class User
@@ -229,6 +233,11 @@ namespace telvelio.server
             var pushId = device.Info.PushId;
             if (string.IsNullOrEmpty(pushId))
                 return;
+            if (message is PushRemoteMessage && device.DoNotDisturbUntil >= Now)
+            {
+                device.Held.Add(message);
+                return;
+            }
             Queue<byte[]> queue;
             if (!pushes.TryGetValue(pushId, out queue))
                 pushes[pushId] = queue = new Queue<byte[]>();

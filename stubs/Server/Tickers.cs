@@ -182,7 +182,7 @@ namespace telvelio.server
                     Message = message.Message, Prefix = feed.Prefix, TickerName = ticker.Info.Name,
                     TickerLogo = ticker.Info.Logo == null ? null : Convert.ToBase64String(ticker.Info.Logo.Info),
                 };
-                foreach (var device in devices.Values.Where(d => d.Notifications.Contains(q.FeedId) && d.DoNotDisturbUntil < Now))
+                foreach (var device in devices.Values.Where(d => d.Notifications.Contains(q.FeedId)))
                 {
                     Push(device, push);
                     StatsOf(message.MessageId).PushCount++;

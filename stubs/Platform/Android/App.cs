@@ -1,5 +1,6 @@
 // Stands in for Android.App of Mono.Android: Activity and its lifecycle (driven by the Launcher), services,
-// the notification manager (notifications go to the Launcher) and the activity and intent attributes.
+// the notification manager (notifications go to the Launcher, which can open them), pending intents and the
+// activity and intent attributes.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -23,6 +24,8 @@ namespace Android.App
 	/// </summary>
 	public class Activity : ContextWrapper
 	{
+		static readonly Dictionary<Type, Activity> created = new Dictionary<Type, Activity>();
+
 		public Activity()
 		{
 			Window = new Window(this);
@@ -101,6 +104,8 @@ namespace Android.App
 		public void PerformCreate(Bundle savedInstanceState)
 		{
 			Looper.MainLooper.Prepare();
+			lock (created)
+				created[GetType()] = this;
 			OnCreate(savedInstanceState);
 		}
 
@@ -124,6 +129,15 @@ namespace Android.App
 		{
 			Intent = intent;
 			OnNewIntent(intent);
+		}
+
+		/// <summary>
+		/// The created activity of that class, or null.
+		/// </summary>
+		internal static Activity Of(Type type)
+		{
+			lock (created)
+				return created.TryGetValue(type, out Activity activity) ? activity : null;
 		}
 
 		/// <summary>
@@ -172,13 +186,53 @@ namespace Android.App
 		}
 	}
 
+	[Flags]
+	public enum PendingIntentFlags
+	{
+		UpdateCurrent = 0x08000000,
+	}
+
 	/// <summary>
-	/// A notification's title and text.
+	/// An intent the system sends for the app later, e.g. when the user taps a notification.
+	/// </summary>
+	public sealed class PendingIntent : Java.Lang.Object
+	{
+		PendingIntent(Intent intent)
+		{
+			Intent = intent;
+		}
+
+		public Intent Intent { get; }
+
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+		{
+			return new PendingIntent(intent);
+		}
+
+		/// <summary>
+		/// Brings the intent's activity to the front with the intent, as a single-task activity gets it:
+		/// paused, given the new intent, resumed. Must run on the main thread.
+		/// </summary>
+		public void Send()
+		{
+			Activity activity = Activity.Of(Intent.Component);
+			if (activity == null)
+				throw new InvalidOperationException(Intent.Component + " is not running");
+			if (activity.IsResumed)
+				activity.PerformPause();
+			activity.PerformNewIntent(Intent);
+			activity.PerformResume();
+		}
+	}
+
+	/// <summary>
+	/// A notification's title, text and the intent sent when it is tapped.
 	/// </summary>
 	public sealed class Notification : Java.Lang.Object
 	{
 		public string Title { get; private set; }
 		public string Text { get; private set; }
+		public PendingIntent ContentIntent { get; private set; }
 
 		public sealed class Builder
 		{
@@ -200,12 +254,19 @@ namespace Android.App
 				return this;
 			}
 
+			public Builder SetContentIntent(PendingIntent intent)
+			{
+				notification.ContentIntent = intent;
+				return this;
+			}
+
 			public Notification Build() => notification;
 		}
 	}
 
 	/// <summary>
-	/// The notification tray: a posted notification is shown to the user through the Launcher.
+	/// The notification tray: a posted notification is shown to the user through the Launcher, with its id,
+	/// and stays there until cancelled; Open is the user's tap on it.
 	/// </summary>
 	public class NotificationManager : Java.Lang.Object
 	{
@@ -217,7 +278,19 @@ namespace Android.App
 		{
 			lock (active)
 				active[id] = notification;
-			Host.Show("notification: " + notification.Title + ": " + notification.Text);
+			Host.Show("notification " + id + ": " + notification.Title + ": " + notification.Text);
+		}
+
+		/// <summary>
+		/// Taps the posted notification of that id: its content intent is sent. Must run on the main thread.
+		/// </summary>
+		public void Open(int id)
+		{
+			Notification notification;
+			lock (active)
+				if (!active.TryGetValue(id, out notification))
+					throw new ArgumentException("no notification " + id);
+			notification.ContentIntent?.Send();
 		}
 
 		public void Cancel(int id)

@@ -1,5 +1,6 @@
 // Stands in for Google Cloud Messaging's instance id (Android.Gms.Gcm and Android.Gms.Gcm.Iid of
-// Xamarin.GooglePlayServices.Gcm): this install's push token, kept in the data folder until it is deleted.
+// Xamarin.GooglePlayServices.Gcm): this install's push token, kept in the data folder until it is deleted; once
+// one is given out, pushes are delivered (GcmListenerService.cs).
 using System;
 using System.IO;
 using Android.App;
@@ -29,11 +30,24 @@ namespace Android.Gms.Gcm.Iid
 		/// </summary>
 		public string GetToken(string authorizedEntity, string scope, Bundle extras)
 		{
+			GcmDelivery.Start(authorizedEntity);
 			lock (instance)
 			{
 				if (!File.Exists(TokenFile))
 					File.WriteAllText(TokenFile, Guid.NewGuid().ToString("N"));
 				return File.ReadAllText(TokenFile);
+			}
+		}
+
+		/// <summary>
+		/// The token given out, or null.
+		/// </summary>
+		internal static string CurrentToken
+		{
+			get
+			{
+				lock (instance)
+					return File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : null;
 			}
 		}
 

@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using telvelio.Droid;
+using telvelio.shared.RPC;
+using telvelio.system;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+using Looper = Android.OS.Looper;
+
+namespace telvelio.Tests
+{
+    [Collection("Resolver")]
+    public class PushTests : IDisposable
+    {
+        readonly telvelio.server.Server server = new telvelio.server.Server();
+        readonly string home = Path.Combine(Path.GetTempPath(), "telvelio-" + Guid.NewGuid().ToString("N"));
+        readonly MainActivity activity = new MainActivity { Intent = new Intent(Intent.ActionMain) };
+        string alert;
+        RPCUserResult writer;
+        long tickerId, feedId;
+
+        public PushTests()
+        {
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            var host = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            server.Start(host);
+            Environment.SetEnvironmentVariable("TELVELIO_HOME", home);
+            Environment.SetEnvironmentVariable("TELVELIO_API", host);
+            new SimpleResolver { ApiHost = host, MediaHost = host }.Activate();
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => alert = args.Message);
+        }
+
+        public void Dispose()
+        {
+            activity.PerformPause();
+            server.Stop();
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            Environment.SetEnvironmentVariable("TELVELIO_HOME", null);
+            Environment.SetEnvironmentVariable("TELVELIO_API", null);
+        }
+
+        static bool RunUntil(Func<bool> condition, double seconds = 15)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < end)
+                Looper.MainLooper.Run(TimeSpan.FromMilliseconds(50));
+            return condition();
+        }
+
+        static T Run<T>(Task<T> task)
+        {
+            Assert.True(RunUntil(() => task.IsCompleted));
+            return task.Result;
+        }
+
+        static T Post<T>(RPCRequest request) where T : IRPCResponse, new() => Run(new Client(request, false, false, default).Post<T>());
+
+        NotificationManager Tray => (NotificationManager)activity.GetSystemService(Context.NotificationService);
+
+        /// <summary>
+        /// Starts the app (in the test, so the main thread's context stays the test's) and registers it for push.
+        /// </summary>
+        void StartRegistered()
+        {
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
+            App.Instance.EnableRemoteNotifications();
+            Assert.True(RunUntil(() => App.PushEnabled));
+        }
+
+        /// <summary>
+        /// Another user's ticker with one channel, which the app subscribes to with notifications on.
+        /// </summary>
+        TickerManager.TickerInfo SubscribedChannel()
+        {
+            var hello = Post<RPCDeviceHelloResponse>(new RPCDeviceHelloRequest { Device = new RPCDeviceEx { OS = OS.ANDROID } }).Result;
+            writer = Post<RPCUserCreateResponse>(new RPCUserCreateRequest { Device = new RPCDevice { DeviceId = hello.DeviceId, SessionId = hello.SessionId }, User = new RPCUser { Name = "anna", Password = "secret1", Email = "anna@example.org" } }).Result;
+            var ticker = Post<RPCTickerCreateResponse>(new RPCTickerCreateRequest { UserId = writer.User.UserId, Session = writer.Session, Ticker = new RPCTickerEx { Name = "Harbour", Identifier = "harbour", FeedsEx = new System.Collections.Generic.List<RPCFeedEx> { new RPCFeedEx { Name = "Ships" } } } }).Result;
+            tickerId = ticker.TickerId;
+            feedId = ticker.FeedsEx[0].FeedId;
+            var info = Run(TickerManager.GetTickerInfoAsync(tickerId, 0));
+            Assert.True(Run(info.SyncFeedSubscrition(feedId, true, false)));
+            Assert.True(Run(info.SyncFeedNotification(feedId, true, false)));
+            return info;
+        }
+
+        static Switch Switch(Element element) => element as Switch ?? ((IElementController)element).LogicalChildren.Select(Switch).FirstOrDefault(s => s != null);
+
+        void Send(string text)
+        {
+            Assert.False(Post<RPCFeedPostMessageResponse>(new RPCFeedPostMessageRequest { UserId = writer.User.UserId, Session = writer.Session, TickerId = tickerId, FeedId = feedId, Message = text }).HasError());
+        }
+
+        [Fact]
+        public void PushStatusGetsTheTestPushAndForceRenewGivesANewToken()
+        {
+            StartRegistered();
+            new PushStatusPage { IsPlatformEnabled = true };
+            Assert.True(RunUntil(() => alert == "Push notifications work on this device."));
+
+            var old = CoreInfo.GetDeviceEx().PushId;
+            activity.StartService(new Intent(activity, typeof(RevokeIntentService)));
+            Assert.True(RunUntil(() => CoreInfo.GetDeviceEx().PushId != old && App.PushEnabled));
+        }
+
+        [Fact]
+        public void ChannelMessageIsShownAndOpensUntilNotificationsAreOff()
+        {
+            StartRegistered();
+            var channel = SubscribedChannel();
+            Send("Ferry leaves at noon");
+            Assert.True(RunUntil(() => Tray.Active.Count == 1));
+            var shown = Tray.Active.Single();
+            Assert.Equal("Harbour: Ferry leaves at noon", shown.Value.Title + ": " + shown.Value.Text);
+
+            Tray.Open(shown.Key);
+            Assert.Equal(feedId, App.LaunchPushInfo.FeedId);
+            Assert.Empty(Tray.Active);
+
+            Assert.True(Run(channel.SyncFeedNotification(feedId, false, false)));
+            Send("Ferry is late");
+            Assert.False(RunUntil(() => Tray.Active.Count > 0, 2.5));
+        }
+
+        [Fact]
+        public void DoNotDisturbHoldsPushesUntilItEnds()
+        {
+            StartRegistered();
+            SubscribedChannel();
+            var page = new TickersPage { IsPlatformEnabled = true };
+            Assert.True(RunUntil(() => Switch(page) != null));
+            var dnd = Switch(page);
+            dnd.IsToggled = true;
+            Assert.True(RunUntil(() => alert == "Notifications are paused for about 8 h."));
+
+            Send("Ferry leaves at noon");
+            Assert.False(RunUntil(() => Tray.Active.Count > 0, 2.5));
+            dnd.IsToggled = false;
+            Assert.True(RunUntil(() => Tray.Active.Count == 1));
+        }
+    }
+}

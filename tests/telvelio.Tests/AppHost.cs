@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using telvelio.launcher;
+using Xamarin.Forms;
+
+namespace telvelio.Tests
+{
+    /// <summary>
+    /// The app booted as the Launcher boots it (through MainActivity and the stand-ins), with a fresh data folder,
+    /// driven on the test's thread, which becomes the main thread. Tests using it belong to the "Resolver" collection.
+    /// </summary>
+    public sealed class AppHost : IDisposable
+    {
+        readonly string home = Path.Combine(Path.GetTempPath(), "telvelio-" + Guid.NewGuid().ToString("N"));
+        readonly string oldHome = Environment.GetEnvironmentVariable("TELVELIO_HOME");
+
+        public Phone Phone { get; }
+
+        AppHost(string serverUri)
+        {
+            Environment.SetEnvironmentVariable("TELVELIO_HOME", home);
+            Phone = Phone.Start(serverUri);
+            Phone.Show = line => { };
+        }
+
+        /// <summary>
+        /// Starts the app against the backend at serverUri.
+        /// </summary>
+        public static AppHost Start(string serverUri) => new AppHost(serverUri);
+
+        /// <summary>
+        /// An address on this machine where nothing listens yet.
+        /// </summary>
+        public static string FreeAddress()
+        {
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            var address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            return address;
+        }
+
+        /// <summary>
+        /// The page the user sees.
+        /// </summary>
+        public Page Page => Phone.Page;
+
+        /// <summary>
+        /// The alert or action sheet waiting for an answer, as one line.
+        /// </summary>
+        public string Dialog => Phone.PendingDialog;
+
+        /// <summary>
+        /// Runs the main thread's queue until the condition holds; false when it did not within the time.
+        /// </summary>
+        public bool RunUntil(Func<bool> condition, double seconds = 10) => Phone.RunUntil(condition, TimeSpan.FromSeconds(seconds));
+
+        /// <summary>
+        /// The first view of that type on the visible page whose shown text contains the text, or null.
+        /// </summary>
+        public T Find<T>(string text) where T : Element => Phone.Items().Where(i => i.Element is T && i.Text.Contains(text)).Select(i => (T)i.Element).FirstOrDefault();
+
+        Phone.Item ItemOf(Element view) => Phone.Items().First(i => i.Element == view);
+
+        public void Tap(Element view) => Do(() => Phone.Tap(ItemOf(view)));
+
+        public void Type(Element view, string text) => Do(() => Phone.Type(ItemOf(view), text));
+
+        public void Answer(string text) => Do(() => Phone.Answer(text));
+
+        void Do(Action touch)
+        {
+            touch();
+            Phone.RunPending();
+        }
+
+        public void Dispose()
+        {
+            Phone.Stop();
+            Environment.SetEnvironmentVariable("TELVELIO_HOME", oldHome);
+            try
+            {
+                Directory.Delete(home, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}

@@ -41,7 +41,7 @@ namespace telvelio.launcher
 				string line;
 				if (!lines.TryTake(out line))
 				{
-					phone.Run(TimeSpan.FromMilliseconds(50));
+					Run(phone, TimeSpan.FromMilliseconds(50));
 					continue;
 				}
 				line = line.Trim();
@@ -52,8 +52,8 @@ namespace telvelio.launcher
 				Console.WriteLine("> " + line);
 				try
 				{
-					Do(phone, line);
-					phone.RunPending();
+					if (Do(phone, line))
+						continue;
 				}
 				catch (Exception exc)
 				{
@@ -65,9 +65,31 @@ namespace telvelio.launcher
 		}
 
 		/// <summary>
-		/// Does what one typed line says.
+		/// Runs the main thread's queue for the given time, printing the page whenever another one shows;
+		/// true when it did.
 		/// </summary>
-		static void Do(Phone phone, string line)
+		static bool Run(Phone phone, TimeSpan span)
+		{
+			DateTime end = DateTime.UtcNow + span;
+			bool printed = false;
+			do
+			{
+				phone.RunUntil(() => false, TimeSpan.FromMilliseconds(20));
+				if (phone.PageChanged)
+				{
+					Console.WriteLine(phone.Screen());
+					printed = true;
+				}
+			}
+			while (DateTime.UtcNow < end);
+			return printed;
+		}
+
+		/// <summary>
+		/// Does what one typed line says and runs the queue a moment (or the time waited); true when the page
+		/// was printed meanwhile.
+		/// </summary>
+		static bool Do(Phone phone, string line)
 		{
 			string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 			string rest = line.Length > words[0].Length ? line.Substring(words[0].Length).Trim() : "";
@@ -91,10 +113,11 @@ namespace telvelio.launcher
 				case "refresh": phone.Refresh(); break;
 				case "answer": phone.Answer(rest); break;
 				case "file": phone.File(rest); break;
-				case "wait": phone.Run(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); break;
-				case "screen": break;
+				case "wait": return Run(phone, TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+				case "screen": return false;
 				default: throw new ArgumentException(Help);
 			}
+			return Run(phone, TimeSpan.FromMilliseconds(300));
 		}
 	}
 }

@@ -53,7 +53,7 @@ namespace telvelio.launcher
 		public MainActivity Activity { get; private set; }
 
 		/// <summary>
-		/// Told each line the phone shows by itself: dialogs, pickers, and the page when it changes.
+		/// Told each line the phone shows by itself: dialogs and pickers.
 		/// </summary>
 		public Action<string> Show = Console.WriteLine;
 
@@ -174,9 +174,9 @@ namespace telvelio.launcher
 
 		/// <summary>
 		/// What the renderer does when pages come and go: the pages that left disappear, the new ones are
-		/// enabled and appear. Returns true when the visible page changed since it was last printed.
+		/// enabled and appear.
 		/// </summary>
-		bool Sync()
+		void Sync()
 		{
 			var now = OnScreen(Root).ToList();
 			foreach (Page gone in shown.Where(p => !now.Contains(p)).Reverse().ToList())
@@ -192,30 +192,16 @@ namespace telvelio.launcher
 					page.SendAppearing();
 				}
 			}
-			return Page != printed;
 		}
 
 		/// <summary>
 		/// Runs the main thread's work that is due, keeping the pages in step.
 		/// </summary>
-		public bool RunPending()
+		public void RunPending()
 		{
-			bool changed = false;
 			do
-			{
-				Looper.MainLooper.RunPending();
-				changed |= Sync();
-			}
+				Sync();
 			while (Looper.MainLooper.RunPending() > 0);
-			return changed;
-		}
-
-		/// <summary>
-		/// Runs the main thread's queue for the given time; the page is shown whenever it changes.
-		/// </summary>
-		public void Run(TimeSpan span)
-		{
-			RunUntil(() => false, span);
 		}
 
 		/// <summary>
@@ -226,8 +212,7 @@ namespace telvelio.launcher
 			DateTime end = DateTime.UtcNow + timeout;
 			while (true)
 			{
-				if (RunPending())
-					Show(Screen());
+				RunPending();
 				if (condition())
 					return true;
 				if (DateTime.UtcNow >= end)
@@ -235,6 +220,11 @@ namespace telvelio.launcher
 				Looper.MainLooper.Run(TimeSpan.FromMilliseconds(20));
 			}
 		}
+
+		/// <summary>
+		/// True when the visible page is another than the one last printed.
+		/// </summary>
+		public bool PageChanged => Page != printed;
 
 		#endregion
 
@@ -329,7 +319,7 @@ namespace telvelio.launcher
 			IEnumerable<Element> children = element is ListView ? Enumerable.Empty<Element>() : element.LogicalChildren;
 			if (element is Grid)
 				children = children.OrderBy(c => Grid.GetRow((BindableObject)c)).ThenBy(c => Grid.GetColumn((BindableObject)c));
-			return children;
+			return children.ToList();
 		}
 
 		static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -374,7 +364,7 @@ namespace telvelio.launcher
 			}
 			else if (!inTap && element is Label label && TextOf(label) != null)
 				Add("label", TextOf(label));
-			else if (!inTap && element is Image image)
+			else if (!inTap && element is Image image && image.Source != null)
 				Add("image", SourceOf(image.Source));
 			foreach (Element child in Children(element))
 				Walk(child, items, inTap);

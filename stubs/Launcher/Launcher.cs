@@ -33,7 +33,6 @@ namespace telvelio.launcher
 			}) { IsBackground = true };
 
 			Phone phone = Phone.Start(api, args.Length > 0 ? args[0] : null);
-			phone.Show = Host.Show;
 			Console.WriteLine(phone.Screen());
 			reader.Start();
 			while (true)
@@ -87,7 +86,7 @@ namespace telvelio.launcher
 
 		/// <summary>
 		/// Does what one typed line says and runs the queue a moment (or the time waited); true when the page
-		/// was printed meanwhile.
+		/// was printed meanwhile and has not been waited for.
 		/// </summary>
 		static bool Do(Phone phone, string line)
 		{
@@ -113,7 +112,7 @@ namespace telvelio.launcher
 				case "refresh": phone.Refresh(); break;
 				case "answer": phone.Answer(rest); break;
 				case "file": phone.File(rest); break;
-				case "wait": return Run(phone, TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+				case "wait": Run(phone, TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); return false;
 				case "screen": return false;
 				default: throw new ArgumentException(Help);
 			}

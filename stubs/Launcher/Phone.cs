@@ -55,7 +55,7 @@ namespace telvelio.launcher
 		/// <summary>
 		/// Told each line the phone shows by itself: dialogs and pickers.
 		/// </summary>
-		public Action<string> Show = Console.WriteLine;
+		public Action<string> Show = line => Host.Show(line);
 
 		/// <summary>
 		/// Starts the app as the home screen does (or as a tapped link does, when a URI is given), against the
@@ -238,9 +238,6 @@ namespace telvelio.launcher
 			var items = new List<Item>();
 			if (Page is ContentPage content)
 				Walk(content.Content, items, false);
-			else if (Page is TemplatedPage templated)
-				foreach (Element child in templated.LogicalChildren)
-					Walk(child, items, false);
 			return items;
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
@@ -8,9 +7,7 @@ using telvelio.Droid;
 using telvelio.shared.RPC;
 using telvelio.system;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 using Xunit;
-using Looper = Android.OS.Looper;
 
 namespace telvelio.Tests
 {
@@ -18,60 +15,42 @@ namespace telvelio.Tests
     public class PushTests : IDisposable
     {
         readonly telvelio.server.Server server = new telvelio.server.Server();
-        readonly string home = Path.Combine(Path.GetTempPath(), "telvelio-" + Guid.NewGuid().ToString("N"));
-        readonly MainActivity activity = new MainActivity { Intent = new Intent(Intent.ActionMain) };
-        string alert;
+        readonly string host = AppHost.FreeAddress();
+        AppHost app;
         RPCUserResult writer;
         long tickerId, feedId;
 
         public PushTests()
         {
-            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            port.Start();
-            var host = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
             server.Start(host);
-            Environment.SetEnvironmentVariable("TELVELIO_HOME", home);
             Environment.SetEnvironmentVariable("TELVELIO_API", host);
-            new SimpleResolver { ApiHost = host, MediaHost = host }.Activate();
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => alert = args.Message);
         }
 
         public void Dispose()
         {
-            activity.PerformPause();
+            app.Dispose();
             server.Stop();
-            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
-            Environment.SetEnvironmentVariable("TELVELIO_HOME", null);
             Environment.SetEnvironmentVariable("TELVELIO_API", null);
         }
 
-        static bool RunUntil(Func<bool> condition, double seconds = 15)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < end)
-                Looper.MainLooper.Run(TimeSpan.FromMilliseconds(50));
-            return condition();
-        }
+        bool RunUntil(Func<bool> condition, double seconds = 15) => app.RunUntil(condition, seconds);
 
-        static T Run<T>(Task<T> task)
+        T Run<T>(Task<T> task)
         {
             Assert.True(RunUntil(() => task.IsCompleted));
             return task.Result;
         }
 
-        static T Post<T>(RPCRequest request) where T : IRPCResponse, new() => Run(new Client(request, false, false, default).Post<T>());
+        T Post<T>(RPCRequest request) where T : IRPCResponse, new() => Run(new Client(request, false, false, default).Post<T>());
 
-        NotificationManager Tray => (NotificationManager)activity.GetSystemService(Context.NotificationService);
+        NotificationManager Tray => (NotificationManager)app.Phone.Activity.GetSystemService(Context.NotificationService);
 
         /// <summary>
-        /// Starts the app (in the test, so the main thread's context stays the test's) and registers it for push.
+        /// Starts the app and registers it for push.
         /// </summary>
         void StartRegistered()
         {
-            activity.PerformCreate(null);
-            activity.PerformStart();
-            activity.PerformResume();
+            app = AppHost.Start(host);
             App.Instance.EnableRemoteNotifications();
             Assert.True(RunUntil(() => App.PushEnabled));
         }
@@ -104,10 +83,10 @@ namespace telvelio.Tests
         {
             StartRegistered();
             new PushStatusPage { IsPlatformEnabled = true };
-            Assert.True(RunUntil(() => alert == "Push notifications work on this device."));
+            Assert.True(RunUntil(() => app.Dialog?.Contains("Push notifications work on this device.") == true));
 
             var old = CoreInfo.GetDeviceEx().PushId;
-            activity.StartService(new Intent(activity, typeof(RevokeIntentService)));
+            app.Phone.Activity.StartService(new Intent(app.Phone.Activity, typeof(RevokeIntentService)));
             Assert.True(RunUntil(() => CoreInfo.GetDeviceEx().PushId != old && App.PushEnabled));
         }
 
@@ -139,7 +118,7 @@ namespace telvelio.Tests
             Assert.True(RunUntil(() => Switch(page) != null));
             var dnd = Switch(page);
             dnd.IsToggled = true;
-            Assert.True(RunUntil(() => alert == "Notifications are paused for about 8 h."));
+            Assert.True(RunUntil(() => app.Dialog?.Contains("Notifications are paused for about 8 h.") == true));
 
             Send("Ferry leaves at noon");
             Assert.False(RunUntil(() => Tray.Active.Count > 0, 2.5));

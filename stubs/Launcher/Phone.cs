@@ -329,7 +329,7 @@ namespace telvelio.launcher
 			IEnumerable<Element> children = element is ListView ? Enumerable.Empty<Element>() : element.LogicalChildren;
 			if (element is Grid)
 				children = children.OrderBy(c => Grid.GetRow((BindableObject)c)).ThenBy(c => Grid.GetColumn((BindableObject)c));
-			return children;
+			return children.ToList();
 		}
 
 		static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -374,7 +374,7 @@ namespace telvelio.launcher
 			}
 			else if (!inTap && element is Label label && TextOf(label) != null)
 				Add("label", TextOf(label));
-			else if (!inTap && element is Image image)
+			else if (!inTap && element is Image image && image.Source != null)
 				Add("image", SourceOf(image.Source));
 			foreach (Element child in Children(element))
 				Walk(child, items, inTap);

@@ -33,6 +33,15 @@ namespace telvelio.server
             listener.Close();
         }
 
+        /// <summary>
+        /// The operators' part: marks the ticker with one identifier as replaced by the other's
+        /// (typed as "replace OLD NEW" on the console).
+        /// </summary>
+        public bool Replace(string obsolete, string replacement)
+        {
+            return backend.Replace(obsolete, replacement);
+        }
+
         async Task Loop()
         {
             while (listener.IsListening)
@@ -88,8 +97,16 @@ namespace telvelio.server
             var prefix = Environment.GetEnvironmentVariable("TELVELIO_API");
             if (string.IsNullOrEmpty(prefix))
                 prefix = "http://127.0.0.1:5080/";
-            new Server().Start(prefix);
+            var server = new Server();
+            server.Start(prefix);
             Console.WriteLine("telvelio server listening on " + prefix);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 3 && words[0] == "replace")
+                    Console.WriteLine(server.Replace(words[1], words[2]) ? "replaced" : "no such ticker");
+            }
             Thread.Sleep(Timeout.Infinite);
         }
     }

@@ -11,6 +11,20 @@ namespace telvelio.server
 {
     partial class Backend
     {
+        public bool Replace(string obsolete, string replacement)
+        {
+            lock (this)
+            {
+                var old = tickers.Values.FirstOrDefault(t => Same(t.Info.Identifier, obsolete));
+                var next = tickers.Values.FirstOrDefault(t => Same(t.Info.Identifier, replacement));
+                if (old == null || next == null)
+                    return false;
+                old.Info.Replacement = next.Info.TickerId;
+                Changed(old);
+                return true;
+            }
+        }
+
         void RegisterTickers()
         {
             On<RPCTickerCreateRequest, RPCTickerCreateResponse>((q, r) =>

@@ -185,7 +185,7 @@ namespace telvelio.server
                     return listed.Where(t => trending.ContainsKey(t.TickerId) && (t.Visibility & RPCTickerVisibility.HideFromTrending) == 0).OrderByDescending(t => trending[t.TickerId]);
                 case RPCExploreSectionType.BasedOnYourViews:
                     var categories = new HashSet<RPCTickerCategory>(device.Viewed.Where(tickers.ContainsKey).Select(id => tickers[id].Info.Category));
-                    return listed.Where(t => categories.Contains(t.Category) && !device.Viewed.Contains(t.TickerId) && !device.Subscriptions.ContainsKey(t.TickerId));
+                    return listed.Where(t => categories.Contains(t.Category) && !device.Viewed.Contains(t.TickerId) && device.Subscriptions.GetValueOrDefault(t.TickerId, new HashSet<long>()).Count == 0);
             }
             return new RPCTicker[0];
         }

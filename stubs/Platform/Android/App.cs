@@ -103,7 +103,7 @@ namespace Android.App
 		/// </summary>
 		public void PerformCreate(Bundle savedInstanceState)
 		{
-			Looper.MainLooper.Prepare();
+			Looper.PrepareMainLooper();
 			lock (created)
 				created[GetType()] = this;
 			OnCreate(savedInstanceState);

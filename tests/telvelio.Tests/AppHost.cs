@@ -20,6 +20,9 @@ namespace telvelio.Tests
         AppHost(string serverUri)
         {
             Environment.SetEnvironmentVariable("TELVELIO_HOME", home);
+            // A new process starts with no launch info left from an earlier app's link or notification.
+            App.LaunchPushInfo = null;
+            App.LaunchSchemeInfo = null;
             Phone = Phone.Start(serverUri);
             Phone.Show = line => { };
         }

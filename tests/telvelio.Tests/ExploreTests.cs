@@ -66,7 +66,7 @@ namespace telvelio.Tests
                     tickers.View(CoreInfo.GetDevice(), harbour);
                     tickers.View(CoreInfo.GetDevice(), alpine);
                     tickers.View(CoreInfo.GetDevice(), alpine);
-                    TickerTests.Open(app, "Trending", "Pass open");
+                    TickerTests.Open(app, "Trend", "Pass open");
                     var rows = app.Phone.Items().Select(i => i.Text).ToList();
                     Assert.Equal(3, rows.Count);
                     Assert.Contains("Pass open", rows[0]);

@@ -97,7 +97,7 @@ namespace telvelio.Tests
                         Assert.True(app.RunUntil(() => app.Find<Switch>("on") != null));
                         app.Phone.Back();
                     }
-                    Open(app, "Subscriptions", "Harbour news");
+                    Open(app, "Subscribed tickers", "Harbour news");
                     Assert.Equal(new[] { "Alpine news", "Harbour news" }, app.Phone.Items().Select(i => i.Text.Split("  ")[0]));
 
                     Tap(app, "Harbour news", "Weather");

@@ -30,16 +30,18 @@ namespace Android.Gms.Gcm
 		static readonly HttpClient http = new HttpClient();
 		static string sender;
 		static Type listener;
+		static Looper looper;
 
 		/// <summary>
-		/// Starts fetching, once, for the sender the app's token was made for.
+		/// Starts fetching, once per main thread, for the sender the app's token was made for.
 		/// </summary>
 		internal static void Start(string authorizedEntity)
 		{
 			lock (http)
 			{
-				if (sender != null)
+				if (looper == Looper.MainLooper)
 					return;
+				looper = Looper.MainLooper;
 				sender = authorizedEntity;
 			}
 			Looper.MainLooper.PostDelayed(Fetch, Interval);

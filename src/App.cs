@@ -810,8 +810,8 @@ namespace telvelio
             }
             else
             {
-                // A response object with no Result is also replaced by a new T, so callers can
-                // test HasResult/Result and need not check for null.
+                // A response object with no Result and no error is also replaced by a new T, so callers can
+                // test HasResult/Result and need not check for null; one with an error keeps it for the page.
                 if (result is RPCResponse)
                 {
                     RPCResponse response = (RPCResponse)(IRPCResponse)result;
@@ -828,7 +828,7 @@ namespace telvelio
                             }
                         }
                     }
-                    else
+                    else if (!response.HasError())
                     {
                         result = new T();
 

@@ -193,6 +193,7 @@ namespace telvelio
 			name.Icon = string.Empty;
 			mail = AddTextButton("Email", MailClicked);
 			AddTextButton("ChangePW", ChangePw);
+			AddTextButton(nameof(UserToken), UserToken);
 
 			AddTextButton("Announcements", Annoucements);
 

@@ -143,6 +143,8 @@ namespace telvelio.server
             On<RPCUserChangeMailRequest, RPCBoolResponse>((q, r) =>
             {
                 var user = UserOf(q.User.UserId, q.Session);
+                if (user.Info.Password != q.User.Password)
+                    throw new Refused(ErrorCode.PasswordInvalid);
                 if (users.Values.Any(u => u != user && Same(u.Info.Email, q.NewMail)))
                     throw new Refused(ErrorCode.EmailInUse);
                 user.Info.Email = q.NewMail;

@@ -100,7 +100,7 @@ namespace Android.App
 		/// </summary>
 		public void PerformCreate(Bundle savedInstanceState)
 		{
-			Looper.MainLooper.Prepare();
+			Looper.PrepareMainLooper();
 			OnCreate(savedInstanceState);
 		}
 

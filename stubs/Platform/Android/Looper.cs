@@ -12,7 +12,7 @@ namespace Android.OS
 	/// </summary>
 	public sealed class Looper : SynchronizationContext
 	{
-		public static Looper MainLooper { get; } = new Looper();
+		public static Looper MainLooper { get; private set; } = new Looper();
 
 		readonly object gate = new object();
 		readonly List<(DateTime due, long seq, Action action)> queue = new List<(DateTime, long, Action)>();
@@ -26,6 +26,15 @@ namespace Android.OS
 		{
 			thread = Thread.CurrentThread;
 			SetSynchronizationContext(this);
+		}
+
+		/// <summary>
+		/// A new main queue on the calling thread, as a new process has; work left in the old one never runs.
+		/// </summary>
+		public static void PrepareMainLooper()
+		{
+			MainLooper = new Looper();
+			MainLooper.Prepare();
 		}
 
 		public bool IsCurrentThread => thread == null || thread == Thread.CurrentThread;

@@ -11,6 +11,20 @@ namespace telvelio.server
 {
     partial class Backend
     {
+        public bool Replace(string obsolete, string replacement)
+        {
+            lock (this)
+            {
+                var old = tickers.Values.FirstOrDefault(t => Same(t.Info.Identifier, obsolete));
+                var next = tickers.Values.FirstOrDefault(t => Same(t.Info.Identifier, replacement));
+                if (old == null || next == null)
+                    return false;
+                old.Info.Replacement = next.Info.TickerId;
+                Changed(old);
+                return true;
+            }
+        }
+
         void RegisterTickers()
         {
             On<RPCTickerCreateRequest, RPCTickerCreateResponse>((q, r) =>
@@ -182,7 +196,7 @@ namespace telvelio.server
                     Message = message.Message, Prefix = feed.Prefix, TickerName = ticker.Info.Name,
                     TickerLogo = ticker.Info.Logo == null ? null : Convert.ToBase64String(ticker.Info.Logo.Info),
                 };
-                foreach (var device in devices.Values.Where(d => d.Notifications.Contains(q.FeedId) && d.DoNotDisturbUntil < Now))
+                foreach (var device in devices.Values.Where(d => d.Notifications.Contains(q.FeedId)))
                 {
                     Push(device, push);
                     StatsOf(message.MessageId).PushCount++;

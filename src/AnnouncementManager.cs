@@ -78,6 +78,7 @@ namespace telvelio
 			req.UserId = CoreInfo.GetUserId();
 			// Sends the last seen id with the query.
 			req.LocalAnnouncementId = LatestAnnoucementId;
+			req.LatestSyncId = CloudManager.LatestSyncId;
 
 			App app = App.Instance;
 			RPCAnnouncementsResponse resp = await app.Post<RPCAnnouncementsResponse>(req, false, true, background);

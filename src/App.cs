@@ -842,6 +842,11 @@ namespace telvelio
             // the old App.Token see it cancelled.
             ResetolderCancellationTokens<T>();
 
+            // Cloud sync items a response carries are handed to the cloud sync.
+            var cloudSync = result as IRPCCloudSyncResponse;
+            if (cloudSync != null && cloudSync.CloudSyncData.Count > 0)
+                await CloudManager.Sync(cloudSync);
+
             return result;
         }
 

@@ -17,6 +17,7 @@ namespace telvelio
     {
         RPCTicker ticker;
         Dictionary<long, RPCFeedback> feedbacks = new Dictionary<long, RPCFeedback>();
+        CenteredFrame emptyFrame;
 
         public FeedbackPage(RPCTicker ticker) : base("FeedbackPage", true)
         {
@@ -33,6 +34,8 @@ namespace telvelio
             // Adding to the cache first lets Reply and UpdateFeedback find this entry; the new
             // section goes at index 0 so the newest entry appears above the loaded list.
             feedbacks[feedback.FeedbackId] = feedback;
+            if (emptyFrame != null)
+                emptyFrame.ShowCenteredFrame(false);
             AddFeedbackSection(this, feedback, 0);
         }
 
@@ -253,7 +256,8 @@ namespace telvelio
             }
             else
             {
-                CreateCenteredFrame("Empty").ShowCenteredFrame(true);
+                emptyFrame = CreateCenteredFrame("Empty");
+                emptyFrame.ShowCenteredFrame(true);
             }
         }
 

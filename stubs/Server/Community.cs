@@ -94,7 +94,7 @@ namespace telvelio.server
                 user.CloudDevices[device.Info.DeviceId] = new RPCCloudDevice
                 {
                     UserId = user.Info.UserId, DeviceId = device.Info.DeviceId, TimeStamp = Now,
-                    OS = string.IsNullOrEmpty(q.OS) ? device.Info.OS : q.OS, Name = q.DeviceName,
+                    OS = string.IsNullOrEmpty(q.OS) ? device.Info.OS : q.OS, Name = string.IsNullOrEmpty(q.DeviceName) ? device.Info.OSVersion : q.DeviceName,
                 };
                 foreach (var item in q.MissingSubscriptions.Concat(q.NewSubscriptions).Where(i => tickers.ContainsKey(i.TickerId)))
                 {

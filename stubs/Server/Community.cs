@@ -63,7 +63,7 @@ namespace telvelio.server
             {
                 var user = UserOf(q.UserId, q.Session);
                 var feedback = FeedbackOf(q.FeedbackId, q.TickerId);
-                if (feedback.UserId != user.Info.UserId && RoleOf(TickerOf(q.TickerId), user.Info.UserId) != RPCTickerUser.AdminRole)
+                if (feedback.UserId != user.Info.UserId && feedback.DeviceId != DeviceOf(q.Device).Info.DeviceId && RoleOf(TickerOf(q.TickerId), user.Info.UserId) != RPCTickerUser.AdminRole)
                     throw new Refused(ErrorCode.NoPermission);
                 feedbacks.Remove(feedback);
                 r.Result = new BoolResult();

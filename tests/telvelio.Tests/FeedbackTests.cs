@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using telvelio.shared.RPC;
+using telvelio.system;
+using Xamarin.Forms;
+using Xunit;
+
+namespace telvelio.Tests
+{
+    /// <summary>
+    /// The app booted past the welcome page against its own Server, and the other people's devices, which speak to the
+    /// Server through the app's Client.
+    /// </summary>
+    public abstract class TwoPartyTest
+    {
+        static readonly string address = AppHost.FreeAddress();
+
+        static readonly BlockingCollection<Action> steps = new BlockingCollection<Action>();
+
+        static TwoPartyTest()
+        {
+            new Thread(() => { foreach (var step in steps.GetConsumingEnumerable()) step(); }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// One boot for the process, on one thread: the app's static state outlives a boot, so a second one would start
+        /// stale, and the thread that booted it stays its main thread.
+        /// </summary>
+        static readonly Lazy<AppHost> app = new Lazy<AppHost>(() =>
+        {
+            new telvelio.server.Server().Start(address);
+            var host = AppHost.Start(address);
+            Assert.True(host.RunUntil(() => host.Find<View>("Next") != null, 30));
+            host.Tap(host.Find<View>("Next"));
+            return host;
+        });
+
+        private protected AppHost App;
+        private protected RPCUserResult Alice;
+        private protected RPCTickerEx Ticker;
+
+        /// <summary>
+        /// Runs a test's steps on the app's main thread.
+        /// </summary>
+        private protected void OnMainThread(Action test)
+        {
+            ExceptionDispatchInfo failure = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                steps.Add(() =>
+                {
+                    try
+                    {
+                        App = app.Value;
+                        Begin();
+                        test();
+                    }
+                    catch (Exception e)
+                    {
+                        failure = ExceptionDispatchInfo.Capture(e);
+                    }
+                    done.Set();
+                });
+                done.Wait();
+            }
+            failure?.Throw();
+        }
+
+        void Begin()
+        {
+            ((MasterDetailPage)telvelio.App.Instance.MainPage).Detail.Navigation.PopToRootAsync();
+            App.Phone.RunPending();
+            telvelio.App.Instance.LoginSuccess(null, null);
+            Alice = Account("alice" + Guid.NewGuid().ToString("N").Substring(0, 8), Hello());
+            Ticker = Post<RPCTickerCreateResponse>(new RPCTickerCreateRequest { UserId = Alice.User.UserId, Session = Alice.Session, Ticker = new RPCTickerEx { Name = "Harbour news", Identifier = "h" + Alice.User.Name } }).Result;
+            Ticker = Post<RPCFeedCreateResponse>(new RPCFeedCreateRequest { UserId = Alice.User.UserId, Session = Alice.Session, TickerId = Ticker.TickerId, Feed = new RPCFeedEx { Name = "Ships" } }).Result;
+        }
+
+        private protected static T Post<T>(RPCRequest request) where T : IRPCResponse, new() => new Client(request, false, false, default).Post<T>().GetAwaiter().GetResult();
+
+        private protected static RPCDevice Hello()
+        {
+            var hello = Post<RPCDeviceHelloResponse>(new RPCDeviceHelloRequest { Device = new RPCDeviceEx { OS = OS.ANDROID } }).Result;
+            return new RPCDevice { DeviceId = hello.DeviceId, SessionId = hello.SessionId };
+        }
+
+        private protected static RPCUserResult Someone(RPCDevice device) => Account("bob" + Guid.NewGuid().ToString("N").Substring(0, 8), device);
+
+        private protected static RPCUserResult Account(string name, RPCDevice device) => Post<RPCUserCreateResponse>(new RPCUserCreateRequest { Device = device, User = new RPCUser { Name = name, Password = "secret1" } }).Result;
+
+        /// <summary>
+        /// The app logged in as that user, as its login page leaves it.
+        /// </summary>
+        private protected void LogIn(RPCUserResult user)
+        {
+            telvelio.App.Instance.LoginSuccess(user.User, user.Session);
+            CoreInfo.SetPersonalTickers(Post<RPCTickerListResponse>(new RPCTickerListRequest { UserId = user.User.UserId, Session = user.Session }).Result.List);
+        }
+
+        /// <summary>
+        /// Opens the page over the current one and waits until it shows the text.
+        /// </summary>
+        private protected void Open(Page page, string text)
+        {
+            ((MasterDetailPage)telvelio.App.Instance.MainPage).Detail.Navigation.PushAsync(page);
+            Shows(text);
+        }
+
+        private protected void Shows(string text) => Assert.True(App.RunUntil(() => App.Find<Element>(text) != null), text + " not shown");
+
+        private protected long Feedback(RPCDevice device, RPCUserResult user, string text) => Post<RPCFeedbackCreateResponse>(new RPCFeedbackCreateRequest { Device = device, UserId = user.User.UserId, Session = user.Session, TickerId = Ticker.TickerId, Name = user.User.Name, Message = text }).Result.FeedbackId;
+
+        private protected void Reply(long feedbackId, string text) => Post<RPCFeedbackReplyResponse>(new RPCFeedbackReplyRequest { Device = Hello(), UserId = Alice.User.UserId, Session = Alice.Session, TickerId = Ticker.TickerId, FeedbackId = feedbackId, Reply = text });
+    }
+
+    [Collection("Resolver")]
+    public class FeedbackTests : TwoPartyTest
+    {
+        [Fact]
+        public void NoFeedbackShowsEmpty()
+        {
+            OnMainThread(() =>
+            {
+                Open(new FeedbackPage(Ticker), "No feedback yet.");
+            });
+        }
+
+        [Fact]
+        public void FeedbackSentFromThisDeviceAppearsAndItsDeviceDeletesIt()
+        {
+            OnMainThread(() =>
+            {
+                LogIn(Someone(Hello()));
+                Open(new FeedbackPage(Ticker), "No feedback yet.");
+                App.Phone.Toolbar(1);
+                Shows("Your name");
+                Assert.False(App.Find<Button>("Send").IsEnabled);
+
+                App.Type(App.Find<Entry>("anonymous"), "Bob");
+                App.Type(App.Find<Editor>(""), "More ships please");
+                App.Tap(App.Find<Button>("Send"));
+                Assert.True(App.RunUntil(() => App.Dialog != null));
+                App.Answer("OK");
+                Assert.True(App.RunUntil(() => App.Page is FeedbackPage));
+                Assert.Equal(new[] { "Bob", "More ships please" }, App.Phone.Items().Take(2).Select(i => i.Text));
+                Assert.Null(App.Find<Element>("No feedback yet."));
+
+                Assert.Null(App.Find<View>("Reply"));
+                App.Tap(App.Find<View>("Delete"));
+                App.Answer("Yes");
+                Assert.True(App.RunUntil(() => App.Find<Element>("More ships please") == null));
+            });
+        }
+
+        [Fact]
+        public void MemberRepliesAndDeletes()
+        {
+            OnMainThread(() =>
+            {
+                Feedback(Hello(), Someone(Hello()), "More ships please");
+                LogIn(Alice);
+                Open(new FeedbackPage(Ticker), "More ships please");
+
+                App.Tap(App.Find<View>("Reply"));
+                Shows("Your reply");
+                App.Type(App.Find<Editor>(""), "Next week");
+                App.Tap(App.Find<Button>("Send"));
+                Assert.True(App.RunUntil(() => App.Page is FeedbackPage && App.Find<Element>("Next week") != null));
+
+                App.Tap(App.Find<View>("Delete"));
+                App.Answer("Yes");
+                Assert.True(App.RunUntil(() => App.Find<Element>("More ships please") == null));
+                Assert.Empty(Post<RPCFeedbackListResponse>(new RPCFeedbackListRequest { Device = Hello(), TickerId = Ticker.TickerId }).List);
+            });
+        }
+
+        [Fact]
+        public void ReplyReachesTheAuthorAsAnAnnouncementThatOpensTheTicker()
+        {
+            OnMainThread(() =>
+            {
+                var bob = Someone(CoreInfo.GetDevice());
+                LogIn(bob);
+                Reply(Feedback(Hello(), bob, "More ships please"), "Next week");
+
+                Open(new AnnouncementPage(), "Feedback reply");
+                App.Tap(App.Find<View>("Show ticker"));
+                Assert.True(App.RunUntil(() => App.Page is TickerPage && App.Find<Element>("Harbour news") != null));
+            });
+        }
+    }
+}

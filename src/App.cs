@@ -1388,7 +1388,7 @@ namespace telvelio
             else if (MainMasterDetailPage != null)
             {
                 // note: this only pops pages on the detail stack
-                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 1)
+                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 0)
                 {
                     await MainMasterDetailPage.Detail.Navigation.PopModalAsync();
                 }
@@ -1494,7 +1494,7 @@ namespace telvelio
             else if (MainMasterDetailPage != null)
             {
                 // note: this only pops pages on the detail stack
-                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 1)
+                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 0)
                 {
                     await MainMasterDetailPage.Detail.Navigation.PopModalAsync();
                 }

@@ -47,7 +47,7 @@ namespace telvelio.launcher
 
 		readonly List<Dialog> dialogs = new List<Dialog>();
 		readonly HashSet<Page> shown = new HashSet<Page>();
-		(Activity activity, int code)? picker;
+		(Activity activity, int code, Intent intent)? picker;
 		Page printed;
 
 		public MainActivity Activity { get; private set; }
@@ -67,7 +67,7 @@ namespace telvelio.launcher
 			new SimpleResolver { ApiHost = api, MediaHost = api }.Activate();
 			Host.StartForResult = (activity, intent, code) =>
 			{
-				phone.picker = (activity, code);
+				phone.picker = (activity, code, intent);
 				phone.Show(intent.Describe() + " (answer with: file PATH)");
 			};
 			MessagingCenter.Subscribe<Page, AlertArguments>(phone, Page.AlertSignalName, (page, args) => phone.Open(new Dialog
@@ -486,13 +486,17 @@ namespace telvelio.launcher
 		}
 
 		/// <summary>
-		/// Answers the waiting image picker with a file.
+		/// Answers the waiting image or ringtone picker with a file.
 		/// </summary>
 		public void File(string path)
 		{
 			var request = picker ?? throw new InvalidOperationException("no picker waits");
 			picker = null;
-			request.activity.DispatchActivityResult(request.code, Result.Ok, new Intent { Data = Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(path))) });
+			var uri = Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(path)));
+			var answer = new Intent { Data = uri };
+			if (request.intent.Action == Android.Media.RingtoneManager.ActionRingtonePicker)
+				answer.PutExtra(Android.Media.RingtoneManager.ExtraRingtonePickedUri, uri);
+			request.activity.DispatchActivityResult(request.code, Result.Ok, answer);
 		}
 
 		#endregion

@@ -18,6 +18,7 @@ namespace telvelio.IO
         {
             documentPath = context.FilesDir.AbsolutePath;
             cachePath = context.CacheDir.AbsolutePath;
+            Forget();
         }
 
         public AndroidStorage(StorageTypes type) : base(type)

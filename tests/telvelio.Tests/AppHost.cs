@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using telvelio.launcher;
 using Xamarin.Forms;
+using Xunit;
 
 namespace telvelio.Tests
 {
@@ -14,11 +15,13 @@ namespace telvelio.Tests
     {
         readonly string home = Path.Combine(Path.GetTempPath(), "telvelio-" + Guid.NewGuid().ToString("N"));
         readonly string oldHome = Environment.GetEnvironmentVariable("TELVELIO_HOME");
+        readonly string serverUri;
 
-        public Phone Phone { get; }
+        public Phone Phone { get; private set; }
 
         AppHost(string serverUri)
         {
+            this.serverUri = serverUri;
             Environment.SetEnvironmentVariable("TELVELIO_HOME", home);
             Phone = Phone.Start(serverUri);
             Phone.Show = line => { };
@@ -59,6 +62,36 @@ namespace telvelio.Tests
         /// <summary>
         /// The first view of that type on the visible page whose shown text contains the text, or null.
         /// </summary>
+        /// <summary>
+        /// Quits the app and starts it again on the same data folder.
+        /// </summary>
+        public void Restart()
+        {
+            Phone.Stop();
+            Phone = Phone.Start(serverUri);
+            Phone.Show = line => { };
+        }
+
+        /// <summary>
+        /// Waits on the first run's welcome page until the device is registered and taps Next.
+        /// </summary>
+        public void FinishWelcome()
+        {
+            Assert.True(RunUntil(() => Find<View>("Next") != null, 30), Phone.Screen());
+            Tap(Find<View>("Next"));
+            RunUntil(() => !(Page is WelcomePage));
+        }
+
+        /// <summary>
+        /// Opens a page of the side menu.
+        /// </summary>
+        public void Menu(string entry)
+        {
+            Phone.Menu();
+            Phone.RunPending();
+            Tap(Find<View>(entry));
+        }
+
         public T Find<T>(string text) where T : Element => Phone.Items().Where(i => i.Element is T && i.Text.Contains(text)).Select(i => (T)i.Element).FirstOrDefault();
 
         Phone.Item ItemOf(Element view) => Phone.Items().First(i => i.Element == view);

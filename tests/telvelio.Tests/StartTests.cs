@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using Android.Content;
 using telvelio.Droid;
 using Xamarin.Forms;
 using Xunit;
@@ -5,8 +8,21 @@ using Xunit;
 namespace telvelio.Tests
 {
     [Collection("Resolver")]
-    public class StartTests
+    public class StartTests : IDisposable
     {
+        readonly telvelio.server.Server server = new telvelio.server.Server();
+        readonly string address = AppHost.FreeAddress();
+
+        public StartTests()
+        {
+            server.Start(address);
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
         [Fact]
         public void AppComesUpAsTheSideMenuAroundTheTimeline()
         {
@@ -16,6 +32,70 @@ namespace telvelio.Tests
                 Assert.IsType<AndroidMenuPage>(main.Master);
                 Assert.IsType<TimeLinePage>(((NavigationPage)main.Detail).RootPage);
                 Assert.Same(MainActivity.Instance, app.Phone.Activity);
+            }
+        }
+
+        [Fact]
+        public void FirstRunRegistersTheDeviceAndNextMakesTheAppReady()
+        {
+            using (var app = AppHost.Start(address))
+            {
+                Assert.IsType<WelcomePage>(app.Page);
+                _ = ((ExtendedMasterDetailPage)Application.Current.MainPage).MenuPage.ShowPage(typeof(ExplorePage));
+                Assert.Contains("finish the welcome screen", app.Dialog);
+                app.Answer("OK");
+
+                app.FinishWelcome();
+
+                Assert.IsType<TimeLinePage>(app.Page);
+                Assert.True(CoreInfo.IsRegistered);
+                Assert.True(CoreInfo.Settings.AppReady);
+            }
+        }
+
+        [Fact]
+        public void WhatTheAppSavedIsThereAfterARestart()
+        {
+            using (var app = AppHost.Start(address))
+            {
+                app.FinishWelcome();
+                long device = CoreInfo.GetDevice().DeviceId;
+
+                app.Restart();
+
+                Assert.IsType<TimeLinePage>(app.Page);
+                Assert.True(CoreInfo.Settings.AppReady);
+                Assert.Equal(device, CoreInfo.GetDevice().DeviceId);
+            }
+        }
+
+        [Fact]
+        public void ALinkTappedWhileAModalIsOpenClosesItAndOpensTheTicker()
+        {
+            using (var app = AppHost.Start(address))
+            {
+                app.FinishWelcome();
+                app.Menu("Explore");
+                app.RunUntil(() => app.Page is ExplorePage);
+                app.Phone.Toolbar(1);
+                app.RunUntil(() => app.Page is ExploreSearchPage);
+
+                app.Phone.Activity.PerformNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse("telvelio://?tickerid=42")));
+                app.RunUntil(() => app.Page is TickerPage);
+
+                Assert.Empty(Application.Current.MainPage.Navigation.ModalStack);
+                Assert.IsType<TickerPage>(app.Page);
+            }
+        }
+
+        [Fact]
+        public void AnUnhandledExceptionIsWrittenAsACrashDump()
+        {
+            using (var app = AppHost.Start(address))
+            {
+                App.Instance.UnhandledException(this, new UnhandledExceptionEventArgs(new InvalidOperationException("dropped the tray"), true));
+
+                Assert.Contains("dropped the tray", File.ReadAllText(Path.Combine(IO.Storage.CacheStorage.RootPath, "crashdump.txt")));
             }
         }
     }

@@ -1,0 +1,86 @@
+using System.Linq;
+using System.Threading.Tasks;
+using telvelio.shared.RPC;
+using Xamarin.Forms;
+using Xunit;
+
+namespace telvelio.Tests
+{
+    [Collection("Resolver")]
+    public class CloudTests : TwoPartyTest
+    {
+        void Run(Task task) => Assert.True(App.RunUntil(() => task.IsCompleted));
+
+        long FeedId => Ticker.Feeds[0].FeedId;
+
+        /// <summary>
+        /// Alice's other device, synced.
+        /// </summary>
+        RPCDevice OtherDevice()
+        {
+            var device = Hello();
+            Post<RPCBoolResponse>(new RPCCloudEnableRequest { Device = device, UserId = Alice.User.UserId, Session = Alice.Session, DeviceName = "Old phone" });
+            return device;
+        }
+
+        RPCCloudData CloudData() => Post<RPCCloudDataResponse>(new RPCCloudDataRequest { Device = Hello(), UserId = Alice.User.UserId, Session = Alice.Session }).Result;
+
+        [Fact]
+        public void EnablingSyncSendsTheLocalSubscriptions()
+        {
+            OnMainThread(() =>
+            {
+                LogIn(Alice);
+                Run(CloudManager.DisableCloud());
+                Open(new TickerPage(Ticker.Identifier), "Show in timeline");
+                App.Phone.Toggle(App.Phone.Items().First(i => i.Element is Switch));
+                Assert.True(App.RunUntil(() => TickerManager.GetAllSubscriptions().ContainsKey(Ticker.TickerId)));
+                Assert.Empty(CloudData().SubscriptionList);
+
+                Open(new UserProfilePage(null), "Enable cloud sync");
+                App.Tap(App.Find<View>("Enable cloud sync"));
+                Assert.True(App.RunUntil(() => App.Dialog != null && App.Dialog.Contains("now enabled")));
+                App.Answer("OK");
+                Assert.Equal(FeedId, Assert.Single(CloudData().SubscriptionList).FeedId);
+            });
+        }
+
+        [Fact]
+        public void SyncedDevicesAreListedRenamedAndRemoved()
+        {
+            OnMainThread(() =>
+            {
+                LogIn(Alice);
+                OtherDevice();
+                Run(CloudManager.TryEnableCloud());
+                Open(new CloudDeviceListPage(), "Old phone");
+
+                App.Tap(App.Find<View>("Old phone"));
+                Shows("Added on");
+                App.Tap(App.Find<Button>("Remove device"));
+                App.Answer("Yes");
+                Assert.True(App.RunUntil(() => App.Page is CloudDeviceListPage && App.Phone.Items().Count == 1));
+
+                App.Tap(App.Phone.Items()[0].Element);
+                Shows("Name");
+                App.Type(App.Find<Entry>(""), "Tablet");
+                App.Tap(App.Find<Button>("Save"));
+                Assert.True(App.RunUntil(() => Post<RPCCloudDeviceListResponse>(new RPCCloudDeviceListRequest { Device = Hello(), UserId = Alice.User.UserId, Session = Alice.Session }).List.Single().Name == "Tablet"));
+            });
+        }
+
+        [Fact]
+        public void SubscriptionOnAnotherDeviceReachesThisOne()
+        {
+            OnMainThread(() =>
+            {
+                LogIn(Alice);
+                Run(CloudManager.TryEnableCloud());
+                Post<RPCAnnouncementsResponse>(new RPCDeviceSubscriptionRequest { Device = OtherDevice(), UserId = Alice.User.UserId, Session = Alice.Session, Sync = true, TickerId = Ticker.TickerId, FeedId = FeedId, Subscription = true, Enable = true, AddTickerSubscription = true });
+
+                Open(new SubscribedTickersPage(), "Harbour news");
+                Assert.Contains(FeedId, TickerManager.GetAllSubscriptions()[Ticker.TickerId].SubscriptionList);
+            });
+        }
+    }
+}

@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Concurrent;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using telvelio.shared.RPC;
 using telvelio.system;
@@ -16,57 +14,32 @@ namespace telvelio.Tests
     /// </summary>
     public abstract class TwoPartyTest
     {
-        static readonly string address = AppHost.FreeAddress();
-
-        static readonly BlockingCollection<Action> steps = new BlockingCollection<Action>();
-
-        static TwoPartyTest()
-        {
-            new Thread(() => { foreach (var step in steps.GetConsumingEnumerable()) step(); }) { IsBackground = true }.Start();
-        }
-
-        /// <summary>
-        /// One boot for the process, on one thread: the app's static state outlives a boot, so a second one would start
-        /// stale, and the thread that booted it stays its main thread.
-        /// </summary>
-        static readonly Lazy<AppHost> app = new Lazy<AppHost>(() =>
-        {
-            new telvelio.server.Server().Start(address);
-            var host = AppHost.Start(address);
-            Assert.True(host.RunUntil(() => host.Find<View>("Next") != null, 30));
-            host.Tap(host.Find<View>("Next"));
-            return host;
-        });
-
         private protected AppHost App;
         private protected RPCUserResult Alice;
         private protected RPCTickerEx Ticker;
 
         /// <summary>
-        /// Runs a test's steps on the app's main thread.
+        /// Runs a test's steps in an app booted for it against a Server of its own, past the welcome page.
         /// </summary>
         private protected void OnMainThread(Action test)
         {
-            ExceptionDispatchInfo failure = null;
-            using (var done = new ManualResetEventSlim())
+            var server = new telvelio.server.Server();
+            var address = AppHost.FreeAddress();
+            server.Start(address);
+            try
             {
-                steps.Add(() =>
+                using (App = AppHost.Start(address))
                 {
-                    try
-                    {
-                        App = app.Value;
-                        Begin();
-                        test();
-                    }
-                    catch (Exception e)
-                    {
-                        failure = ExceptionDispatchInfo.Capture(e);
-                    }
-                    done.Set();
-                });
-                done.Wait();
+                    Assert.True(App.RunUntil(() => App.Find<View>("Next") != null, 30));
+                    App.Tap(App.Find<View>("Next"));
+                    Begin();
+                    test();
+                }
             }
-            failure?.Throw();
+            finally
+            {
+                server.Stop();
+            }
         }
 
         void Begin()

@@ -329,7 +329,7 @@ namespace telvelio.launcher
 			IEnumerable<Element> children = element is ListView ? Enumerable.Empty<Element>() : element.LogicalChildren;
 			if (element is Grid)
 				children = children.OrderBy(c => Grid.GetRow((BindableObject)c)).ThenBy(c => Grid.GetColumn((BindableObject)c));
-			return children;
+			return children.ToList();
 		}
 
 		static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();

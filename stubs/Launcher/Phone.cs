@@ -353,13 +353,17 @@ namespace telvelio.launcher
 					Walk(list.Header as Element, items, inTap);
 					var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
 					for (int i = 0; i < rows.Count; i++)
+					{
 						items.Add(new Item { Kind = "row", Text = string.Join(" | ", RowTexts(rows[i])), Element = rows[i], List = list, Row = i });
+						if (rows[i] is ViewCell cell)
+							Walk(cell.View, items, true);
+					}
 					Walk(list.Footer as Element, items, inTap);
 					return;
 			}
 			if (element is View view && Tappable(view))
 			{
-				Add("tap", string.Join(" | ", Texts(element).DefaultIfEmpty(element is Image image ? SourceOf(image.Source) : "(" + element.GetType().Name + ")")));
+				Add("tap", string.Join(" | ", Texts(element).DefaultIfEmpty(element is Image image ? SourceOf(image.Source) : element is Label glyph && !string.IsNullOrEmpty(glyph.Text) ? "icon " + ((int)glyph.Text[0]).ToString("x") : "(" + element.GetType().Name + ")")));
 				inTap = true;
 			}
 			else if (!inTap && element is Label label && TextOf(label) != null)

@@ -172,7 +172,7 @@ namespace telvelio.server
                 {
                     MessageId = NextId(), TickerId = q.TickerId, FeedId = q.FeedId, TimeKey = RPCMessage.TimeKeyNow,
                     Title = q.Title, Message = q.Message, TimeStamp = Now, Image = q.Image, ImageCopyright = q.ImageCopyright,
-                    Url = q.Url, TickerRevision = ticker.Info.Revision,
+                    Url = q.Url, TickerRevision = ticker.Info.Revision, ExternalId = NextId(),
                 };
                 messages[message.MessageId] = message;
                 feed.LastAccess = DateTime.UtcNow;

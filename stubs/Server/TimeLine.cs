@@ -28,8 +28,9 @@ namespace telvelio.server
                 var device = DeviceOf(q.Device);
                 var feeds = new HashSet<long>(device.Subscriptions.Values.SelectMany(f => f));
                 var subscribed = messages.Values.Where(m => feeds.Contains(m.FeedId));
+                int end = q.Older && q.LatestMessageId > 0 && q.LatestMessageId < q.TimeKey ? (int)q.LatestMessageId : q.TimeKey;
                 var list = q.Older
-                    ? subscribed.Where(m => m.TimeKey == q.TimeKey).ToList()
+                    ? subscribed.Where(m => m.TimeKey <= q.TimeKey && m.TimeKey >= end).Reverse().ToList()
                     : subscribed.Where(m => m.MessageId > q.LatestMessageId).Reverse().ToList();
                 var complete = list.Count <= PageSize;
                 list = list.Take(PageSize).ToList();
@@ -37,8 +38,9 @@ namespace telvelio.server
                 var oldest = list.Select(m => m.TimeKey).DefaultIfEmpty(q.TimeKey).Min();
                 foreach (var segment in list.GroupBy(m => m.TimeKey))
                     result.TimeLines.Add(new RPCTimeLineSegment { TimeKey = segment.Key, Complete = complete || segment.Key != oldest, Messages = segment.ToList() });
-                if (q.Older && list.Count == 0)
-                    result.TimeLines.Add(new RPCTimeLineSegment { TimeKey = q.TimeKey, Complete = true });
+                for (int key = q.TimeKey; q.Older && key >= (complete ? end : oldest); key = RPCMessage.ChangeTimeKey(key, -1))
+                    if (!result.TimeLines.Any(s => s.TimeKey == key))
+                        result.TimeLines.Add(new RPCTimeLineSegment { TimeKey = key, Complete = true });
                 r.Result = result;
                 r.CurrentTrendTimeKey = RPCTrendData.CurrentTimeKey(0);
             });
@@ -50,7 +52,7 @@ namespace telvelio.server
             On<RPCTimeLineGetMessageWithExternalIdRequest, RPCTimeLineGetMessageResponse>((q, r) =>
             {
                 DeviceOf(q.Device);
-                r.Result = messages.Values.FirstOrDefault(m => m.MessageId == q.MessageId || (m.ExternalId != 0 && m.ExternalId == q.MessageId && m.TickerId == q.TickerId));
+                r.Result = messages.Values.FirstOrDefault(m => m.MessageId == q.MessageId || m.ExternalId == q.MessageId);
                 if (r.Result == null)
                     throw new Refused(ErrorCode.MessageNotFound);
             });

@@ -5,7 +5,8 @@ namespace telvelio.shared.RPC
 {
 	/// <summary>
 	/// Asks for the subscribed channels' messages: newer than LatestMessageId from TimeKey on, or,
-	/// when Older is set, the messages of the window TimeKey.
+	/// when Older is set, those of the windows from TimeKey back to the window LatestMessageId
+	/// then holds (a loader's last time key).
 	/// </summary>
 	class RPCTimeLineGetMessagesRequest : RPCDeviceRequestBase
 	{

@@ -398,10 +398,10 @@ namespace telvelio
             FileStream fs = new FileStream(imagepixelPath, FileMode.OpenOrCreate);
             if (await bitmap.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Png, 50, fs))
             {
+                fs.Close();
                 var imageInfo = new ImageInfo();
                 imageInfo.ProcessResult = ImageProcessResult.Ok;
-                // Reads back the file just written, but the stream fs is still open, so the bytes
-                // read may come before everything has been flushed.
+                // Reads back the file just written.
                 imageInfo.PreviewPixelArray = (new FileStream(imagepixelPath, FileMode.OpenOrCreate)).ToByteArray();
                 imageInfo.Scale = scale;
 

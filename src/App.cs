@@ -810,8 +810,8 @@ namespace telvelio
             }
             else
             {
-                // A response object with no Result is also replaced by a new T, so callers can
-                // test HasResult/Result and need not check for null.
+                // A response object with no Result and no error is also replaced by a new T, so callers can
+                // test HasResult/Result and need not check for null; one with an error keeps it for the page.
                 if (result is RPCResponse)
                 {
                     RPCResponse response = (RPCResponse)(IRPCResponse)result;
@@ -828,7 +828,7 @@ namespace telvelio
                             }
                         }
                     }
-                    else
+                    else if (!response.HasError())
                     {
                         result = new T();
 
@@ -841,6 +841,11 @@ namespace telvelio
             // Every finished post cancels and replaces the shared token source. Callers holding
             // the old App.Token see it cancelled.
             ResetolderCancellationTokens<T>();
+
+            // Cloud sync items a response carries are handed to the cloud sync.
+            var cloudSync = result as IRPCCloudSyncResponse;
+            if (cloudSync != null && cloudSync.CloudSyncData.Count > 0)
+                await CloudManager.Sync(cloudSync);
 
             return result;
         }
@@ -1388,7 +1393,7 @@ namespace telvelio
             else if (MainMasterDetailPage != null)
             {
                 // note: this only pops pages on the detail stack
-                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 1)
+                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 0)
                 {
                     await MainMasterDetailPage.Detail.Navigation.PopModalAsync();
                 }
@@ -1494,7 +1499,7 @@ namespace telvelio
             else if (MainMasterDetailPage != null)
             {
                 // note: this only pops pages on the detail stack
-                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 1)
+                while (MainMasterDetailPage.Detail.Navigation.ModalStack.Count > 0)
                 {
                     await MainMasterDetailPage.Detail.Navigation.PopModalAsync();
                 }

@@ -29,7 +29,7 @@ namespace telvelio.Tests
             app = AppHost.Start(address);
             Android.App.Host.Show = shown.Add;
             Tap("Next");
-            Go("Account");
+            Go("Tickers");
             Tap("Register");
             Type<Entry>("User name", "writer");
             Type<Entry>("Password", "secret123");
@@ -45,7 +45,7 @@ namespace telvelio.Tests
             Tap("View as subscriber");
             Wait(() => Find<Switch>("off") != null);
             app.Phone.Toggle(app.Phone.Items().First(i => i.Element is Switch));
-            Go("Account");
+            Go("Tickers");
         }
 
         public void Dispose()
@@ -98,7 +98,7 @@ namespace telvelio.Tests
         /// </summary>
         public void Write(string text, string url = null)
         {
-            Go("Account");
+            Go("Tickers");
             Tap("Write message");
             Wait(() => Find<Picker>("Sports") != null || Find<Picker>("(none)") != null);
             app.Phone.Pick(app.Phone.Items().Last(i => i.Element is Picker), "Sports");
@@ -129,7 +129,7 @@ namespace telvelio.Tests
         public TimeLineTests(Writer writer)
         {
             w = writer;
-            w.Go("Account");
+            w.Go("Tickers");
         }
 
         [Fact]
@@ -145,7 +145,7 @@ namespace telvelio.Tests
             w.app.Phone.Back();
 
             w.Write("The season starts today.");
-            w.Go("Account");
+            w.Go("Tickers");
             w.Tap("Write message");
             w.Wait(() => w.Find<Picker>("Sports") != null);
         }
@@ -183,7 +183,7 @@ namespace telvelio.Tests
             w.app.Phone.Back();
             var link = "https://app-links.example/m/" + w.First.ExternalId;
             Assert.NotEqual(0, w.First.ExternalId);
-            w.Go("Account");
+            w.Go("Tickers");
             Assert.True(App.CheckBrowsingRequest(link));
             w.Wait(() => w.app.Page is MessagePage && w.Find<View>("Delete message") != null);
         }

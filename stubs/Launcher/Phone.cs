@@ -63,6 +63,7 @@ namespace telvelio.launcher
 		/// </summary>
 		public static Phone Start(string api, string uri = null)
 		{
+			Looper.PrepareMainLooper();
 			var phone = new Phone();
 			new SimpleResolver { ApiHost = api, MediaHost = api }.Activate();
 			Host.StartForResult = (activity, intent, code) =>

@@ -12,7 +12,17 @@ namespace Android.OS
 	/// </summary>
 	public sealed class Looper : SynchronizationContext
 	{
-		public static Looper MainLooper { get; } = new Looper();
+		public static Looper MainLooper { get; private set; } = new Looper();
+
+		/// <summary>
+		/// Gives a newly started app process its own main looper on the calling thread: work still posted to the
+		/// one before, by an app that was stopped, goes with it.
+		/// </summary>
+		public static void PrepareMainLooper()
+		{
+			MainLooper = new Looper();
+			MainLooper.Prepare();
+		}
 
 		readonly object gate = new object();
 		readonly List<(DateTime due, long seq, Action action)> queue = new List<(DateTime, long, Action)>();

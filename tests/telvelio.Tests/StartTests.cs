@@ -75,10 +75,10 @@ namespace telvelio.Tests
             using (var app = AppHost.Start(address))
             {
                 app.FinishWelcome();
-                app.Menu("Explore");
-                app.RunUntil(() => app.Page is ExplorePage);
-                app.Phone.Toolbar(1);
-                app.RunUntil(() => app.Page is ExploreSearchPage);
+                app.Menu("Tickers");
+                Assert.True(app.RunUntil(() => app.Find<View>("Show welcome screen") != null));
+                app.Tap(app.Find<View>("Show welcome screen"));
+                Assert.True(app.RunUntil(() => app.Page is WelcomePage));
 
                 app.Phone.Activity.PerformNewIntent(new Intent(Intent.ActionView, Android.Net.Uri.Parse("telvelio://?tickerid=42")));
                 app.RunUntil(() => app.Page is TickerPage);

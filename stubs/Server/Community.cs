@@ -63,7 +63,7 @@ namespace telvelio.server
             {
                 var user = UserOf(q.UserId, q.Session);
                 var feedback = FeedbackOf(q.FeedbackId, q.TickerId);
-                if (feedback.UserId != user.Info.UserId && RoleOf(TickerOf(q.TickerId), user.Info.UserId) != RPCTickerUser.AdminRole)
+                if (feedback.UserId != user.Info.UserId && feedback.DeviceId != DeviceOf(q.Device).Info.DeviceId && RoleOf(TickerOf(q.TickerId), user.Info.UserId) != RPCTickerUser.AdminRole)
                     throw new Refused(ErrorCode.NoPermission);
                 feedbacks.Remove(feedback);
                 r.Result = new BoolResult();
@@ -94,7 +94,7 @@ namespace telvelio.server
                 user.CloudDevices[device.Info.DeviceId] = new RPCCloudDevice
                 {
                     UserId = user.Info.UserId, DeviceId = device.Info.DeviceId, TimeStamp = Now,
-                    OS = string.IsNullOrEmpty(q.OS) ? device.Info.OS : q.OS, Name = q.DeviceName,
+                    OS = string.IsNullOrEmpty(q.OS) ? device.Info.OS : q.OS, Name = string.IsNullOrEmpty(q.DeviceName) ? device.Info.OSVersion : q.DeviceName,
                 };
                 foreach (var item in q.MissingSubscriptions.Concat(q.NewSubscriptions).Where(i => tickers.ContainsKey(i.TickerId)))
                 {

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,6 +32,15 @@ namespace telvelio.server
         public void Stop()
         {
             listener.Close();
+        }
+
+        /// <summary>
+        /// The operators' part: marks the ticker with one identifier as replaced by the other's
+        /// (typed as "replace OLD NEW" on the console).
+        /// </summary>
+        public bool Replace(string obsolete, string replacement)
+        {
+            return backend.Replace(obsolete, replacement);
         }
 
         async Task Loop()
@@ -88,8 +98,16 @@ namespace telvelio.server
             var prefix = Environment.GetEnvironmentVariable("TELVELIO_API");
             if (string.IsNullOrEmpty(prefix))
                 prefix = "http://127.0.0.1:5080/";
-            new Server().Start(prefix);
+            var server = new Server();
+            server.Start(prefix);
             Console.WriteLine("telvelio server listening on " + prefix);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length == 3 && words[0] == "replace")
+                    Console.WriteLine(server.Replace(words[1], words[2]) ? "replaced" : "no such ticker");
+            }
             Thread.Sleep(Timeout.Infinite);
         }
     }
@@ -175,6 +193,11 @@ namespace telvelio.server
                     return Packable.Pack(new RPCAdvertisingDataResponse(), RPCVersion.ApiVersion);
                 if (path == "push/fetch")
                 {
+                    foreach (var device in devices.Values.Where(d => d.Info.PushId == id && d.DoNotDisturbUntil < Now))
+                    {
+                        device.Held.ForEach(m => Push(device, m));
+                        device.Held.Clear();
+                    }
                     Queue<byte[]> queue;
                     if (id != null && pushes.TryGetValue(id, out queue) && queue.Count > 0)
                         return queue.Dequeue();

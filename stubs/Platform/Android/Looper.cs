@@ -14,16 +14,6 @@ namespace Android.OS
 	{
 		public static Looper MainLooper { get; private set; } = new Looper();
 
-		/// <summary>
-		/// Gives a newly started app process its own main looper on the calling thread: work still posted to the
-		/// one before, by an app that was stopped, goes with it.
-		/// </summary>
-		public static void PrepareMainLooper()
-		{
-			MainLooper = new Looper();
-			MainLooper.Prepare();
-		}
-
 		readonly object gate = new object();
 		readonly List<(DateTime due, long seq, Action action)> queue = new List<(DateTime, long, Action)>();
 		long seq;
@@ -36,6 +26,15 @@ namespace Android.OS
 		{
 			thread = Thread.CurrentThread;
 			SetSynchronizationContext(this);
+		}
+
+		/// <summary>
+		/// A new main queue on the calling thread, as a new process has; work left in the old one never runs.
+		/// </summary>
+		public static void PrepareMainLooper()
+		{
+			MainLooper = new Looper();
+			MainLooper.Prepare();
 		}
 
 		public bool IsCurrentThread => thread == null || thread == Thread.CurrentThread;

@@ -398,10 +398,10 @@ namespace telvelio
             FileStream fs = new FileStream(imagepixelPath, FileMode.OpenOrCreate);
             if (await bitmap.CompressAsync(Android.Graphics.Bitmap.CompressFormat.Png, 50, fs))
             {
+                fs.Dispose();
                 var imageInfo = new ImageInfo();
                 imageInfo.ProcessResult = ImageProcessResult.Ok;
-                // Reads back the file just written, but the stream fs is still open, so the bytes
-                // read may come before everything has been flushed.
+                // Reads back the file just written and closed.
                 imageInfo.PreviewPixelArray = (new FileStream(imagepixelPath, FileMode.OpenOrCreate)).ToByteArray();
                 imageInfo.Scale = scale;
 
@@ -810,8 +810,8 @@ namespace telvelio
             }
             else
             {
-                // A response object with no Result is also replaced by a new T, so callers can
-                // test HasResult/Result and need not check for null.
+                // A response object with no Result and no error is also replaced by a new T, so callers can
+                // test HasResult/Result and need not check for null; one with an error keeps it for the page.
                 if (result is RPCResponse)
                 {
                     RPCResponse response = (RPCResponse)(IRPCResponse)result;
@@ -828,7 +828,7 @@ namespace telvelio
                             }
                         }
                     }
-                    else
+                    else if (!response.HasError())
                     {
                         result = new T();
 

@@ -303,12 +303,12 @@ namespace telvelio
             RPCUser user = CoreInfo.GetUser();
             RPCSession session = CoreInfo.GetUserSession();
 
-            // Mature is not set here even when the switch exists.
             RPCFeedEx feed = new RPCFeedEx()
             {
                 Name = name.Text,
                 Prefix = prefix.Text,
                 Description = description.Text,
+                MatureContent = mature != null && mature.IsToggled,
             };
 
             feed.Bridge = BridgeType.None;

@@ -149,7 +149,7 @@ namespace telvelio
         {
           // AddSubSection and AddTextButton add to the current layout, which EndSubSection moves
           // on, so it is set back to the list layout for every row.
-          SetCurrentLayout(userListSection.Layout);
+          SetCurrentLayout(userListSection.Layout,false);
 
           AddSubSection(user.UserId.ToString(),null);
 
@@ -173,7 +173,7 @@ namespace telvelio
 
         foreach (RPCFeedEx feed in ticker.FeedsEx)
         {
-          SetCurrentLayout(feedListSection.Layout);
+          SetCurrentLayout(feedListSection.Layout,false);
 
           string  bridgeName="-";
 

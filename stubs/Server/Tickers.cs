@@ -110,7 +110,7 @@ namespace telvelio.server
             On<RPCTickerUserGenerateTokenRequest, RPCTickerUserGenerateTokenResponse>((q, r) =>
             {
                 var ticker = Member(q, false);
-                ticker.Tokens[q.UserId] = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
+                ticker.Tokens[q.UserId] = Convert.ToHexString(RandomNumberGenerator.GetBytes(18)).ToLowerInvariant();
                 r.Result = new StringResult(ticker.Tokens[q.UserId]);
             });
             On<RPCTickerUserRevokeTokenRequest, RPCTickerUserRevokeTokenResponse>((q, r) =>

@@ -170,7 +170,7 @@ namespace telvelio
 			retry = 0;
 			while (true)
 			{
-				await App.Instance.SendHelloRequest(0);
+				await App.Instance.SendHelloRequest(0, false);
 
 				// Stops as soon as a hello call has registered the device. The retry count is only
 				// raised when it hasn't.

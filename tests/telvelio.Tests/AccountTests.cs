@@ -23,15 +23,11 @@ namespace telvelio.Tests
         }
 
         /// <summary>
-        /// Starts the app on the test's own thread, without the user and cloud sync an earlier test left
-        /// in the process, past the welcome page, on the Tickers page.
+        /// Starts the app on the test's own thread, past the welcome page, on the Tickers page.
         /// </summary>
         void Start()
         {
             app = AppHost.Start(address);
-            CoreInfo.SetUser(null, null);
-            var reset = CloudManager.DisableCloud();
-            Assert.True(app.RunUntil(() => reset.IsCompleted));
             Tap("Next");
             Assert.True(app.RunUntil(() => !(app.Page is WelcomePage)));
             app.Phone.Menu();

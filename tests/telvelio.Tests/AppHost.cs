@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using telvelio.launcher;
 using Xamarin.Forms;
 using Xunit;
@@ -26,8 +28,32 @@ namespace telvelio.Tests
             // A new process starts with no launch info left from an earlier app's link or notification.
             App.LaunchPushInfo = null;
             App.LaunchSchemeInfo = null;
+            FreshProcess();
             Phone = Phone.Start(serverUri);
             Phone.Show = line => { };
+        }
+
+        /// <summary>
+        /// The app's managers as a new process has them: nothing in memory, their files in the new data folder.
+        /// </summary>
+        static void FreshProcess()
+        {
+            IO.AndroidStorage.Init(new Android.Content.Context());
+            foreach (var type in new[] { typeof(CoreInfo), typeof(TickerManager), typeof(CloudManager), typeof(FavouriteManager),
+                typeof(AnnouncementManager), typeof(MarkAsReadManager), typeof(AdManager), typeof(WelcomePage), typeof(ThemeManager) })
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!field.IsLiteral && !field.IsInitOnly)
+                        field.SetValue(null, null);
+                if (type.TypeInitializer == null)
+                    continue;
+                // Reflection runs a type initializer once a process; a call made in IL runs it again.
+                var initializer = new DynamicMethod("cctor", null, System.Type.EmptyTypes, type.Module, true);
+                var il = initializer.GetILGenerator();
+                il.Emit(OpCodes.Call, type.TypeInitializer);
+                il.Emit(OpCodes.Ret);
+                initializer.Invoke(null, null);
+            }
         }
 
         /// <summary>

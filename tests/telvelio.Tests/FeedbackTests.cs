@@ -46,7 +46,6 @@ namespace telvelio.Tests
         {
             ((MasterDetailPage)telvelio.App.Instance.MainPage).Detail.Navigation.PopToRootAsync();
             App.Phone.RunPending();
-            telvelio.App.Instance.LoginSuccess(null, null);
             Alice = Account("alice" + Guid.NewGuid().ToString("N").Substring(0, 8), Hello());
             Ticker = Post<RPCTickerCreateResponse>(new RPCTickerCreateRequest { UserId = Alice.User.UserId, Session = Alice.Session, Ticker = new RPCTickerEx { Name = "Harbour news", Identifier = "h" + Alice.User.Name } }).Result;
             Ticker = Post<RPCFeedCreateResponse>(new RPCFeedCreateRequest { UserId = Alice.User.UserId, Session = Alice.Session, TickerId = Ticker.TickerId, Feed = new RPCFeedEx { Name = "Ships" } }).Result;

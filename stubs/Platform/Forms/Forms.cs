@@ -211,14 +211,12 @@ namespace Xamarin.Forms
 
 		public Task SerializePropertiesAsync(IDictionary<string, object> properties)
 		{
-			var copy = new Dictionary<string, object>(properties);
-			return Task.Run(() =>
-			{
-				string temp = PathOfStore + ".tmp";
-				using (var stream = File.Create(temp))
-					serializer.WriteObject(stream, copy);
-				File.Move(temp, PathOfStore, true);
-			});
+			// Written before the call returns, so a quit right after a change keeps it.
+			string temp = PathOfStore + ".tmp";
+			using (var stream = File.Create(temp))
+				serializer.WriteObject(stream, new Dictionary<string, object>(properties));
+			File.Move(temp, PathOfStore, true);
+			return Task.CompletedTask;
 		}
 	}
 

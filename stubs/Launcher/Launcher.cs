@@ -10,7 +10,7 @@ namespace telvelio.launcher
 {
 	static class Launcher
 	{
-		const string Help = "tap N · type N TEXT · toggle N · pick N ITEM · toolbar N · back · menu · refresh · answer TEXT · file PATH · wait SECONDS · screen · quit";
+		const string Help = "tap N · type N TEXT · toggle N · pick N ITEM · toolbar N · back · menu · refresh · answer TEXT · file PATH · notification N · wait SECONDS · screen · quit";
 
 		/// <summary>
 		/// dotnet run --project stubs/Launcher [-- URI]: starts the app against TELVELIO_API, with its data in
@@ -112,6 +112,7 @@ namespace telvelio.launcher
 				case "refresh": phone.Refresh(); break;
 				case "answer": phone.Answer(rest); break;
 				case "file": phone.File(rest); break;
+				case "notification": ((NotificationManager)phone.Activity.GetSystemService(Android.Content.Context.NotificationService)).Open(int.Parse(rest)); break;
 				case "wait": Run(phone, TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); return false;
 				case "screen": return false;
 				default: throw new ArgumentException(Help);

@@ -325,7 +325,7 @@ namespace telvelio.launcher
 		{
 			if (element == null || (element is VisualElement visual && !visual.IsVisible))
 				return;
-			void Add(string kind, string text) => items.Add(new Item { Kind = kind, Text = text, Element = element });
+			void Add(string kind, string text) => items.Add(new Item { Kind = kind, Text = text + (((VisualElement)element).IsEnabled ? "" : " (disabled)"), Element = element });
 			switch (element)
 			{
 				case Button button:
@@ -392,6 +392,7 @@ namespace telvelio.launcher
 		/// </summary>
 		public void Tap(Item item)
 		{
+			Enabled(item);
 			if (item.List != null)
 				item.List.NotifyRowTapped(item.Row, (Cell)item.Element);
 			else if (item.Element is Button button)
@@ -410,6 +411,7 @@ namespace telvelio.launcher
 		/// </summary>
 		public void Type(Item item, string text)
 		{
+			Enabled(item);
 			switch (item.Element)
 			{
 				case Entry entry:
@@ -430,17 +432,28 @@ namespace telvelio.launcher
 
 		public void Toggle(Item item)
 		{
+			Enabled(item);
 			var toggle = item.Element as Switch ?? throw new InvalidOperationException("that is no switch");
 			toggle.IsToggled = !toggle.IsToggled;
 		}
 
 		public void Pick(Item item, string choice)
 		{
+			Enabled(item);
 			var picker = item.Element as Picker ?? throw new InvalidOperationException("that is no picker");
 			int index = picker.Items.IndexOf(choice);
 			if (index < 0)
 				throw new InvalidOperationException("choose one of: " + string.Join(", ", picker.Items));
 			picker.SelectedIndex = index;
+		}
+
+		/// <summary>
+		/// A disabled view takes no touch.
+		/// </summary>
+		static void Enabled(Item item)
+		{
+			if (item.Element is VisualElement view && !view.IsEnabled)
+				throw new InvalidOperationException("that is disabled");
 		}
 
 		public void Toolbar(int number)

@@ -56,19 +56,38 @@ namespace telvelio.Tests
         }
 
         /// <summary>
-        /// Another user's ticker with one channel, which the app subscribes to with notifications on.
+        /// Another user's ticker with one channel, which the app subscribes to on its page with notifications on:
+        /// the Notify switch is usable only once the channel is subscribed.
         /// </summary>
-        TickerManager.TickerInfo SubscribedChannel()
+        void SubscribedChannel()
         {
             var hello = Post<RPCDeviceHelloResponse>(new RPCDeviceHelloRequest { Device = new RPCDeviceEx { OS = OS.ANDROID } }).Result;
             writer = Post<RPCUserCreateResponse>(new RPCUserCreateRequest { Device = new RPCDevice { DeviceId = hello.DeviceId, SessionId = hello.SessionId }, User = new RPCUser { Name = "anna", Password = "secret1", Email = "anna@example.org" } }).Result;
             var ticker = Post<RPCTickerCreateResponse>(new RPCTickerCreateRequest { UserId = writer.User.UserId, Session = writer.Session, Ticker = new RPCTickerEx { Name = "Harbour", Identifier = "harbour", FeedsEx = new System.Collections.Generic.List<RPCFeedEx> { new RPCFeedEx { Name = "Ships" } } } }).Result;
             tickerId = ticker.TickerId;
             feedId = ticker.FeedsEx[0].FeedId;
-            var info = Run(TickerManager.GetTickerInfoAsync(tickerId, 0));
-            Assert.True(Run(info.SyncFeedSubscrition(feedId, true, false)));
-            Assert.True(Run(info.SyncFeedNotification(feedId, true, false)));
-            return info;
+            app.FinishWelcome();
+            var switches = OpenTicker();
+            Assert.False(switches[1].IsEnabled);
+            switches[0].IsToggled = true;
+            Assert.True(RunUntil(() => switches[1].IsEnabled));
+            Notify(true);
+        }
+
+        /// <summary>
+        /// The ticker's page: its channel's subscribe and Notify switches.
+        /// </summary>
+        Switch[] OpenTicker()
+        {
+            TickerManager.OpenTickerPage(tickerId, 0);
+            Assert.True(RunUntil(() => app.Page is TickerPage && app.Find<Switch>("") != null), app.Phone.Screen());
+            return app.Phone.Items().Select(i => i.Element).OfType<Switch>().ToArray();
+        }
+
+        void Notify(bool on)
+        {
+            OpenTicker()[1].IsToggled = on;
+            Assert.True(RunUntil(() => TickerManager.GetTickerInfo(tickerId, 0).HasFeedNotification(feedId) == on));
         }
 
         static Switch Switch(Element element) => element as Switch ?? ((IElementController)element).LogicalChildren.Select(Switch).FirstOrDefault(s => s != null);
@@ -94,7 +113,7 @@ namespace telvelio.Tests
         public void ChannelMessageIsShownAndOpensUntilNotificationsAreOff()
         {
             StartRegistered();
-            var channel = SubscribedChannel();
+            SubscribedChannel();
             Send("Ferry leaves at noon");
             Assert.True(RunUntil(() => Tray.Active.Count == 1));
             var shown = Tray.Active.Single();
@@ -103,8 +122,9 @@ namespace telvelio.Tests
             Tray.Open(shown.Key);
             Assert.Equal(feedId, App.LaunchPushInfo.FeedId);
             Assert.Empty(Tray.Active);
+            Assert.True(RunUntil(() => App.LaunchPushInfo == null && app.Page is TimeLinePage && app.Find<ViewCell>("Ferry leaves at noon") != null));
 
-            Assert.True(Run(channel.SyncFeedNotification(feedId, false, false)));
+            Notify(false);
             Send("Ferry is late");
             Assert.False(RunUntil(() => Tray.Active.Count > 0, 2.5));
         }

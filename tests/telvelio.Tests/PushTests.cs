@@ -71,7 +71,7 @@ namespace telvelio.Tests
             Assert.False(switches[1].IsEnabled);
             switches[0].IsToggled = true;
             Assert.True(RunUntil(() => switches[1].IsEnabled));
-            Notify(true);
+            Notify(switches[1], true);
         }
 
         /// <summary>
@@ -84,9 +84,9 @@ namespace telvelio.Tests
             return app.Phone.Items().Select(i => i.Element).OfType<Switch>().ToArray();
         }
 
-        void Notify(bool on)
+        void Notify(Switch notify, bool on)
         {
-            OpenTicker()[1].IsToggled = on;
+            notify.IsToggled = on;
             Assert.True(RunUntil(() => TickerManager.GetTickerInfo(tickerId, 0).HasFeedNotification(feedId) == on));
         }
 
@@ -124,7 +124,7 @@ namespace telvelio.Tests
             Assert.Empty(Tray.Active);
             Assert.True(RunUntil(() => App.LaunchPushInfo == null && app.Page is TimeLinePage && app.Find<ViewCell>("Ferry leaves at noon") != null));
 
-            Notify(false);
+            Notify(OpenTicker()[1], false);
             Send("Ferry is late");
             Assert.False(RunUntil(() => Tray.Active.Count > 0, 2.5));
         }

@@ -28,9 +28,10 @@ namespace telvelio
 					var response = await new Client().Get<RPCAdvertisingDataResponse>(uri).ConfigureAwait(false);
 					current = response.HasError() ? null : response.Result;
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
 					current = null;
+					EH.Handle(ex, typeof(AdManager));
 				}
 			});
 		}

@@ -116,8 +116,7 @@ namespace telvelio
 	                Session = session,
 	            };
 
-	            // The logout request is sent even when sync was never enabled; the cache is
-	            // bypassed so a stale response can't stand in for the server's answer.
+	            // The logout request is sent even when sync was never enabled.
 	            var result = await Post<RPCUserLogoutResponse>(req);
 
 	            UnlockPage();

@@ -22,7 +22,7 @@ namespace telvelio.Droid
 			// creating its own.
 			if (Control == null)
 			{
-				Android.Widget.ProgressBar bar = new Android.Widget.ProgressBar(Context, null, Android.Resource.Attribute.ProgressBarStyleHorizontal) { Indeterminate = true };
+				ProgressBar bar = new ProgressBar(Context, null, Android.Resource.Attribute.ProgressBarStyleHorizontal) { Indeterminate = true };
 				SetNativeControl(bar);
 			}
 			base.OnElementChanged (e);

@@ -18,7 +18,6 @@ namespace telvelio.IO
         {
             documentPath = context.FilesDir.AbsolutePath;
             cachePath = context.CacheDir.AbsolutePath;
-            Forget();
         }
 
         public AndroidStorage(StorageTypes type) : base(type)

@@ -48,15 +48,6 @@ namespace telvelio.IO
         {
             get { return cs ?? (cs = new AndroidStorage(StorageTypes.Cache)); }
         }
-
-        /// <summary>
-        /// Forgets the storages made so far; the next access makes them on the folders given now.
-        /// </summary>
-        protected static void Forget()
-        {
-            cs = null;
-            ds = null;
-        }
     }
 
     public abstract class GenericStorage : Storage

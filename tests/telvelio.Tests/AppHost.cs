@@ -40,7 +40,7 @@ namespace telvelio.Tests
         {
             IO.AndroidStorage.Init(new Android.Content.Context());
             foreach (var type in new[] { typeof(CoreInfo), typeof(TickerManager), typeof(CloudManager), typeof(FavouriteManager),
-                typeof(AnnouncementManager), typeof(MarkAsReadManager), typeof(AdManager), typeof(WelcomePage), typeof(ThemeManager) })
+                typeof(AnnouncementManager), typeof(MarkAsReadManager), typeof(AdManager), typeof(WelcomePage), typeof(ThemeManager), typeof(IO.Storage) })
             {
                 foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!field.IsLiteral && !field.IsInitOnly)
@@ -126,6 +126,8 @@ namespace telvelio.Tests
         Phone.Item ItemOf(Element view) => Phone.Items().First(i => i.Element == view);
 
         public void Tap(Element view) => Do(() => Phone.Tap(ItemOf(view)));
+
+        public void Toggle(Element view) => Do(() => Phone.Toggle(ItemOf(view)));
 
         public void Type(Element view, string text) => Do(() => Phone.Type(ItemOf(view), text));
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading.Tasks;
 using telvelio.shared.RPC;
 using Xamarin.Forms;
 using Xunit;
@@ -9,8 +8,6 @@ namespace telvelio.Tests
     [Collection("Resolver")]
     public class CloudTests : TwoPartyTest
     {
-        void Run(Task task) => Assert.True(App.RunUntil(() => task.IsCompleted));
-
         long FeedId => Ticker.Feeds[0].FeedId;
 
         /// <summary>
@@ -30,17 +27,12 @@ namespace telvelio.Tests
         {
             OnMainThread(() =>
             {
-                LogIn(Alice);
-                Run(CloudManager.DisableCloud());
-                Open(new TickerPage(Ticker.Identifier), "Show in timeline");
-                App.Phone.Toggle(App.Phone.Items().First(i => i.Element is Switch));
+                OpenTicker();
+                App.Toggle(App.Find<Switch>(""));
                 Assert.True(App.RunUntil(() => TickerManager.GetAllSubscriptions().ContainsKey(Ticker.TickerId)));
                 Assert.Empty(CloudData().SubscriptionList);
 
-                Open(new UserProfilePage(null), "Enable cloud sync");
-                App.Tap(App.Find<View>("Enable cloud sync"));
-                Assert.True(App.RunUntil(() => App.Dialog != null && App.Dialog.Contains("now enabled")));
-                App.Answer("OK");
+                LogIn(Alice);
                 Assert.Equal(FeedId, Assert.Single(CloudData().SubscriptionList).FeedId);
             });
         }
@@ -52,8 +44,7 @@ namespace telvelio.Tests
             {
                 LogIn(Alice);
                 OtherDevice();
-                Run(CloudManager.TryEnableCloud());
-                Open(new CloudDeviceListPage(), "Old phone");
+                TickerTests.Tap(App, "Synced devices", "Old phone");
 
                 App.Tap(App.Find<View>("Old phone"));
                 Shows("Added on");
@@ -75,10 +66,9 @@ namespace telvelio.Tests
             OnMainThread(() =>
             {
                 LogIn(Alice);
-                Run(CloudManager.TryEnableCloud());
                 Post<RPCAnnouncementsResponse>(new RPCDeviceSubscriptionRequest { Device = OtherDevice(), UserId = Alice.User.UserId, Session = Alice.Session, Sync = true, TickerId = Ticker.TickerId, FeedId = FeedId, Subscription = true, Enable = true, AddTickerSubscription = true });
 
-                Open(new SubscribedTickersPage(), "Harbour news");
+                TickerTests.Open(App, "Subscribed tickers", "Harbour news");
                 Assert.Contains(FeedId, TickerManager.GetAllSubscriptions()[Ticker.TickerId].SubscriptionList);
             });
         }

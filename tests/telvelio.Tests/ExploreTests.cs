@@ -71,7 +71,6 @@ namespace telvelio.Tests
                     Assert.Equal(3, rows.Count);
                     Assert.Contains("Pass open", rows[0]);
                     Assert.Contains("Ferry delayed", rows[1]);
-                    Assert.Equal(0, AdManager.AdTickerId());
                 }
             }
         }

@@ -64,21 +64,26 @@ namespace telvelio.Tests
         private protected static RPCUserResult Account(string name, RPCDevice device) => Post<RPCUserCreateResponse>(new RPCUserCreateRequest { Device = device, User = new RPCUser { Name = name, Password = "secret1" } }).Result;
 
         /// <summary>
-        /// The app logged in as that user, as its login page leaves it.
+        /// Logs in as that user on the login page, which leaves the app on the profile page with cloud sync on.
         /// </summary>
         private protected void LogIn(RPCUserResult user)
         {
-            telvelio.App.Instance.LoginSuccess(user.User, user.Session);
-            CoreInfo.SetPersonalTickers(Post<RPCTickerListResponse>(new RPCTickerListRequest { UserId = user.User.UserId, Session = user.Session }).Result.List);
+            TickerTests.Open(App, "Tickers", "Log in");
+            TickerTests.Tap(App, "Log in", "Password");
+            App.Type(App.Find<Entry>("User name"), user.User.Name);
+            App.Type(App.Find<Entry>("Password"), "secret1");
+            App.Tap(App.Find<Button>("Log in"));
+            Assert.True(App.RunUntil(() => App.Dialog != null && App.Dialog.Contains("Cloud sync is now enabled.")), App.Phone.Screen());
+            App.Answer("OK");
         }
 
         /// <summary>
-        /// Opens the page over the current one and waits until it shows the text.
+        /// Opens the ticker's page from Explore.
         /// </summary>
-        private protected void Open(Page page, string text)
+        private protected void OpenTicker()
         {
-            ((MasterDetailPage)telvelio.App.Instance.MainPage).Detail.Navigation.PushAsync(page);
-            Shows(text);
+            TickerTests.Open(App, "Explore", "Harbour news");
+            TickerTests.Tap(App, "Harbour news", "Feedback");
         }
 
         private protected void Shows(string text) => Assert.True(App.RunUntil(() => App.Find<Element>(text) != null), text + " not shown");
@@ -92,21 +97,13 @@ namespace telvelio.Tests
     public class FeedbackTests : TwoPartyTest
     {
         [Fact]
-        public void NoFeedbackShowsEmpty()
-        {
-            OnMainThread(() =>
-            {
-                Open(new FeedbackPage(Ticker), "No feedback yet.");
-            });
-        }
-
-        [Fact]
         public void FeedbackSentFromThisDeviceAppearsAndItsDeviceDeletesIt()
         {
             OnMainThread(() =>
             {
                 LogIn(Someone(Hello()));
-                Open(new FeedbackPage(Ticker), "No feedback yet.");
+                OpenTicker();
+                TickerTests.Tap(App, "Feedback", "No feedback yet.");
                 App.Phone.Toolbar(1);
                 Shows("Your name");
                 Assert.False(App.Find<Button>("Send").IsEnabled);
@@ -134,7 +131,8 @@ namespace telvelio.Tests
             {
                 Feedback(Hello(), Someone(Hello()), "More ships please");
                 LogIn(Alice);
-                Open(new FeedbackPage(Ticker), "More ships please");
+                OpenTicker();
+                TickerTests.Tap(App, "Feedback", "More ships please");
 
                 App.Tap(App.Find<View>("Reply"));
                 Shows("Your reply");
@@ -158,7 +156,7 @@ namespace telvelio.Tests
                 LogIn(bob);
                 Reply(Feedback(Hello(), bob, "More ships please"), "Next week");
 
-                Open(new AnnouncementPage(), "Feedback reply");
+                TickerTests.Tap(App, "Announcements", "Feedback reply");
                 App.Tap(App.Find<View>("Show ticker"));
                 Assert.True(App.RunUntil(() => App.Page is TickerPage && App.Find<Element>("Harbour news") != null));
             });

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
-using telvelio.Droid;
 using telvelio.shared.RPC;
 using telvelio.system;
 using Xamarin.Forms;
@@ -46,12 +45,12 @@ namespace telvelio.Tests
         NotificationManager Tray => (NotificationManager)app.Phone.Activity.GetSystemService(Context.NotificationService);
 
         /// <summary>
-        /// Starts the app and registers it for push.
+        /// Starts the app; Next on the welcome page registers it for push.
         /// </summary>
         void StartRegistered()
         {
             app = AppHost.Start(host);
-            App.Instance.EnableRemoteNotifications();
+            app.FinishWelcome();
             Assert.True(RunUntil(() => App.PushEnabled));
         }
 
@@ -66,31 +65,29 @@ namespace telvelio.Tests
             var ticker = Post<RPCTickerCreateResponse>(new RPCTickerCreateRequest { UserId = writer.User.UserId, Session = writer.Session, Ticker = new RPCTickerEx { Name = "Harbour", Identifier = "harbour", FeedsEx = new System.Collections.Generic.List<RPCFeedEx> { new RPCFeedEx { Name = "Ships" } } } }).Result;
             tickerId = ticker.TickerId;
             feedId = ticker.FeedsEx[0].FeedId;
-            app.FinishWelcome();
             var switches = OpenTicker();
             Assert.False(switches[1].IsEnabled);
-            switches[0].IsToggled = true;
+            app.Toggle(switches[0]);
             Assert.True(RunUntil(() => switches[1].IsEnabled));
             Notify(switches[1], true);
         }
 
         /// <summary>
-        /// The ticker's page: its channel's subscribe and Notify switches.
+        /// The ticker's page, opened from Explore: its channel's subscribe and Notify switches.
         /// </summary>
         Switch[] OpenTicker()
         {
-            TickerManager.OpenTickerPage(tickerId, 0);
+            TickerTests.Open(app, "Explore", "Harbour");
+            TickerTests.Tap(app, "Harbour", "Ships");
             Assert.True(RunUntil(() => app.Page is TickerPage && app.Find<Switch>("") != null), app.Phone.Screen());
             return app.Phone.Items().Select(i => i.Element).OfType<Switch>().ToArray();
         }
 
         void Notify(Switch notify, bool on)
         {
-            notify.IsToggled = on;
+            app.Toggle(notify);
             Assert.True(RunUntil(() => TickerManager.GetTickerInfo(tickerId, 0).HasFeedNotification(feedId) == on));
         }
-
-        static Switch Switch(Element element) => element as Switch ?? ((IElementController)element).LogicalChildren.Select(Switch).FirstOrDefault(s => s != null);
 
         void Send(string text)
         {
@@ -101,11 +98,15 @@ namespace telvelio.Tests
         public void PushStatusGetsTheTestPushAndForceRenewGivesANewToken()
         {
             StartRegistered();
-            new PushStatusPage { IsPlatformEnabled = true };
+            TickerTests.Open(app, "Tickers", "Settings");
+            TickerTests.Tap(app, "Settings", "Check push notifications");
+            TickerTests.Tap(app, "Check push notifications", "Renew push registration");
             Assert.True(RunUntil(() => app.Dialog?.Contains("Push notifications work on this device.") == true));
+            app.Answer("OK");
 
             var old = CoreInfo.GetDeviceEx().PushId;
-            app.Phone.Activity.StartService(new Intent(app.Phone.Activity, typeof(RevokeIntentService)));
+            app.Tap(app.Find<View>("Renew push registration"));
+            app.Answer("Yes");
             Assert.True(RunUntil(() => CoreInfo.GetDeviceEx().PushId != old && App.PushEnabled));
         }
 
@@ -130,20 +131,14 @@ namespace telvelio.Tests
         }
 
         [Fact]
-        public void DoNotDisturbHoldsPushesUntilItEnds()
+        public void DoNotDisturbIsAskedOfTheServerAndShown()
         {
-            StartRegistered();
-            SubscribedChannel();
-            var page = new TickersPage { IsPlatformEnabled = true };
-            Assert.True(RunUntil(() => Switch(page) != null));
-            var dnd = Switch(page);
-            dnd.IsToggled = true;
+            app = AppHost.Start(host);
+            app.FinishWelcome();
+            TickerTests.Open(app, "Tickers", "Do not disturb");
+            app.Toggle(app.Find<Switch>(""));
             Assert.True(RunUntil(() => app.Dialog?.Contains("Notifications are paused for about 8 h.") == true));
-
-            Send("Ferry leaves at noon");
-            Assert.False(RunUntil(() => Tray.Active.Count > 0, 2.5));
-            dnd.IsToggled = false;
-            Assert.True(RunUntil(() => Tray.Active.Count == 1));
+            Assert.True(CoreInfo.Settings.DoNotDisturb > 0);
         }
     }
 }

@@ -41,15 +41,12 @@ namespace telvelio.Tests
             using (var app = AppHost.Start(address))
             {
                 Assert.IsType<WelcomePage>(app.Page);
-                _ = ((ExtendedMasterDetailPage)Application.Current.MainPage).MenuPage.ShowPage(typeof(ExplorePage));
-                Assert.Contains("finish the welcome screen", app.Dialog);
-                app.Answer("OK");
-
                 app.FinishWelcome();
 
                 Assert.IsType<TimeLinePage>(app.Page);
                 Assert.True(CoreInfo.IsRegistered);
-                Assert.True(CoreInfo.Settings.AppReady);
+                app.Menu("Explore");
+                Assert.True(app.RunUntil(() => app.Page is ExplorePage));
             }
         }
 

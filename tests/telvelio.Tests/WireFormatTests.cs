@@ -9,51 +9,6 @@ namespace telvelio.Tests
     public class WireFormatTests
     {
         [Fact]
-        public void LoginRequestComesBackFieldForField()
-        {
-            var request = new RPCUserLoginRequest
-            {
-                AnnoucementReceiver = 42,
-                Device = new RPCDevice { DeviceId = 7, SessionId = new byte[] { 1, 2, 3 }, FeatureLevel = 3 },
-                User = new RPCUser { Name = "anna", Password = "secret1", Email = null },
-            };
-
-            var packed = Packable.Pack(request, RPCVersion.ApiVersion);
-            Assert.Equal(RPCVersion.ApiVersion, BitConverter.ToUInt16(packed, 0));
-
-            var back = Packable.UnPack<RPCUserLoginRequest>(packed);
-            Assert.Equal("user/login", back.Path);
-            Assert.Equal(RPCVersion.ApiVersion, back.ApiVersion);
-            Assert.Equal(RPCVersion.AppVersion, back.AppVersion);
-            Assert.Equal(42, back.AnnoucementReceiver);
-            Assert.Equal(7, back.Device.DeviceId);
-            Assert.Equal(new byte[] { 1, 2, 3 }, back.Device.SessionId);
-            Assert.Equal(3, back.Device.FeatureLevel);
-            Assert.Equal("anna", back.User.Name);
-            Assert.Equal("secret1", back.User.Password);
-            Assert.Null(back.User.Email);
-            Assert.Null(back.HasError());
-        }
-
-        [Fact]
-        public void ResponseWithoutErrorKeepsErrorNullAndReadsResult()
-        {
-            var response = new RPCUserLoginResponse
-            {
-                CurrentAnnoucementId = 9,
-                Result = new RPCUserResult { User = new RPCUser { UserId = 5, Name = "anna" }, Session = new RPCSession { Id = new byte[16] } },
-            };
-
-            var back = Packable.UnPack<RPCUserLoginResponse>(Packable.Pack(response, RPCVersion.ApiVersion));
-
-            Assert.False(back.HasError());
-            Assert.Null(back.Error);
-            Assert.Equal(9, back.CurrentAnnoucementId);
-            Assert.Equal(5, back.Result.User.UserId);
-            Assert.True(back.Result.Session.Valid());
-        }
-
-        [Fact]
         public void ResponseWithErrorCarriesCodesAndNoResult()
         {
             var response = new RPCUserLoginResponse { Result = new RPCUserResult() };

@@ -189,14 +189,6 @@ namespace telvelio.shared.RPC
 		{
 		}
 
-		public override RPCError HasError()
-		{
-			RPCError error = base.HasError();
-			if (MessageId <= 0 || TickerId <= 0)
-				RPCError.AddError(ref error, RPCError.BadRequest);
-			return error;
-		}
-
 		public override void Pack(PackWriter writer)
 		{
 			base.Pack(writer);

@@ -30,8 +30,7 @@ namespace telvelio.Tests
             {
                 using (App = AppHost.Start(address))
                 {
-                    Assert.True(App.RunUntil(() => App.Find<View>("Next") != null, 30));
-                    App.Tap(App.Find<View>("Next"));
+                    App.FinishWelcome();
                     Begin();
                     test();
                 }
@@ -44,8 +43,6 @@ namespace telvelio.Tests
 
         void Begin()
         {
-            ((MasterDetailPage)telvelio.App.Instance.MainPage).Detail.Navigation.PopToRootAsync();
-            App.Phone.RunPending();
             Alice = Account("alice" + Guid.NewGuid().ToString("N").Substring(0, 8), Hello());
             Ticker = Post<RPCTickerCreateResponse>(new RPCTickerCreateRequest { UserId = Alice.User.UserId, Session = Alice.Session, Ticker = new RPCTickerEx { Name = "Harbour news", Identifier = "h" + Alice.User.Name } }).Result;
             Ticker = Post<RPCFeedCreateResponse>(new RPCFeedCreateRequest { UserId = Alice.User.UserId, Session = Alice.Session, TickerId = Ticker.TickerId, Feed = new RPCFeedEx { Name = "Ships" } }).Result;

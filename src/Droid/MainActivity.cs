@@ -14,6 +14,10 @@ using Xamarin.Forms.Platform.Android;
 using telvelio.shared.RPC;
 using Newtonsoft.Json;
 
+// Forms' image renderer loads an image through the handler registered for its source's type.
+[assembly: ExportImageSourceHandler(typeof(telvelio.ExtendedUriImageSource), typeof(telvelio.ExtendedImageLoaderSourceHandler))]
+[assembly: ExportImageSourceHandler(typeof(telvelio.ExtendedFileImageSource), typeof(telvelio.ExtendedFileImageSourceHandler))]
+
 namespace telvelio.Droid
 {
 	[Activity(Label = "tickers", Icon = "@drawable/icon", Theme = "@style/SplashTheme", MainLauncher = true, AlwaysRetainTaskState = true, ConfigurationChanges = ConfigChanges.Orientation | ConfigChanges.ScreenSize | ConfigChanges.KeyboardHidden, LaunchMode = Android.Content.PM.LaunchMode.SingleTask)]

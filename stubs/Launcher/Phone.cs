@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using Android.App;
@@ -47,6 +48,14 @@ namespace telvelio.launcher
 
 		readonly List<Dialog> dialogs = new List<Dialog>();
 		readonly HashSet<Page> shown = new HashSet<Page>();
+		/// <summary>
+		/// The cell shown for each row's item, per list: a list that recycles cells makes a new one on each look.
+		/// </summary>
+		readonly ConditionalWeakTable<ListView, Dictionary<object, Cell>> cells = new ConditionalWeakTable<ListView, Dictionary<object, Cell>>();
+		/// <summary>
+		/// The source each shown image was last loaded from.
+		/// </summary>
+		readonly ConditionalWeakTable<Image, ImageSource> loaded = new ConditionalWeakTable<Image, ImageSource>();
 		(Activity activity, int code, Intent intent)? picker;
 		Page printed;
 
@@ -256,7 +265,7 @@ namespace telvelio.launcher
 			text.Append("== ").Append(printed?.Title).AppendLine(" ==");
 			var toolbar = ToolbarItems();
 			if (toolbar.Count > 0)
-				text.AppendLine("toolbar: " + string.Join("  ", toolbar.Select((t, i) => (i + 1) + " " + t.Text)));
+				text.AppendLine("toolbar: " + string.Join("  ", toolbar.Select((t, i) => (i + 1) + " " + t.Text + (t.IsEnabled ? "" : " (disabled)"))));
 			var items = Items();
 			for (int i = 0; i < items.Count; i++)
 				text.Append(i + 1).Append(' ').AppendLine(items[i].ToString());
@@ -321,7 +330,7 @@ namespace telvelio.launcher
 
 		static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
-		static void Walk(Element element, List<Item> items, bool inTap)
+		void Walk(Element element, List<Item> items, bool inTap)
 		{
 			if (element == null || (element is VisualElement visual && !visual.IsVisible))
 				return;
@@ -349,12 +358,20 @@ namespace telvelio.launcher
 				case ListView list:
 					Walk(list.Header as Element, items, inTap);
 					var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+					var kept = cells.GetValue(list, l => new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance));
+					var now = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
 					for (int i = 0; i < rows.Count; i++)
 					{
-						items.Add(new Item { Kind = "row", Text = string.Join(" | ", RowTexts(rows[i])), Element = rows[i], List = list, Row = i });
-						if (rows[i] is ViewCell cell)
+						// Android's cell renderer sends each cell it shows its Appearing.
+						object data = ((ITemplatedItemsView<Cell>)list).ListProxy[i];
+						if (!kept.TryGetValue(data, out Cell row))
+							(row = rows[i]).SendAppearing();
+						now[data] = row;
+						items.Add(new Item { Kind = "row", Text = string.Join(" | ", RowTexts(row)), Element = row, List = list, Row = i });
+						if (row is ViewCell cell)
 							Walk(cell.View, items, true);
 					}
+					cells.AddOrUpdate(list, now);
 					Walk(list.Footer as Element, items, inTap);
 					return;
 			}
@@ -367,8 +384,22 @@ namespace telvelio.launcher
 				Add("label", TextOf(label));
 			else if (!inTap && element is Image image && image.Source != null)
 				Add("image", SourceOf(image.Source));
+			if (element is Image shownImage)
+				Load(shownImage);
 			foreach (Element child in Children(element))
 				Walk(child, items, inTap);
+		}
+
+		/// <summary>
+		/// What Forms' image renderer does for a shown image: its source is loaded through the image source
+		/// handler registered for its type; a failed load shows nothing.
+		/// </summary>
+		void Load(Image image)
+		{
+			if (image.Source == null || (loaded.TryGetValue(image, out ImageSource last) && last == image.Source))
+				return;
+			loaded.AddOrUpdate(image, image.Source);
+			Registrar.Registered.GetHandlerForObject<Xamarin.Forms.Platform.Android.IImageSourceHandler>(image.Source)?.LoadImageAsync(image.Source, Activity);
 		}
 
 		static IEnumerable<string> RowTexts(Cell cell)
@@ -448,19 +479,29 @@ namespace telvelio.launcher
 		}
 
 		/// <summary>
-		/// A disabled view takes no touch.
+		/// A disabled view takes no touch, nor does the screen behind an open alert or action sheet.
 		/// </summary>
-		static void Enabled(Item item)
+		void Enabled(Item item)
 		{
+			Uncovered();
 			if (item.Element is VisualElement view && !view.IsEnabled)
 				throw new InvalidOperationException("that is disabled");
 		}
 
+		void Uncovered()
+		{
+			if (dialogs.Count > 0)
+				throw new InvalidOperationException("answer the open dialog first");
+		}
+
 		public void Toolbar(int number)
 		{
+			Uncovered();
 			var items = ToolbarItems();
 			if (number < 1 || number > items.Count)
 				throw new InvalidOperationException("no such toolbar item");
+			if (!items[number - 1].IsEnabled)
+				throw new InvalidOperationException("that is disabled");
 			((IMenuItemController)items[number - 1]).Activate();
 		}
 
@@ -474,6 +515,7 @@ namespace telvelio.launcher
 		/// </summary>
 		public void Menu()
 		{
+			Uncovered();
 			var flyout = Application.Current.MainPage as FlyoutPage ?? throw new InvalidOperationException("there is no side menu");
 			flyout.IsPresented = !flyout.IsPresented;
 		}
@@ -483,6 +525,7 @@ namespace telvelio.launcher
 		/// </summary>
 		public void Refresh()
 		{
+			Uncovered();
 			var list = Items().Select(i => i.List).FirstOrDefault(l => l != null && l.IsPullToRefreshEnabled) ?? throw new InvalidOperationException("nothing to refresh here");
 			list.BeginRefresh();
 		}

@@ -53,7 +53,7 @@ namespace telvelio.Tests
         }
 
         [Fact]
-        public void TrendingPutsTheMostViewedMessageFirstWithAnEmptyAdRow()
+        public void TrendingPutsTheMostViewedMessageFirstWithAnEmptyAdRowAndARowOpensItsMessage()
         {
             using (var tickers = new Tickers())
             {
@@ -67,11 +67,13 @@ namespace telvelio.Tests
                     tickers.View(CoreInfo.GetDevice(), alpine);
                     tickers.View(CoreInfo.GetDevice(), alpine);
                     TickerTests.Open(app, "Trend", "Pass open");
-                    var rows = app.Phone.Items().Select(i => i.Text).ToList();
+                    var rows = app.Phone.Items().Where(i => i.Kind == "row").Select(i => i.Text).ToList();
                     Assert.Equal(3, rows.Count);
                     Assert.Contains("Pass open", rows[0]);
                     Assert.Contains("Ferry delayed", rows[1]);
                     Assert.Equal(0, AdManager.AdTickerId());
+                    app.Tap(app.Find<View>("Pass open"));
+                    Assert.True(app.RunUntil(() => app.Page is MessagePage && app.Find<Label>("Pass open") != null), app.Phone.Screen());
                 }
             }
         }

@@ -220,9 +220,6 @@ namespace telvelio.Tests
             w.Wait(() => w.Find<ViewCell>("Look") != null);
             w.Tap("(picture)");
             w.Wait(() => w.app.Page is ImagePage);
-            // What the renderer does once the image is shown: its handler loads it.
-            var load = new ExtendedImageLoaderSourceHandler().LoadImageAsync(w.app.Phone.Items().Select(i => i.Element).OfType<Image>().First().Source, null);
-            w.Wait(() => load.IsCompleted);
             w.Tap("icons/ic_save.png");
             w.Answer("Yes");
             Assert.Single(Directory.GetFiles(Path.Combine(Android.App.Host.DataFolder, "storage"), "*.jpg", SearchOption.AllDirectories));

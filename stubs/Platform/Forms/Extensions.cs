@@ -64,7 +64,7 @@ namespace Xamarin.Forms.Platform.Android
 		}
 	}
 
-	public interface IImageSourceHandler
+	public interface IImageSourceHandler : IRegisterable
 	{
 		Task<Bitmap> LoadImageAsync(ImageSource imagesource, Context context, CancellationToken cancelationToken = default(CancellationToken));
 	}

@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Forms.Forms of Xamarin.Forms.Platform.Android: Init installs the platform services on
 // this device (main-thread queue, timers, named sizes, opened URIs, the isolated store and Application.Properties
-// in the data folder) and the system resources.
+// in the data folder) and the system resources, and registers the image source handlers the assemblies export
+// (ExportImageSourceHandlerAttribute, of the same library).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,7 +38,16 @@ namespace Xamarin.Forms
 			Device.PlatformServices = new AndroidPlatformServices(activity);
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
 			DependencyService.Register<IDeserializer, Deserializer>();
+			Registrar.RegisterAll(new[] { typeof(ExportImageSourceHandlerAttribute) });
 			IsInitialized = true;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+	public sealed class ExportImageSourceHandlerAttribute : HandlerAttribute
+	{
+		public ExportImageSourceHandlerAttribute(Type handler, Type target) : base(handler, target)
+		{
 		}
 	}
 

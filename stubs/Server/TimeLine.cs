@@ -33,11 +33,12 @@ namespace telvelio.server
                     ? subscribed.Where(m => m.TimeKey <= q.TimeKey && m.TimeKey >= end).Reverse().ToList()
                     : subscribed.Where(m => m.MessageId > q.LatestMessageId).Reverse().ToList();
                 var complete = list.Count <= PageSize;
-                list = list.Take(PageSize).ToList();
+                // A page ends with a whole window: the app asks for older messages by window only.
+                list = list.TakeWhile((m, i) => i < PageSize || m.TimeKey == list[PageSize - 1].TimeKey).ToList();
                 var result = new RPCTimeLineGetMessagesResult { MessageId = list.Select(m => m.MessageId).DefaultIfEmpty(q.LatestMessageId).Max() };
                 var oldest = list.Select(m => m.TimeKey).DefaultIfEmpty(q.TimeKey).Min();
                 foreach (var segment in list.GroupBy(m => m.TimeKey))
-                    result.TimeLines.Add(new RPCTimeLineSegment { TimeKey = segment.Key, Complete = complete || segment.Key != oldest, Messages = segment.ToList() });
+                    result.TimeLines.Add(new RPCTimeLineSegment { TimeKey = segment.Key, Complete = true, Messages = segment.ToList() });
                 for (int key = q.TimeKey; q.Older && key >= (complete ? end : oldest); key = RPCMessage.ChangeTimeKey(key, -1))
                     if (!result.TimeLines.Any(s => s.TimeKey == key))
                         result.TimeLines.Add(new RPCTimeLineSegment { TimeKey = key, Complete = true });

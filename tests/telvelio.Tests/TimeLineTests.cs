@@ -151,7 +151,7 @@ namespace telvelio.Tests
         }
 
         [Fact]
-        public void T1_RefreshShowsNewMessagesAboveTheWelcome()
+        public void T1_RefreshShowsNewMessagesAboveTheWelcomeAndAllOfAFullWindow()
         {
             w.Write("First");
             w.Write("Second");
@@ -159,6 +159,11 @@ namespace telvelio.Tests
             Assert.Contains("Second", rows[0]);
             Assert.Contains("First", rows[1]);
             Assert.Contains("Welcome", rows.Last());
+            var sports = w.First;
+            for (int i = 0; i < 52; i++)
+                Tickers.Post<RPCFeedPostMessageResponse>(new RPCFeedPostMessageRequest { UserId = CoreInfo.GetUserId(0), Session = CoreInfo.GetUserSession(), TickerId = sports.TickerId, FeedId = sports.FeedId, Title = "Bulk", Message = "Bulk " + i });
+            w.app.Phone.Refresh();
+            w.Wait(() => w.app.Phone.Items().Count(i => i.Kind == "row" && i.Text.Contains("Bulk ")) == 52);
         }
 
         [Fact]

@@ -106,6 +106,18 @@ namespace telvelio.server
                     foreach (var feedId in item.NotificationList.Where(user.CloudNotifications.Add))
                         Log(user, RPCCloudSyncType.AddFeedNotification, item.TickerId, feedId);
                 }
+                // Each synced device, this one too, holds the cloud's subscriptions, as their apps merge them in.
+                foreach (var synced in Synced(user))
+                {
+                    foreach (var pair in user.CloudSubscriptions)
+                    {
+                        HashSet<long> feeds;
+                        if (!synced.Subscriptions.TryGetValue(pair.Key, out feeds))
+                            synced.Subscriptions[pair.Key] = feeds = new HashSet<long>();
+                        feeds.UnionWith(pair.Value);
+                    }
+                    synced.Notifications.UnionWith(user.CloudNotifications);
+                }
                 r.Result = new BoolResult();
             });
             On<RPCCloudDisableRequest, RPCBoolResponse>((q, r) =>

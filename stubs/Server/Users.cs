@@ -79,7 +79,12 @@ namespace telvelio.server
                 var user = UserOrNone(q.UserId, q.Session);
                 Subscribe(device.Subscriptions, device.Notifications, q, null);
                 if (q.Sync)
+                {
                     Subscribe(user.CloudSubscriptions, user.CloudNotifications, q, user);
+                    // The user's synced devices take the change too, as their apps do from the sync items.
+                    foreach (var synced in Synced(user))
+                        Subscribe(synced.Subscriptions, synced.Notifications, q, null);
+                }
                 r.Result = Changes(user, device, q.LatestAnnouncementId, q.LatestSyncId);
             });
 
@@ -189,6 +194,11 @@ namespace telvelio.server
                     notifications.Remove(q.FeedId);
                 Log(log, q.Enable ? RPCCloudSyncType.AddFeedNotification : RPCCloudSyncType.RemoveFeedNotification, q.TickerId, q.FeedId);
             }
+        }
+
+        IEnumerable<Device> Synced(User user)
+        {
+            return user.CloudDevices.Keys.Where(devices.ContainsKey).Select(id => devices[id]);
         }
 
         void Log(User user, RPCCloudSyncType type, long tickerId, long objectId)

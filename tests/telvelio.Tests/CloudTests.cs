@@ -80,6 +80,10 @@ namespace telvelio.Tests
 
                 Open(new SubscribedTickersPage(), "Harbour news");
                 Assert.Contains(FeedId, TickerManager.GetAllSubscriptions()[Ticker.TickerId].SubscriptionList);
+                Post<RPCFeedPostMessageResponse>(new RPCFeedPostMessageRequest { UserId = Alice.User.UserId, Session = Alice.Session, TickerId = Ticker.TickerId, FeedId = FeedId, Title = "Ferry late", Message = "Ferry late" });
+                App.Menu("Timeline");
+                App.Phone.Refresh();
+                Assert.True(App.RunUntil(() => App.Find<ViewCell>("Ferry late") != null), App.Phone.Screen());
             });
         }
     }

@@ -2,7 +2,9 @@
 // given as the URI argument) and the phone's screen and touch, as printed text and typed lines.
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Android.App;
 
@@ -54,7 +56,7 @@ namespace telvelio.launcher
 					if (Do(phone, line))
 						continue;
 				}
-				catch (Exception exc)
+				catch (Exception exc) when (!FromApp(exc))
 				{
 					Console.WriteLine("! " + exc.Message);
 				}
@@ -62,6 +64,12 @@ namespace telvelio.launcher
 			}
 			phone.Stop();
 		}
+
+		/// <summary>
+		/// True for an exception raised in the app's own code: as on a phone, it ends the app through its
+		/// unhandled-exception handler. The rest are complaints about the typed line.
+		/// </summary>
+		static bool FromApp(Exception exc) => exc != null && (new StackTrace(exc).GetFrames().Any(f => f.GetMethod()?.DeclaringType?.Assembly == typeof(telvelio.App).Assembly) || FromApp(exc.InnerException));
 
 		/// <summary>
 		/// Runs the main thread's queue for the given time, printing the page whenever another one shows;

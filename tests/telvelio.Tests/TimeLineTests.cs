@@ -19,14 +19,14 @@ namespace telvelio.Tests
     {
         readonly telvelio.server.Server server = new telvelio.server.Server();
         public readonly AppHost app;
+        public readonly string Address = AppHost.FreeAddress();
         public readonly List<string> shown = new List<string>();
         readonly Action<string> oldShow = Android.App.Host.Show;
 
         public Writer()
         {
-            string address = AppHost.FreeAddress();
-            server.Start(address);
-            app = AppHost.Start(address);
+            server.Start(Address);
+            app = AppHost.Start(Address);
             Android.App.Host.Show = shown.Add;
             Tap("Next");
             Go("Tickers");
@@ -229,6 +229,49 @@ namespace telvelio.Tests
             w.Answer("Yes");
             Assert.Single(Directory.GetFiles(Path.Combine(Android.App.Host.DataFolder, "storage"), "*.jpg", SearchOption.AllDirectories));
             w.Tap("icons/ic_close.png");
+        }
+
+        /// <summary>
+        /// The Launcher, started on this app's data folder, ends as a phone ends the app: through its unhandled-exception handler.
+        /// </summary>
+        [Fact]
+        public void S4_ANonImageFileForTheImagePickerEndsTheAppWithACrashDump()
+        {
+            string notes = Path.Combine(Android.App.Host.DataFolder, "notes.txt");
+            File.WriteAllText(notes, "not an image");
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Launcher.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.Environment["TELVELIO_HOME"] = Android.App.Host.DataFolder;
+            start.Environment["TELVELIO_API"] = w.Address;
+            using (var launcher = System.Diagnostics.Process.Start(start))
+            {
+                var output = new List<string>();
+                launcher.OutputDataReceived += (sender, e) => { lock (output) output.Add(e.Data ?? ""); };
+                launcher.BeginOutputReadLine();
+                launcher.BeginErrorReadLine();
+                // The last line showing the text, once a printed screen shows it.
+                string Shown(string text)
+                {
+                    int from = output.Count;
+                    string shown = null;
+                    for (int i = 0; i < 50 && shown == null; i++, System.Threading.Thread.Sleep(200))
+                    {
+                        launcher.StandardInput.WriteLine("screen");
+                        lock (output)
+                            shown = output.Skip(from).LastOrDefault(l => l.Contains(text));
+                    }
+                    return shown ?? throw new Xunit.Sdk.XunitException("not shown: " + text);
+                }
+                void Tap(string text) => launcher.StandardInput.WriteLine("tap " + Shown(text).Split(' ')[0]);
+                launcher.StandardInput.WriteLine("menu");
+                Tap(" tap: Tickers");
+                Tap(" tap: Write message");
+                Tap(" tap: Transparent.png");
+                Shown("answer with: file PATH");
+                launcher.StandardInput.WriteLine("file " + notes);
+                Assert.True(launcher.WaitForExit(30000));
+                Assert.NotEqual(0, launcher.ExitCode);
+            }
+            Assert.Contains("NullReferenceException", File.ReadAllText(Path.Combine(IO.Storage.CacheStorage.RootPath, "crashdump.txt")));
         }
 
         [Fact]

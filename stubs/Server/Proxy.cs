@@ -1,6 +1,6 @@
 // Stands in for the outside sites the channel connectors read (YouTube, Reddit, Tumblr, ...): a plain HTTP
 // proxy, the app's HTTP_PROXY, that answers a request for a site with the file the user put at that host and
-// path in the sites folder (TELVELIO_SITES), else 404.
+// path with its query, or else at the path alone, in the sites folder (TELVELIO_SITES), else 404.
 using System;
 using System.IO;
 using System.Net;
@@ -29,7 +29,8 @@ namespace telvelio.server
         void Serve(HttpListenerContext context)
         {
             var url = context.Request.Url;
-            var file = Path.GetFullPath(Path.Combine(folder, url.Host, url.AbsolutePath.TrimStart('/')));
+            var path = Path.Combine(folder, url.Host, url.AbsolutePath.TrimStart('/'));
+            var file = Path.GetFullPath(File.Exists(path + url.Query) ? path + url.Query : path);
             if (file.StartsWith(folder) && File.Exists(file))
             {
                 var body = File.ReadAllBytes(file);

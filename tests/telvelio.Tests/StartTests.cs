@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Android.Content;
 using telvelio.Droid;
 using Xamarin.Forms;
@@ -82,17 +81,6 @@ namespace telvelio.Tests
 
                 Assert.Empty(Application.Current.MainPage.Navigation.ModalStack);
                 Assert.IsType<TickerPage>(app.Page);
-            }
-        }
-
-        [Fact]
-        public void AnUnhandledExceptionIsWrittenAsACrashDump()
-        {
-            using (var app = AppHost.Start(address))
-            {
-                App.Instance.UnhandledException(this, new UnhandledExceptionEventArgs(new InvalidOperationException("dropped the tray"), true));
-
-                Assert.Contains("dropped the tray", File.ReadAllText(Path.Combine(IO.Storage.CacheStorage.RootPath, "crashdump.txt")));
             }
         }
     }

@@ -2,15 +2,17 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Newtonsoft.Json;
+using Xamarin.Forms.Platform.Android;
 using telvelio.shared.RPC;
 
 namespace telvelio.Droid
 {
 	/// <summary>
-	/// Shows pushed messages as notifications: each on its own, or, when the notification settings
-	/// group them, as one notification (id 333) that counts them. Tapping one opens its message in
-	/// MainActivity; tapping the group of several opens the timeline. NotificationCleared forgets the
-	/// grouped ones once the user has seen or dismissed them.
+	/// Shows pushed messages as notifications, with the sound, vibration and LED of the notification
+	/// settings: each on its own, or, when the settings group them, as one notification (id 333) that
+	/// counts them. Tapping one opens its message in MainActivity; tapping the group of several opens
+	/// the timeline. NotificationCleared forgets the grouped ones once the user has seen or dismissed
+	/// them.
 	/// </summary>
 	internal static class NotificationHandler
 	{
@@ -44,7 +46,14 @@ namespace telvelio.Droid
 			{
 				id = nextId++;
 			}
-			notificationManager.Notify(id, new Notification.Builder(context).SetContentTitle(title).SetContentText(text).SetContentIntent(OpenIntent(context, id, push)).Build());
+			var builder = new Notification.Builder(context).SetContentTitle(title).SetContentText(text).SetContentIntent(OpenIntent(context, id, push));
+			if (settings.PlaySound)
+				builder.SetSound(settings.SoundUri == null ? Android.Provider.Settings.System.DefaultNotificationUri : Android.Net.Uri.Parse(settings.SoundUri));
+			if (settings.Vibrate)
+				builder.SetVibrate(new long[] { 0, 250, 250, 250 });
+			if (settings.UseLed)
+				builder.SetLights(settings.LedColor.ToAndroid(), 1000, 2000);
+			notificationManager.Notify(id, builder.Build());
 		}
 
 		/// <summary>

@@ -503,13 +503,14 @@ namespace telvelio.launcher
 		}
 
 		/// <summary>
-		/// Answers the waiting image or ringtone picker with a file.
+		/// Answers the waiting image or ringtone picker with a file, or the ringtone picker with its default ("default").
 		/// </summary>
 		public void File(string path)
 		{
 			var request = picker ?? throw new InvalidOperationException("no picker waits");
+			var uri = path == "default" ? (Android.Net.Uri)request.intent.GetParcelableExtra(Android.Media.RingtoneManager.ExtraRingtoneDefaultUri) ?? throw new InvalidOperationException("that picker offers no default")
+				: Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(path)));
 			picker = null;
-			var uri = Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(path)));
 			var answer = new Intent { Data = uri };
 			if (request.intent.Action == Android.Media.RingtoneManager.ActionRingtonePicker)
 				answer.PutExtra(Android.Media.RingtoneManager.ExtraRingtonePickedUri, uri);

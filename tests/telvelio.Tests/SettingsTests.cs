@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.App;
+using telvelio.shared.RPC;
 using Xamarin.Forms;
 using Xunit;
 
@@ -10,7 +11,7 @@ namespace telvelio.Tests
     [Collection("Resolver")]
     public class SettingsTests : IDisposable
     {
-        readonly telvelio.server.Server server = new telvelio.server.Server();
+        readonly Tickers tickers = new Tickers();
         readonly List<string> shown = new List<string>();
         readonly Action<string> oldShow = Host.Show;
         AppHost app;
@@ -20,9 +21,8 @@ namespace telvelio.Tests
         /// </summary>
         void Start()
         {
-            var address = AppHost.FreeAddress();
-            server.Start(address);
-            app = AppHost.Start(address);
+            Environment.SetEnvironmentVariable("TELVELIO_API", tickers.Address);
+            app = AppHost.Start(tickers.Address);
             Host.Show = shown.Add;
             app.FinishWelcome();
             app.Menu("Tickers");
@@ -33,7 +33,36 @@ namespace telvelio.Tests
         {
             app?.Dispose();
             Host.Show = oldShow;
-            server.Stop();
+            tickers.Dispose();
+            Environment.SetEnvironmentVariable("TELVELIO_API", null);
+        }
+
+        /// <summary>
+        /// Starts with another user's ticker "Harbour news", whose channel the app shows in its timeline with
+        /// notifications on (through Explore and the ticker's page), and opens the Tickers page.
+        /// </summary>
+        RPCTickerEx StartSubscribed()
+        {
+            var harbour = tickers.Ticker("Harbour news", RPCTickerCategory.Travel, "Ferries");
+            Start();
+            TickerTests.Open(app, "Explore", "Harbour news");
+            TickerTests.Tap(app, "Harbour news", "Show in timeline");
+            Toggle("Show in timeline");
+            Assert.True(app.RunUntil(() => app.Find<Switch>("on") != null && !app.Phone.Items().Last(i => i.Element is Switch).Text.Contains("disabled")));
+            Toggle("Notifications");
+            Assert.True(app.RunUntil(() => App.PushEnabled && TickerManager.GetTickerInfo(harbour.TickerId, 0).HasFeedNotification(harbour.FeedsEx[0].FeedId)));
+            TickerTests.Open(app, "Tickers", "Settings");
+            return harbour;
+        }
+
+        /// <summary>
+        /// The notification the message posted to the ticker gives, as printed.
+        /// </summary>
+        string Notification(RPCTickerEx ticker, string message)
+        {
+            tickers.Message(ticker, message);
+            Assert.True(app.RunUntil(() => shown.Any(l => l.Contains(message))), string.Join("\n", shown));
+            return shown.Last(l => l.Contains(message));
         }
 
         void Open(string text, Func<Page, bool> shows)
@@ -86,24 +115,6 @@ namespace telvelio.Tests
         }
 
         [Fact]
-        public void PickedNotificationSoundAndSwitchesAreKeptInTheAndroidSettings()
-        {
-            Start();
-            Open("Settings", p => p is SettingePage);
-            app.Tap(app.Find<View>("Notification sound"));
-            app.Phone.File("chime.ogg");
-            app.Phone.RunPending();
-            Toggle("Vibrate");
-            app.Phone.Back();
-            app.RunUntil(() => app.Page is TickersPage);
-
-            var settings = new AndroidSettings();
-            settings.Load(app.Phone.Activity);
-            Assert.EndsWith("/chime.ogg", settings.SoundUri);
-            Assert.False(settings.Vibrate);
-        }
-
-        [Fact]
         public void AboutPageLinksOpenInTheBrowser()
         {
             Start();
@@ -120,6 +131,28 @@ namespace telvelio.Tests
             app.Tap(app.Find<View>("Rate the app"));
 
             Assert.Contains(shown, line => line.StartsWith("open: market://details?id="));
+        }
+
+        [Fact]
+        public void NotificationsCarryTheChosenSoundVibrationAndLight()
+        {
+            var harbour = StartSubscribed();
+            Assert.EndsWith("(sound content://settings/system/notification_sound, vibration, light #FF376E6E)", Notification(harbour, "Ferry on time"));
+
+            Open("Settings", p => p is SettingePage);
+            app.Tap(app.Find<View>("Notification sound"));
+            app.Phone.File("chime.ogg");
+            Toggle("Vibrate");
+            Open("LED colour", p => p is ColorPickerPage);
+            var rgb = app.Phone.Items().Where(i => i.Element is Entry).Select(i => i.Element).ToList();
+            app.Type(rgb[0], "255");
+            app.Type(rgb[1], "0");
+            app.Type(rgb[2], "0");
+            app.Tap(app.Find<Button>("Save"));
+            app.Phone.Back();
+            Assert.True(app.RunUntil(() => app.Page is TickersPage));
+
+            Assert.Matches("Ferry late \\(sound file:///.*/chime.ogg, no vibration, light #FFFF0000\\)$", Notification(harbour, "Ferry late"));
         }
     }
 }

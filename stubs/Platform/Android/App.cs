@@ -226,13 +226,22 @@ namespace Android.App
 	}
 
 	/// <summary>
-	/// A notification's title, text and the intent sent when it is tapped.
+	/// A notification's title, text, sound, vibration pattern, light colour and the intent sent when it is
+	/// tapped.
 	/// </summary>
 	public sealed class Notification : Java.Lang.Object
 	{
 		public string Title { get; private set; }
 		public string Text { get; private set; }
 		public PendingIntent ContentIntent { get; private set; }
+		public Android.Net.Uri Sound { get; private set; }
+		public long[] Vibrate { get; private set; }
+		public int? LedARGB { get; private set; }
+
+		/// <summary>
+		/// What the user notices besides the text: its sound, vibration and light.
+		/// </summary>
+		internal string Alerts => (Sound == null ? "no sound" : "sound " + Sound) + ", " + (Vibrate == null ? "no vibration" : "vibration") + ", " + (LedARGB == null ? "no light" : "light #" + LedARGB.Value.ToString("X8"));
 
 		public sealed class Builder
 		{
@@ -260,6 +269,24 @@ namespace Android.App
 				return this;
 			}
 
+			public Builder SetSound(Android.Net.Uri sound)
+			{
+				notification.Sound = sound;
+				return this;
+			}
+
+			public Builder SetVibrate(long[] pattern)
+			{
+				notification.Vibrate = pattern;
+				return this;
+			}
+
+			public Builder SetLights(int argb, int onMs, int offMs)
+			{
+				notification.LedARGB = argb;
+				return this;
+			}
+
 			public Notification Build() => notification;
 		}
 	}
@@ -278,7 +305,7 @@ namespace Android.App
 		{
 			lock (active)
 				active[id] = notification;
-			Host.Show("notification " + id + ": " + notification.Title + ": " + notification.Text);
+			Host.Show("notification " + id + ": " + notification.Title + ": " + notification.Text + " (" + notification.Alerts + ")");
 		}
 
 		/// <summary>

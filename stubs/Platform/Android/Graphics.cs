@@ -86,6 +86,8 @@ namespace Android.Graphics
 
 		public int Argb { get; }
 
+		public static implicit operator int(Color color) => color.Argb;
+
 		public static Color Transparent => new Color(0);
 	}
 

@@ -11,8 +11,8 @@ namespace telvelio.Droid
 	/// Shows pushed messages as notifications, with the sound, vibration and LED of the notification
 	/// settings: each on its own, or, when the settings group them, as one notification (id 333) that
 	/// counts them. Tapping one opens its message in MainActivity; tapping the group of several opens
-	/// the timeline. NotificationCleared forgets the grouped ones once the user has seen or dismissed
-	/// them.
+	/// the timeline. NotificationCleared forgets the grouped ones once the user has seen them or swiped
+	/// the group away (its delete intent reaches MainActivity as NotificationCanceled).
 	/// </summary>
 	internal static class NotificationHandler
 	{
@@ -47,6 +47,8 @@ namespace telvelio.Droid
 				id = nextId++;
 			}
 			var builder = new Notification.Builder(context).SetContentTitle(title).SetContentText(text).SetContentIntent(OpenIntent(context, id, push));
+			if (id == GroupId)
+				builder.SetDeleteIntent(PendingIntent.GetActivity(context, id, new Intent(context, typeof(MainActivity)).SetAction("NotificationCanceled"), PendingIntentFlags.UpdateCurrent));
 			if (settings.PlaySound)
 				builder.SetSound(settings.SoundUri == null ? Android.Provider.Settings.System.DefaultNotificationUri : Android.Net.Uri.Parse(settings.SoundUri));
 			if (settings.Vibrate)

@@ -10,7 +10,7 @@ namespace telvelio.launcher
 {
 	static class Launcher
 	{
-		const string Help = "tap N · type N TEXT · toggle N · pick N ITEM · toolbar N · back · menu · refresh · answer TEXT · file PATH · notification N · wait SECONDS · screen · quit";
+		const string Help = "tap N · type N TEXT · toggle N · pick N ITEM · toolbar N · back · menu · refresh · answer TEXT · file PATH · notification N · dismiss N · wait SECONDS · screen · quit";
 
 		/// <summary>
 		/// dotnet run --project stubs/Launcher [-- URI]: starts the app against TELVELIO_API, with its data in
@@ -113,6 +113,7 @@ namespace telvelio.launcher
 				case "answer": phone.Answer(rest); break;
 				case "file": phone.File(rest); break;
 				case "notification": ((NotificationManager)phone.Activity.GetSystemService(Android.Content.Context.NotificationService)).Open(int.Parse(rest)); break;
+				case "dismiss": ((NotificationManager)phone.Activity.GetSystemService(Android.Content.Context.NotificationService)).Dismiss(int.Parse(rest)); break;
 				case "wait": Run(phone, TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture))); return false;
 				case "screen": return false;
 				default: throw new ArgumentException(Help);

@@ -154,5 +154,16 @@ namespace telvelio.Tests
 
             Assert.Matches("Ferry late \\(sound file:///.*/chime.ogg, no vibration, light #FFFF0000\\)$", Notification(harbour, "Ferry late"));
         }
+
+        [Fact]
+        public void SwipedAwayGroupCountsFromOneAgain()
+        {
+            var harbour = StartSubscribed();
+            Notification(harbour, "Ferry on time");
+            Assert.StartsWith("notification 333: 2 new messages", Notification(harbour, "Ferry late"));
+
+            ((NotificationManager)app.Phone.Activity.GetSystemService(Android.Content.Context.NotificationService)).Dismiss(333);
+            Assert.StartsWith("notification 333: Harbour news: Ferry cancelled", Notification(harbour, "Ferry cancelled"));
+        }
     }
 }

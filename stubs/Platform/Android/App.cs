@@ -1,5 +1,5 @@
 // Stands in for Android.App of Mono.Android: Activity and its lifecycle (driven by the Launcher), services,
-// the notification manager (notifications go to the Launcher, which can open them), pending intents and the
+// the notification manager (notifications go to the Launcher, which can open them or swipe them away), pending intents and the
 // activity and intent attributes.
 using System;
 using System.Collections.Generic;
@@ -226,14 +226,15 @@ namespace Android.App
 	}
 
 	/// <summary>
-	/// A notification's title, text, sound, vibration pattern, light colour and the intent sent when it is
-	/// tapped.
+	/// A notification's title, text, sound, vibration pattern, light colour, the intent sent when it is tapped
+	/// and the one sent when it is swiped away.
 	/// </summary>
 	public sealed class Notification : Java.Lang.Object
 	{
 		public string Title { get; private set; }
 		public string Text { get; private set; }
 		public PendingIntent ContentIntent { get; private set; }
+		public PendingIntent DeleteIntent { get; private set; }
 		public Android.Net.Uri Sound { get; private set; }
 		public long[] Vibrate { get; private set; }
 		public int? LedARGB { get; private set; }
@@ -269,6 +270,12 @@ namespace Android.App
 				return this;
 			}
 
+			public Builder SetDeleteIntent(PendingIntent intent)
+			{
+				notification.DeleteIntent = intent;
+				return this;
+			}
+
 			public Builder SetSound(Android.Net.Uri sound)
 			{
 				notification.Sound = sound;
@@ -293,7 +300,7 @@ namespace Android.App
 
 	/// <summary>
 	/// The notification tray: a posted notification is shown to the user through the Launcher, with its id,
-	/// and stays there until cancelled; Open is the user's tap on it.
+	/// and stays there until cancelled; Open is the user's tap on it, Dismiss the swipe that takes it away.
 	/// </summary>
 	public class NotificationManager : Java.Lang.Object
 	{
@@ -318,6 +325,19 @@ namespace Android.App
 				if (!active.TryGetValue(id, out notification))
 					throw new ArgumentException("no notification " + id);
 			notification.ContentIntent?.Send();
+		}
+
+		/// <summary>
+		/// Swipes the posted notification of that id away: it leaves the tray and its delete intent is sent. Must
+		/// run on the main thread.
+		/// </summary>
+		public void Dismiss(int id)
+		{
+			Notification notification;
+			lock (active)
+				if (!active.Remove(id, out notification))
+					throw new ArgumentException("no notification " + id);
+			notification.DeleteIntent?.Send();
 		}
 
 		public void Cancel(int id)

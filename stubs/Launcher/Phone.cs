@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using Android.App;
@@ -12,6 +13,7 @@ using telvelio.Droid;
 using telvelio.system;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 
 namespace telvelio.launcher
 {
@@ -189,8 +191,34 @@ namespace telvelio.launcher
 				if (shown.Add(page))
 				{
 					page.IsPlatformEnabled = true;
+					Render(page);
 					page.SendAppearing();
 				}
+			}
+		}
+
+		static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+
+		/// <summary>
+		/// What Forms' platform does for a shown page's views, also those added while it is shown: each view whose
+		/// type has a renderer registered (ExportRenderer) gets one.
+		/// </summary>
+		static void Render(Page page)
+		{
+			page.DescendantAdded -= Rendered;
+			page.DescendantAdded += Rendered;
+			foreach (Element element in page.Descendants())
+				Render(element);
+		}
+
+		static void Rendered(object sender, ElementEventArgs e) => Render(e.Element);
+
+		static void Render(Element element)
+		{
+			if (element is VisualElement view && !renderers.TryGetValue(view, out _) && Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(view) is IVisualElementRenderer renderer)
+			{
+				renderers.Add(view, renderer);
+				renderer.SetElement(view);
 			}
 		}
 
@@ -342,6 +370,10 @@ namespace telvelio.launcher
 					return;
 				case Switch toggle:
 					Add("switch", toggle.IsToggled ? "on" : "off");
+					return;
+				case WebView web:
+					var native = renderers.TryGetValue(web, out IVisualElementRenderer shows) ? ((WebViewRenderer)shows).Control : null;
+					Add("web", (web.Source as UrlWebViewSource)?.Url + (native == null ? "" : native.Settings.LoadsImagesAutomatically ? " (loads images)" : " (loads no images)"));
 					return;
 				case Picker picker:
 					Add("picker", (picker.Title != null ? picker.Title + " = " : "") + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(none)"));

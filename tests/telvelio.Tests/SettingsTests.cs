@@ -165,5 +165,37 @@ namespace telvelio.Tests
             ((NotificationManager)app.Phone.Activity.GetSystemService(Android.Content.Context.NotificationService)).Dismiss(333);
             Assert.StartsWith("notification 333: Harbour news: Ferry cancelled", Notification(harbour, "Ferry cancelled"));
         }
+
+        [Fact]
+        public void BrowserLoadsNoImagesWhenSetAndItsCacheIsClearedOnYes()
+        {
+            var harbour = StartSubscribed();
+            tickers.Message(harbour, "Timetable", "https://example.org/ferry");
+            string Browser()
+            {
+                app.Menu("Timeline");
+                app.Phone.Refresh();
+                Assert.True(app.RunUntil(() => app.Find<View>("Timetable") != null));
+                app.Phone.Tap(app.Phone.Items().First(i => i.Kind == "tap" && i.Text.Contains("Timetable")));
+                Assert.True(app.RunUntil(() => app.Page is BrowserPage));
+                var web = app.Phone.Items().Single().Text;
+                app.Phone.Back();
+                return web;
+            }
+            Assert.Equal("https://example.org/ferry (loads images)", Browser());
+
+            TickerTests.Open(app, "Tickers", "Settings");
+            Open("Settings", p => p is SettingePage);
+            Toggle("Don't load images");
+            app.Tap(app.Find<View>("Clear browser cache"));
+            app.Answer("No");
+            Assert.DoesNotContain("browser cache cleared", shown);
+            app.Tap(app.Find<View>("Clear browser cache"));
+            app.Answer("Yes");
+            Assert.Contains("browser cache cleared", shown);
+            app.Phone.Back();
+
+            Assert.Equal("https://example.org/ferry (loads no images)", Browser());
+        }
     }
 }

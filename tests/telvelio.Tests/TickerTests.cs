@@ -35,9 +35,9 @@ namespace telvelio.Tests
             Ticker = new RPCTickerEx { Name = name, Identifier = name.Split(' ')[0].ToLower(), Category = category, Url = "https://example.org/", Imprint = "https://example.org/imprint", FeedsEx = channels.Select(c => new RPCFeedEx { Name = c }).ToList() },
         }).Result;
 
-        public void Message(RPCTickerEx ticker, string title) => Post<RPCFeedPostMessageResponse>(new RPCFeedPostMessageRequest
+        public void Message(RPCTickerEx ticker, string title, string url = null) => Post<RPCFeedPostMessageResponse>(new RPCFeedPostMessageRequest
         {
-            UserId = author.User.UserId, Session = author.Session, TickerId = ticker.TickerId, FeedId = ticker.FeedsEx[0].FeedId, Title = title, Message = title,
+            UserId = author.User.UserId, Session = author.Session, TickerId = ticker.TickerId, FeedId = ticker.FeedsEx[0].FeedId, Title = title, Message = title, Url = url,
         });
 
         /// <summary>

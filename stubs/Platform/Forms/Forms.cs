@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms.Forms of Xamarin.Forms.Platform.Android: Init installs the platform services on
 // this device (main-thread queue, timers, named sizes, opened URIs, the isolated store and Application.Properties
-// in the data folder) and the system resources.
+// in the data folder), the system resources and the renderers the assemblies export.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +35,7 @@ namespace Xamarin.Forms
 			Device.Info = new AndroidDeviceInfo(metrics);
 			Device.SetIdiom(Math.Min(metrics.WidthPixels, metrics.HeightPixels) / metrics.Density < 600 ? TargetIdiom.Phone : TargetIdiom.Tablet);
 			Device.PlatformServices = new AndroidPlatformServices(activity);
+			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
 			DependencyService.Register<IDeserializer, Deserializer>();
 			IsInitialized = true;

@@ -1,5 +1,6 @@
-// Stands in for the renderer base classes of Xamarin.Forms.Platform.Android that the app's renderers derive from:
-// a renderer holds its element and a plain native control; nothing is drawn.
+// Stands in for the renderer base classes of Xamarin.Forms.Platform.Android that the app's renderers derive from,
+// and ExportRendererAttribute that registers them: a renderer holds its element and a plain native control; nothing
+// is drawn.
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -20,7 +21,15 @@ namespace Xamarin.Forms.Platform.Android
 		public TElement NewElement { get; }
 	}
 
-	public abstract class VisualElementRenderer<TElement> : ViewGroup where TElement : VisualElement
+	/// <summary>
+	/// A renderer as the platform creates it for a view whose type has one registered (ExportRenderer).
+	/// </summary>
+	public interface IVisualElementRenderer : IRegisterable
+	{
+		void SetElement(VisualElement element);
+	}
+
+	public abstract class VisualElementRenderer<TElement> : ViewGroup, IVisualElementRenderer where TElement : VisualElement
 	{
 		protected VisualElementRenderer() : base(Forms.Context)
 		{
@@ -41,6 +50,8 @@ namespace Xamarin.Forms.Platform.Android
 				element.PropertyChanged += OnElementPropertyChanged;
 			OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
 		}
+
+		void IVisualElementRenderer.SetElement(VisualElement element) => SetElement((TElement)element);
 
 		protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
 		{
@@ -123,5 +134,24 @@ namespace Xamarin.Forms.Platform.Android
 	public class ActivityIndicatorRenderer : ViewRenderer<ActivityIndicator, global::Android.Widget.ProgressBar>
 	{
 		protected override global::Android.Widget.ProgressBar CreateNativeControl() => new global::Android.Widget.ProgressBar(Context, null, global::Android.Resource.Attribute.ProgressBarStyleHorizontal);
+	}
+
+	public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
+	{
+		protected override global::Android.Webkit.WebView CreateNativeControl() => new global::Android.Webkit.WebView(Context);
+	}
+}
+
+namespace Xamarin.Forms
+{
+	/// <summary>
+	/// Registers a renderer for a view type; Forms.Init registers those the assemblies carry.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+	public sealed class ExportRendererAttribute : HandlerAttribute
+	{
+		public ExportRendererAttribute(Type handler, Type target) : base(handler, target)
+		{
+		}
 	}
 }

@@ -13,6 +13,7 @@ using telvelio.Droid;
 using telvelio.system;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
 
 namespace telvelio.launcher
 {
@@ -198,8 +199,34 @@ namespace telvelio.launcher
 				if (shown.Add(page))
 				{
 					page.IsPlatformEnabled = true;
+					Render(page);
 					page.SendAppearing();
 				}
+			}
+		}
+
+		static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+
+		/// <summary>
+		/// What Forms' platform does for a shown page's views, also those added while it is shown: each view whose
+		/// type has a renderer registered (ExportRenderer) gets one.
+		/// </summary>
+		static void Render(Page page)
+		{
+			page.DescendantAdded -= Rendered;
+			page.DescendantAdded += Rendered;
+			foreach (Element element in page.Descendants())
+				Render(element);
+		}
+
+		static void Rendered(object sender, ElementEventArgs e) => Render(e.Element);
+
+		static void Render(Element element)
+		{
+			if (element is VisualElement view && !renderers.TryGetValue(view, out _) && Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(view) is IVisualElementRenderer renderer)
+			{
+				renderers.Add(view, renderer);
+				renderer.SetElement(view);
 			}
 		}
 
@@ -351,6 +378,10 @@ namespace telvelio.launcher
 					return;
 				case Switch toggle:
 					Add("switch", toggle.IsToggled ? "on" : "off");
+					return;
+				case WebView web:
+					var native = renderers.TryGetValue(web, out IVisualElementRenderer shows) ? ((WebViewRenderer)shows).Control : null;
+					Add("web", (web.Source as UrlWebViewSource)?.Url + (native == null ? "" : native.Settings.LoadsImagesAutomatically ? " (loads images)" : " (loads no images)"));
 					return;
 				case Picker picker:
 					Add("picker", (picker.Title != null ? picker.Title + " = " : "") + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(none)"));
@@ -546,13 +577,14 @@ namespace telvelio.launcher
 		}
 
 		/// <summary>
-		/// Answers the waiting image or ringtone picker with a file.
+		/// Answers the waiting image or ringtone picker with a file, or the ringtone picker with its default ("default").
 		/// </summary>
 		public void File(string path)
 		{
 			var request = picker ?? throw new InvalidOperationException("no picker waits");
+			var uri = path == "default" ? (Android.Net.Uri)request.intent.GetParcelableExtra(Android.Media.RingtoneManager.ExtraRingtoneDefaultUri) ?? throw new InvalidOperationException("that picker offers no default")
+				: Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(path)));
 			picker = null;
-			var uri = Android.Net.Uri.FromFile(new Java.IO.File(System.IO.Path.GetFullPath(path)));
 			var answer = new Intent { Data = uri };
 			if (request.intent.Action == Android.Media.RingtoneManager.ActionRingtonePicker)
 				answer.PutExtra(Android.Media.RingtoneManager.ExtraRingtonePickedUri, uri);

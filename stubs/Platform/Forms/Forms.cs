@@ -1,7 +1,7 @@
 // Stands in for Xamarin.Forms.Forms of Xamarin.Forms.Platform.Android: Init installs the platform services on
 // this device (main-thread queue, timers, named sizes, opened URIs, the isolated store and Application.Properties
-// in the data folder) and the system resources, and registers the image source handlers the assemblies export
-// (ExportImageSourceHandlerAttribute, of the same library).
+// in the data folder) and the system resources, and registers the renderers and image source handlers the
+// assemblies export (ExportImageSourceHandlerAttribute, of the same library).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,7 +38,7 @@ namespace Xamarin.Forms
 			Device.PlatformServices = new AndroidPlatformServices(activity);
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
 			DependencyService.Register<IDeserializer, Deserializer>();
-			Registrar.RegisterAll(new[] { typeof(ExportImageSourceHandlerAttribute) });
+			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportImageSourceHandlerAttribute) });
 			IsInitialized = true;
 		}
 	}

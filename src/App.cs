@@ -927,9 +927,7 @@ namespace telvelio
                         return null;
 
                     ticker = res.Result;
-                    CoreInfo.AddPersonalTicker(ticker);
-                    SetProp(PERSONALTICKERLISTPROPERTY, JsonConvert.SerializeObject(CoreInfo.GetPersonalTickerList()));
-                    SaveProps();
+                    AddPersonalTicker(ticker);
                 }
                 return ticker;
             }
@@ -939,9 +937,16 @@ namespace telvelio
             }
         }
 
+        public void AddPersonalTicker(RPCTickerEx ticker)
+        {
+            CoreInfo.AddPersonalTicker(ticker);
+            SetProp(PERSONALTICKERLISTPROPERTY, JsonConvert.SerializeObject(CoreInfo.GetPersonalTickerList()), true);
+        }
+
         public void RemovePersonalTicker(RPCTickerEx ticker)
         {
             CoreInfo.RemovePersonalTicker(ticker.TickerId);
+            SetProp(PERSONALTICKERLISTPROPERTY, JsonConvert.SerializeObject(CoreInfo.GetPersonalTickerList()), true);
         }
 
         #endregion

@@ -54,7 +54,7 @@ namespace telvelio
          // Keep the new ticker before rebuilding, because UpdateFeeds, UpdateUsers and later child
          // pages all read this field.
          this.ticker = ticker;
-         CoreInfo.AddPersonalTicker(ticker);
+         App.Instance.AddPersonalTicker(ticker);
       tickerView.Update((RPCTicker)ticker);
       UpdateFeeds();
       UpdateUsers();

@@ -69,7 +69,7 @@ namespace telvelio
             // carry the values the server assigned.
             if (response.HasResult() && (ticker = response.Result) != null)
             {
-                CoreInfo.AddPersonalTicker(ticker);
+                App.Instance.AddPersonalTicker(ticker);
 
                 if (events != null)
                     events.Added(ticker);

@@ -52,7 +52,8 @@ namespace telvelio
         {
             await base.InitalizeAsync();
 
-            List<RPCTickerEx> list = await App.Instance.GetPersonalTickerList();
+            // The server's list, as co-workers' tickers come and go there; the saved one when it can't be reached.
+            List<RPCTickerEx> list = await App.Instance.GetPersonalTickerList(true) ?? CoreInfo.GetPersonalTickerList();
             // A null list and an empty list both leave empty true and show the "Empty" frame
             // instead of items.
             bool empty = true;

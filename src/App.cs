@@ -1751,6 +1751,14 @@ namespace telvelio
             {
                 AnnouncementManager.Init(currentAnnouncementId);
             }
+            SaveUser(user, session);
+        }
+
+        /// <summary>
+        /// Saves the user and session, encrypted, for the next start.
+        /// </summary>
+        public void SaveUser(RPCUser user, RPCSession session)
+        {
             // Same key derivation as OnStartProps. The two must match or the stored user cannot be
             // read back. A null session is still stored, serialized as "null".
             string key = Convert.ToBase64String(GetAppId());

@@ -59,6 +59,7 @@ namespace telvelio
                     // kept with the stored user.
                     user.Password = null;
                     CoreInfo.SetUser(user, CoreInfo.GetUserSession());
+                    App.Instance.SaveUser(user, CoreInfo.GetUserSession());
 
                     if (successAction != null)
                         successAction();

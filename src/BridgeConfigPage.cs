@@ -705,6 +705,7 @@ namespace telvelio
             if (typedConfig == null)
                 typedConfig = new DeviantArtConfig();
 
+            GetView<ExtendedPicker>("deviantart.Source").SetSelection(EnumHelper.EnumToString(typedConfig.Type));
             SetMainValue(BridgeType.DeviantArt, typedConfig.Name);
             SetIncImage(BridgeType.DeviantArt, typedConfig.IncludeImage);
         }

@@ -73,7 +73,9 @@ namespace telvelio
 			{
 				if (this.tickerUser != null)
 					this.tickerUser.HasToken = false;
-				Notification("Revoked");
+				// The answer is false when there was no token to revoke.
+				if (response.Result.Success)
+					Notification("Revoked");
 				Update();
 			}
 		}

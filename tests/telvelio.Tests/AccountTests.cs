@@ -124,7 +124,7 @@ namespace telvelio.Tests
         }
 
         [Fact]
-        public void ChangedMailNeedsThePassword()
+        public void ChangedMailNeedsThePasswordAndStaysOverARestart()
         {
             Register();
             Tap("alice@example.org");
@@ -133,6 +133,11 @@ namespace telvelio.Tests
             Submit("Save", "Password", "secret1");
 
             Assert.True(app.RunUntil(() => app.Page is UserProfilePage && app.Find<View>("alice@new.example") != null));
+            app.Restart();
+            app.Phone.Menu();
+            Tap("Tickers");
+            Tap("Profile");
+            Wait<View>(i => i.Text.Contains("alice@new.example"));
         }
 
         [Fact]

@@ -164,6 +164,21 @@ namespace telvelio.Tests
         });
 
         [Fact]
+        public void AChannelAddedAfterMyTickersIsOfferedByWriteMessageAfterARestart() => Test(() =>
+        {
+            Admin();
+            app.Phone.Back();
+            Tap("My tickers");
+            Tap("Harbour News!");
+            AddChannel("Weather");
+            app.Restart();
+            app.Phone.Menu();
+            Tap("Tickers");
+            Tap("Write message");
+            Do(() => app.Phone.Pick(Item("picker", "(none)"), "Weather"));
+        });
+
+        [Fact]
         public void ATakenIdentifierIsRefused() => Test(() =>
         {
             Admin();

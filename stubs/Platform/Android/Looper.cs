@@ -70,18 +70,28 @@ namespace Android.OS
 
 		/// <summary>
 		/// Runs on the calling thread all work that is due now, including work posted meanwhile; returns how
-		/// many items ran.
+		/// many items ran. The work runs with this queue as its SynchronizationContext, as main-thread work does
+		/// on a phone, even when the caller's thread has lost it (a test's Dispose).
 		/// </summary>
 		public int RunPending()
 		{
 			if (thread == null)
 				Prepare();
+			var caller = SynchronizationContext.Current;
+			SetSynchronizationContext(this);
 			int count = 0;
 			Action next;
-			while ((next = Take(DateTime.UtcNow)) != null)
+			try
 			{
-				next();
-				count++;
+				while ((next = Take(DateTime.UtcNow)) != null)
+				{
+					next();
+					count++;
+				}
+			}
+			finally
+			{
+				SetSynchronizationContext(caller);
 			}
 			return count;
 		}

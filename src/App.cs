@@ -927,9 +927,7 @@ namespace telvelio
                         return null;
 
                     ticker = res.Result;
-                    CoreInfo.AddPersonalTicker(ticker);
-                    SetProp(PERSONALTICKERLISTPROPERTY, JsonConvert.SerializeObject(CoreInfo.GetPersonalTickerList()));
-                    SaveProps();
+                    AddPersonalTicker(ticker);
                 }
                 return ticker;
             }
@@ -939,9 +937,16 @@ namespace telvelio
             }
         }
 
+        public void AddPersonalTicker(RPCTickerEx ticker)
+        {
+            CoreInfo.AddPersonalTicker(ticker);
+            SetProp(PERSONALTICKERLISTPROPERTY, JsonConvert.SerializeObject(CoreInfo.GetPersonalTickerList()), true);
+        }
+
         public void RemovePersonalTicker(RPCTickerEx ticker)
         {
             CoreInfo.RemovePersonalTicker(ticker.TickerId);
+            SetProp(PERSONALTICKERLISTPROPERTY, JsonConvert.SerializeObject(CoreInfo.GetPersonalTickerList()), true);
         }
 
         #endregion
@@ -1746,6 +1751,14 @@ namespace telvelio
             {
                 AnnouncementManager.Init(currentAnnouncementId);
             }
+            SaveUser(user, session);
+        }
+
+        /// <summary>
+        /// Saves the user and session, encrypted, for the next start.
+        /// </summary>
+        public void SaveUser(RPCUser user, RPCSession session)
+        {
             // Same key derivation as OnStartProps. The two must match or the stored user cannot be
             // read back. A null session is still stored, serialized as "null".
             string key = Convert.ToBase64String(GetAppId());

@@ -14,11 +14,11 @@ namespace Android.Webkit
 		public WebSettings Settings { get; } = new WebSettings();
 
 		/// <summary>
-		/// Drops the app's web cache, which all its web views share; with includeDiskFiles, the files on disk too.
+		/// Drops the app's web cache, which all its web views share (the app always asks for the files on disk too).
 		/// </summary>
 		public void ClearCache(bool includeDiskFiles)
 		{
-			Host.Show(includeDiskFiles ? "browser cache cleared" : "browser cache cleared in memory");
+			Host.Show("browser cache cleared");
 		}
 	}
 

@@ -303,12 +303,8 @@ namespace telvelio
       // get the messages
       var list = trendDataResult.TrendData;
 
-      // A newer trend ranks the same messages again, so it replaces the older rows rather than
-      // listing them twice.
-      listViewLayout.Items.Clear ();
-
-      // Rows are inserted from index 0, keeping the server's order. i counts only the rows
-      // actually inserted.
+      // Rows are inserted from index 0, so a new batch goes above the older ones while keeping the
+      // server's order. i counts only the rows actually inserted.
       var i = 0;
       foreach (var item in list) {
         // A message whose feed is not among its ticker's feeds is dropped, and it does not advance

@@ -4,6 +4,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ProgressBar = Android.Widget.ProgressBar;
 
+[assembly: ExportRenderer(typeof(telvelio.ExtendedActivityIndicator), typeof(telvelio.Droid.ExtendedActivityIndicatorRenderer))]
+
 namespace telvelio.Droid
 {
 	/// <summary>

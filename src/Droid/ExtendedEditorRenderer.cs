@@ -9,6 +9,8 @@ using Android.Text;
 using Android.Runtime;
 using Java.Lang.Reflect;
 
+[assembly: ExportRenderer(typeof(telvelio.ExtendedEditor), typeof(telvelio.Droid.ExtendedEditorRenderer))]
+
 namespace telvelio.Droid
 {
 	/// <summary>

@@ -4,6 +4,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(telvelio.ExtendedEntry), typeof(telvelio.Droid.ExtendedEntryRenderer))]
+
 namespace telvelio.Droid
 {
 	/// <summary>

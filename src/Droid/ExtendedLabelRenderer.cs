@@ -9,6 +9,8 @@ using Android.Graphics.Drawables;
 using Android.Content;
 using System.Collections.Generic;
 
+[assembly: ExportRenderer(typeof(telvelio.ExtendedLabel), typeof(telvelio.Droid.ExtendedLabelRenderer))]
+
 namespace telvelio.Droid
 {
 	/// <summary>

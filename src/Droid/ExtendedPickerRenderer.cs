@@ -4,6 +4,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(telvelio.ExtendedPicker), typeof(telvelio.Droid.ExtendedPickerRenderer))]
+
 namespace telvelio.Droid
 {
 	/// <summary>

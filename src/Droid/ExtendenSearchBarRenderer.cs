@@ -5,6 +5,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(telvelio.ExtendedSearchBar), typeof(telvelio.Droid.ExtendenSearchBarRenderer))]
+
 namespace telvelio.Droid
 {
 	/// <summary>

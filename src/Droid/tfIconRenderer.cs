@@ -8,6 +8,8 @@ using Android.Graphics.Drawables;
 using Android.Content;
 using Android.App;
 
+[assembly: ExportRenderer(typeof(telvelio.tfIcon), typeof(telvelio.Droid.tfIconRenderer))]
+
 namespace telvelio.Droid
 {
 	/// <summary>

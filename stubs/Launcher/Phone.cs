@@ -2,6 +2,7 @@
 // and, in place of Forms' Android renderer, shows the visible page as text and takes the user's touches.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -236,7 +237,10 @@ namespace telvelio.launcher
 		public void RunPending()
 		{
 			do
+			{
 				Sync();
+				Activity.Window.DecorView.ViewTreeObserver.DispatchOnPreDraw();
+			}
 			while (Looper.MainLooper.RunPending() > 0);
 		}
 
@@ -359,7 +363,8 @@ namespace telvelio.launcher
 
 		void Walk(Element element, List<Item> items, bool inTap)
 		{
-			if (element == null || (element is VisualElement visual && !visual.IsVisible))
+			// A view collapsed to no height shows nothing and takes no tap.
+			if (element == null || (element is VisualElement visual && (!visual.IsVisible || visual.HeightRequest == 0)))
 				return;
 			void Add(string kind, string text) => items.Add(new Item { Kind = kind, Text = text + (((VisualElement)element).IsEnabled ? "" : " (disabled)"), Element = element });
 			switch (element)
@@ -389,7 +394,7 @@ namespace telvelio.launcher
 				case ListView list:
 					Walk(list.Header as Element, items, inTap);
 					var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-					var kept = cells.GetValue(list, l => new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance));
+					var kept = cells.GetValue(list, Follow);
 					var now = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
 					for (int i = 0; i < rows.Count; i++)
 					{
@@ -419,6 +424,20 @@ namespace telvelio.launcher
 				Load(shownImage);
 			foreach (Element child in Children(element))
 				Walk(child, items, inTap);
+		}
+
+		/// <summary>
+		/// A new table of a list's cells, emptied when the list's items are reset: Android's list then binds the rows it shows anew.
+		/// </summary>
+		Dictionary<object, Cell> Follow(ListView list)
+		{
+			var kept = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
+			((INotifyCollectionChanged)((ITemplatedItemsView<Cell>)list).TemplatedItems).CollectionChanged += (sender, e) =>
+			{
+				if (e.Action == NotifyCollectionChangedAction.Reset)
+					cells.AddOrUpdate(list, new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance));
+			};
+			return kept;
 		}
 
 		/// <summary>

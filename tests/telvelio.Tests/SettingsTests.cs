@@ -99,19 +99,30 @@ namespace telvelio.Tests
         }
 
         [Fact]
-        public void TimelineAndContentOptionsAreSavedWhenLeaving()
+        public void HideImagesAndMarkAsReadChangeTheTimelineRows()
         {
             Start();
-            Open("Settings", p => p is SettingePage);
-            Toggle("Write button in the timeline");
-            Toggle("Show adult content");
-            app.Tap(app.Find<View>("Clear browser cache"));
-            app.Answer("Yes");
-            app.Phone.Back();
-            app.RunUntil(() => app.Page is TickersPage);
+            Func<string> welcome = () => app.Phone.Items().First(i => i.Kind == "row").Text;
+            void Switch(params string[] options)
+            {
+                app.Menu("Tickers");
+                Assert.True(app.RunUntil(() => app.Find<View>("Settings") != null));
+                Open("Settings", p => p is SettingePage);
+                foreach (string option in options)
+                    Toggle(option);
+                app.Phone.Back();
+                app.Menu("Timeline");
+            }
 
-            Assert.True(CoreInfo.Settings.ShowAdultContent);
-            Assert.Contains("\"TimelineShowSendMessage\":true", (string)Application.Current.Properties["SETTINGS"]);
+            Switch("Hide images", "Mark as read button");
+            Assert.DoesNotContain("CC BY", welcome());
+            Assert.DoesNotContain(app.Phone.Items(), i => i.Text == "(picture)");
+            Assert.NotNull(app.Find<View>("icon e911"));
+
+            Switch("Hide images", "Mark as read button");
+            Assert.Contains("CC BY", welcome());
+            Assert.Contains(app.Phone.Items(), i => i.Text == "(picture)");
+            Assert.Null(app.Find<View>("icon e911"));
         }
 
         [Fact]

@@ -169,7 +169,11 @@ namespace telvelio.Tests
         [Fact]
         public void T2_MarkOneAndAllAsRead()
         {
-            CoreInfo.Settings.TimelineEnableMarkAsRead = true;
+            w.Tap("Settings");
+            w.Wait(() => w.app.Page is SettingePage && w.Find<Label>("Mark as read button") != null);
+            var items = w.app.Phone.Items();
+            w.app.Phone.Toggle(items.Skip(items.FindIndex(i => i.Text == "Mark as read button")).First(i => i.Element is Switch));
+            w.app.Phone.Back();
             w.Write("Old news");
             w.Write("News");
             var news = w.First;

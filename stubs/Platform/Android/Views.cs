@@ -19,7 +19,12 @@ namespace Android.Views
 		public Context Context { get; }
 		public int Id { get; set; }
 		public Drawable Background { get; set; }
-		public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+		/// <summary>
+		/// The observer of the window the view is in: the app's one window, so all views share it.
+		/// </summary>
+		public ViewTreeObserver ViewTreeObserver => window;
+
+		static readonly ViewTreeObserver window = new ViewTreeObserver();
 
 		public void SetBackgroundColor(Color color)
 		{
@@ -103,6 +108,17 @@ namespace Android.Views
 		public void AddOnPreDrawListener(IOnPreDrawListener listener) => preDrawListeners.Add(listener);
 
 		public void RemoveOnPreDrawListener(IOnPreDrawListener victim) => preDrawListeners.Remove(victim);
+
+		/// <summary>
+		/// Tells the listeners that a frame is about to be drawn; true when one of them cancels it.
+		/// </summary>
+		public bool DispatchOnPreDraw()
+		{
+			bool cancel = false;
+			foreach (IOnPreDrawListener listener in preDrawListeners.ToArray())
+				cancel |= !listener.OnPreDraw();
+			return cancel;
+		}
 	}
 
 	public sealed class Window : Java.Lang.Object

@@ -70,6 +70,13 @@ namespace Android.Widget
 		{
 			FirstVisiblePosition = position;
 		}
+
+		/// <summary>
+		/// Has the rows rebuilt on the next frame: nothing is drawn here, so whoever shows the rows binds them anew.
+		/// </summary>
+		public void InvalidateViews()
+		{
+		}
 	}
 
 	public class SearchView : ViewGroup

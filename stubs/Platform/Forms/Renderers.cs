@@ -136,6 +136,11 @@ namespace Xamarin.Forms.Platform.Android
 		protected override global::Android.Widget.ProgressBar CreateNativeControl() => new global::Android.Widget.ProgressBar(Context, null, global::Android.Resource.Attribute.ProgressBarStyleHorizontal);
 	}
 
+	public class ListViewRenderer : ViewRenderer<ListView, global::Android.Widget.ListView>
+	{
+		protected override global::Android.Widget.ListView CreateNativeControl() => new global::Android.Widget.ListView(Context);
+	}
+
 	public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
 	{
 		protected override global::Android.Webkit.WebView CreateNativeControl() => new global::Android.Webkit.WebView(Context);

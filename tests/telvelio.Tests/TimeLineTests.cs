@@ -159,6 +159,10 @@ namespace telvelio.Tests
             Assert.Contains("Second", rows[0]);
             Assert.Contains("First", rows[1]);
             Assert.Contains("Welcome", rows.Last());
+            // The list's renderer keeps the row the user was reading, the welcome message, in place.
+            var list = w.app.Phone.Items().First(i => i.List != null).List;
+            int reading = ((Android.Widget.ListView)((ExtendedListView)list).ResetListView.Target).FirstVisiblePosition;
+            Assert.Same(WelcomePage.WelcomeMessage, ((TimeLineMessageViewItem)((System.Collections.IList)list.ItemsSource)[reading]).Message);
             var sports = w.First;
             for (int i = 0; i < 52; i++)
                 Tickers.Post<RPCFeedPostMessageResponse>(new RPCFeedPostMessageRequest { UserId = CoreInfo.GetUserId(0), Session = CoreInfo.GetUserSession(), TickerId = sports.TickerId, FeedId = sports.FeedId, Title = "Bulk", Message = "Bulk " + i });

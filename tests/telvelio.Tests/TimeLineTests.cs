@@ -228,6 +228,8 @@ namespace telvelio.Tests
             w.app.Phone.File(photo);
             w.Wait(() => w.Find<View>("icons/ic_close.png") != null);
             w.Tap("Send", true);
+            w.Wait(() => w.shown.Contains("toast: Message sent."));
+            w.shown.Clear();
             w.Go("Timeline");
             w.app.Phone.Refresh();
             w.Wait(() => w.Find<ViewCell>("Look") != null);

@@ -431,13 +431,12 @@ namespace telvelio.launcher
 		/// </summary>
 		Dictionary<object, Cell> Follow(ListView list)
 		{
-			var kept = new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
 			((INotifyCollectionChanged)((ITemplatedItemsView<Cell>)list).TemplatedItems).CollectionChanged += (sender, e) =>
 			{
 				if (e.Action == NotifyCollectionChangedAction.Reset)
 					cells.AddOrUpdate(list, new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance));
 			};
-			return kept;
+			return new Dictionary<object, Cell>(ReferenceEqualityComparer.Instance);
 		}
 
 		/// <summary>

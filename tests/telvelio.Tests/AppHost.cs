@@ -129,6 +129,15 @@ namespace telvelio.Tests
 
         public void Toggle(Element view) => Do(() => Phone.Toggle(ItemOf(view)));
 
+        /// <summary>
+        /// Toggles the switch that follows the label with the text.
+        /// </summary>
+        public void Toggle(string label)
+        {
+            var items = Phone.Items();
+            Toggle(items.Skip(items.FindIndex(i => i.Text == label)).First(i => i.Element is Switch).Element);
+        }
+
         public void Type(Element view, string text) => Do(() => Phone.Type(ItemOf(view), text));
 
         public void Answer(string text) => Do(() => Phone.Answer(text));

@@ -47,9 +47,9 @@ namespace telvelio.Tests
             Start();
             TickerTests.Open(app, "Explore", "Harbour news");
             TickerTests.Tap(app, "Harbour news", "Show in timeline");
-            Toggle("Show in timeline");
+            app.Toggle("Show in timeline");
             Assert.True(app.RunUntil(() => app.Find<Switch>("on") != null && !app.Phone.Items().Last(i => i.Element is Switch).Text.Contains("disabled")));
-            Toggle("Notifications");
+            app.Toggle("Notifications");
             Assert.True(app.RunUntil(() => App.PushEnabled && TickerManager.GetTickerInfo(harbour.TickerId, 0).HasFeedNotification(harbour.FeedsEx[0].FeedId)));
             TickerTests.Open(app, "Tickers", "Settings");
             return harbour;
@@ -71,21 +71,12 @@ namespace telvelio.Tests
             Assert.True(app.RunUntil(() => shows(app.Page) && app.Phone.Items().Count > 1));
         }
 
-        /// <summary>
-        /// The switch that follows the label with the text.
-        /// </summary>
-        void Toggle(string label)
-        {
-            var items = app.Phone.Items();
-            app.Phone.Toggle(items.Skip(items.FindIndex(i => i.Text == label)).First(i => i.Element is Switch));
-        }
-
         [Fact]
         public void DarkThemeTakesTheTextColourPickedAndKeepsIt()
         {
             Start();
             Open("Settings", p => p is SettingePage);
-            Toggle("Dark theme");
+            app.Toggle("Dark theme");
             Open("Theme colours", p => p is ThemePage);
             Open("Text colour", p => p is ColorPickerPage);
             var red = app.Phone.Items().First(i => i.Element is Entry).Element;
@@ -109,7 +100,7 @@ namespace telvelio.Tests
                 Assert.True(app.RunUntil(() => app.Find<View>("Settings") != null));
                 Open("Settings", p => p is SettingePage);
                 foreach (string option in options)
-                    Toggle(option);
+                    app.Toggle(option);
                 app.Phone.Back();
                 app.Menu("Timeline");
             }
@@ -153,7 +144,7 @@ namespace telvelio.Tests
             Open("Settings", p => p is SettingePage);
             app.Tap(app.Find<View>("Notification sound"));
             app.Phone.File("chime.ogg");
-            Toggle("Vibrate");
+            app.Toggle("Vibrate");
             Open("LED colour", p => p is ColorPickerPage);
             var rgb = app.Phone.Items().Where(i => i.Element is Entry).Select(i => i.Element).ToList();
             app.Type(rgb[0], "255");
@@ -197,7 +188,7 @@ namespace telvelio.Tests
 
             TickerTests.Open(app, "Tickers", "Settings");
             Open("Settings", p => p is SettingePage);
-            Toggle("Don't load images");
+            app.Toggle("Don't load images");
             app.Tap(app.Find<View>("Clear browser cache"));
             app.Answer("No");
             Assert.DoesNotContain("browser cache cleared", shown);

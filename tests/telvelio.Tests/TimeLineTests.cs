@@ -175,8 +175,7 @@ namespace telvelio.Tests
         {
             w.Tap("Settings");
             w.Wait(() => w.app.Page is SettingePage && w.Find<Label>("Mark as read button") != null);
-            var items = w.app.Phone.Items();
-            w.app.Phone.Toggle(items.Skip(items.FindIndex(i => i.Text == "Mark as read button")).First(i => i.Element is Switch));
+            w.app.Toggle("Mark as read button");
             w.app.Phone.Back();
             w.Write("Old news");
             w.Write("News");

@@ -54,8 +54,8 @@ namespace telvelio.system
 
         /// <summary>
         /// Decodes the body according to its content type. When both the curl result and the HTTP
-        /// response are present, the curl data is read last and wins. Any other content type gives
-        /// default(T), which callers treat as no answer.
+        /// response are present, the HTTP response is read: it is fetched only after the curl post
+        /// failed. Any other content type gives default(T), which callers treat as no answer.
         /// </summary>
         private async Task<T> HandleResponse<T> (string contentType, CurlPostResponse curlResult, HttpResponseMessage httpResponse, CancellationToken token = default(CancellationToken)) where T : IRPCResponse, new()
         {
@@ -66,7 +66,7 @@ namespace telvelio.system
                 if (httpResponse != null)
                     responseString = await httpResponse.Content.ReadAsStringAsync().WithCancellation(token).ConfigureAwait(false);
                     
-                if (curlResult != null)
+                else if (curlResult != null)
                     responseString = curlResult.ResponseDataString;
 
 
@@ -87,7 +87,7 @@ namespace telvelio.system
                                 response.UnPack(reader);
                         }
                         
-                    if (curlResult != null)
+                    else if (curlResult != null)
                         using (var stream = new MemoryStream (curlResult.ResponseData))
                         {
                             using (var reader = new PackReader(stream))
@@ -103,7 +103,7 @@ namespace telvelio.system
 
         /// <summary>
         /// Tries the native download first; only on error is HttpClient used. Returns null when the
-        /// fallback has no content.
+        /// fallback fails or has no content.
         /// </summary>
         public async Task<byte[]> Download (Uri uri)
         {
@@ -116,7 +116,7 @@ namespace telvelio.system
             var http = GetClient();
             var response = await http.GetAsync(uri, HttpCompletionOption.ResponseContentRead).ConfigureAwait(false);
 
-            if (response != null && response.Content != null)
+            if (response != null && response.IsSuccessStatusCode && response.Content != null)
                 return await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
 
             return null;
@@ -358,10 +358,10 @@ namespace telvelio.system
 
                     // A null result means an unknown content type or empty JSON, and it is turned
                     // into a no-answer error with the status line or reason phrase. If neither the
-                    // native nor the HTTP response exists, curlResponse is null at this point.
+                    // native nor the HTTP response exists, exe already holds the post's own error.
                     if (response == null)
                     {
-                        if (httpResponse == null)
+                        if (httpResponse == null && curlResponse != null)
                         {
                             exe.SetException (
                                 curlResponse.GetStatusLine(),
@@ -370,7 +370,7 @@ namespace telvelio.system
                                 requestString
                             );
                         }
-                        else
+                        else if (httpResponse != null)
                         {
                             exe.SetException(
                                 httpResponse.ReasonPhrase,

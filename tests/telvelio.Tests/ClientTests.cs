@@ -20,7 +20,24 @@ namespace telvelio.Tests
 
             Assert.True(answer.HasConnectionError());
             Assert.False(answer.HasNonConnectionErrors());
+            Assert.Equal(JsonQueryErrorTypes.nrrsp, answer.GetErrorValue(ErrorCode.ConnectionError));
             Assert.Null(answer.Result);
+        }
+
+        [Fact]
+        public async Task DownloadOfAMissingFileGivesNothing()
+        {
+            var server = new telvelio.server.Server();
+            var address = AppHost.FreeAddress();
+            server.Start(address);
+            try
+            {
+                Assert.Null(await new Client().Download(new Uri(address + "media/none.jpg")));
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
     }
 }

@@ -91,7 +91,7 @@ namespace telvelio.bridgeservice
             {
                 lock (countLock)
                 {
-                    return taskCount <= MaxTaskCount;
+                    return taskCount < MaxTaskCount;
                 }
             }
         }
@@ -128,6 +128,7 @@ namespace telvelio.bridgeservice
             if (TaskAvailable)
             {
                 var current = hostDataList.First;
+                var last = hostDataList.Last;
                 var now = DateTime.UtcNow;
 
                 while (current != null)
@@ -157,14 +158,21 @@ namespace telvelio.bridgeservice
 
                             Helper.FireAndForget(Task.Run(async delegate
                             {
-                                foreach (var urlData in hostData.UrlDataList)
+                                try
                                 {
-                                    await processor.ProcessUrlData(urlData).ConfigureAwait(false);
+                                    foreach (var urlData in hostData.UrlDataList)
+                                    {
+                                        await processor.ProcessUrlData(urlData).ConfigureAwait(false);
+                                    }
                                 }
-
-                                lock (countLock)
+                                finally
                                 {
-                                    --taskCount;
+                                    hostData.UnlockHostData();
+
+                                    lock (countLock)
+                                    {
+                                        --taskCount;
+                                    }
                                 }
                             }));
                         }
@@ -176,7 +184,7 @@ namespace telvelio.bridgeservice
                         hostDataList.AddLast(current);
                     }
 
-                    current = next;
+                    current = current != last ? next : null;
                 }
             }
         }

@@ -322,25 +322,31 @@ namespace telvelio.bridgeservice
 		private Dictionary<long, BridgeSyncItem> SyncItems = new Dictionary<long, BridgeSyncItem>();
 
 		/// <summary>
-		/// Counts one error on every item sharing this URL; the lock is not taken here.
+		/// Counts one error on every item sharing this URL.
 		/// </summary>
 		public void SetError(BridgeSyncStatusCode error,int errorInfo)
 		{
-			foreach (var entry in SyncItems)
+			lock (syncLock)
 			{
-				entry.Value.Status.LastStatus = error;
-				entry.Value.Status.ErrorCount++;
-				entry.Value.Status.LastError = error;
-				entry.Value.Status.LastErrorInfo = errorInfo;
+				foreach (var entry in SyncItems)
+				{
+					entry.Value.Status.LastStatus = error;
+					entry.Value.Status.ErrorCount++;
+					entry.Value.Status.LastError = error;
+					entry.Value.Status.LastErrorInfo = errorInfo;
+				}
 			}
 		}
 
 		public void SetSuccess()
 		{
-			foreach (var entry in SyncItems)
+			lock (syncLock)
 			{
-				entry.Value.Status.LastStatus = BridgeSyncStatusCode.Success;
-				entry.Value.Status.SuccessCount++;
+				foreach (var entry in SyncItems)
+				{
+					entry.Value.Status.LastStatus = BridgeSyncStatusCode.Success;
+					entry.Value.Status.SuccessCount++;
+				}
 			}
 		}
 

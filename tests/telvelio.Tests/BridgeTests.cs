@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using telvelio.bridgeservice;
@@ -103,6 +104,66 @@ namespace telvelio.Tests
             var flags = BindingFlags.NonPublic | BindingFlags.Instance;
             await (Task)processor.GetType().GetMethod("ProcessResponse", flags).Invoke(processor, new object[] { Encoding.UTF8.GetBytes(doc), urlData });
             Assert.Equal(passes, typeof(Processor).GetField("TestSuccessfull", flags).GetValue(processor));
+        }
+
+        /// <summary>
+        /// A bridge whose processor runs the step for each URL; a host is due again once its sync is done.
+        /// </summary>
+        class StepBridge : Bridge
+        {
+            public StepBridge(int tasks, Func<UrlData, Task> step) : base(BridgeType.RSS, null, new StepProcessor(step))
+            {
+                MaxTaskCount = tasks;
+                ProcessDelay = TimeSpan.Zero;
+            }
+
+            class StepProcessor : Processor
+            {
+                readonly Func<UrlData, Task> step;
+
+                public StepProcessor(Func<UrlData, Task> step) : base(null)
+                {
+                    this.step = step;
+                }
+
+                public override Task ProcessUrlData(UrlData urlData) => step(urlData);
+            }
+        }
+
+        static BridgeSyncItem Item(long feed, string url) => new BridgeSyncItem { FeedId = feed, BridgeType = BridgeType.RSS, Config = new RssConfig { Url = url } };
+
+        [Fact]
+        public async Task AFailedSyncFreesItsSlotAndHostForTheNextRound()
+        {
+            var calls = 0;
+            var bridge = new StepBridge(1, url => { Interlocked.Increment(ref calls); throw new HttpRequestException("feed down"); });
+            bridge.QueueSyncItem(Item(1, "http://a.example/feed"));
+
+            for (var i = 0; i < 100 && calls < 2; i++)
+            {
+                await bridge.UpdateAndSync();
+                await Task.Delay(20);
+            }
+
+            Assert.Equal(2, calls);
+        }
+
+        [Fact]
+        public async Task ARoundWithEveryHostBusyAndASlotFreeEnds()
+        {
+            var done = new TaskCompletionSource<bool>();
+            var bridge = new StepBridge(3, url => done.Task);
+            bridge.QueueSyncItem(Item(1, "http://a.example/feed"));
+            bridge.QueueSyncItem(Item(2, "http://b.example/feed"));
+            try
+            {
+                var round = Task.Run(bridge.UpdateAndSync);
+                Assert.Same(round, await Task.WhenAny(round, Task.Delay(TimeSpan.FromSeconds(5))));
+            }
+            finally
+            {
+                done.SetResult(true);
+            }
         }
     }
 }

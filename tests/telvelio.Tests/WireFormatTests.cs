@@ -23,6 +23,15 @@ namespace telvelio.Tests
         }
 
         [Fact]
+        public void SyncCheckRequestCarriesItsFeed()
+        {
+            var back = Packable.UnPack<RPCSyncCheckRequest>(Packable.Pack(new RPCSyncCheckRequest { FeedId = 7 }, RPCVersion.ApiVersion));
+
+            Assert.Equal(7, back.FeedId);
+            Assert.Null(back.HasError());
+        }
+
+        [Fact]
         public void EmptyCollectionsAndDatesComeBack()
         {
             var date = new DateTime(2026, 12, 14, 10, 30, 0, DateTimeKind.Utc);

@@ -18,11 +18,10 @@ namespace telvelio.shared.RPC
 
         public override RPCError HasError() {
             RPCError error = null;
-            if (Session == null) {
+            if (Session == null || Ticker == null) {
                 RPCError.AddError(ref error, RPCError.BadRequest);
                 return error;
             }
-            // Ticker must be set, otherwise this dereference throws rather than adding an error.
             CheckName(ref error, Ticker.Name);
             CheckIdentifier(ref error, Ticker.Identifier);
             return error;

@@ -1,8 +1,7 @@
 namespace telvelio.shared.RPC
 {
      /// <summary>
-     /// Base for session calls: user and session must both be set; base device errors are not
-     /// checked here.
+     /// Base for session calls: the device, user and session must all be set.
      /// </summary>
      class RPCUserSessionRequestBase : RPCDeviceRequestBase
     {
@@ -17,7 +16,10 @@ namespace telvelio.shared.RPC
         //--------------------------------------------------------------------------------
 
         public override RPCError HasError() {
-            RPCError error = null;
+            RPCError error = base.HasError();
+            if (error != null) {
+                return error;
+            }
             if (Session == null) {
                 RPCError.AddError(ref error, RPCError.BadRequest);
                 return error;

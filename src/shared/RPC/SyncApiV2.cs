@@ -92,6 +92,16 @@ namespace telvelio.shared.RPC
 			if(FeedId <= 0) RPCError.AddError(ref error, "BadRequest");
 			return error;
 		}
+		public override void Pack(PackWriter writer)
+		{
+			base.Pack(writer);
+			writer.Write(FeedId);
+		}
+		public override void UnPack(PackReader reader)
+		{
+			base.UnPack(reader);
+			reader.Read(out FeedId);
+		}
 	}
 	/// <summary>
 	/// Check sync result.

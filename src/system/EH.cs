@@ -48,8 +48,17 @@ namespace telvelio.system
 						// Folder name is the UTC date as yyyyMMdd, e.g. 2 March 2024 gives
 						// "20240302", so one key gets one file per day.
 						var folder = utcNow.Year.ToString("0000")+utcNow.Month.ToString("00")+utcNow.Day.ToString("00");
-						var path = System.IO.Path.Combine(logPath,folder, subSystem);
-						Directory.CreateDirectory(path);
+						string path;
+						try
+						{
+							path = System.IO.Path.Combine(logPath,folder, subSystem);
+							Directory.CreateDirectory(path);
+						}
+						catch (Exception exception)
+						{
+							Console.WriteLine(exception.ToString());
+							continue;
+						}
 
 						var filePath =  System.IO.Path.Combine(path,entry.Id + ".json");
 						// An existing file for the same key that day has its timestamps extended,

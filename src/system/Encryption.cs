@@ -94,9 +94,9 @@ namespace telvelio.system
 				byte[] chunkData = new byte[keySize];
 				for (int i = 0; i < chunkCount; i++)
 				{
-					// Assumes the stream returns a full block on each read. The return value is
-					// not checked.
-					data.Read(chunkData, 0, chunkData.Length);
+					// Reads a full block even when the stream returns it in parts; a stream that
+					// ends within a block throws.
+					data.ReadExactly(chunkData, 0, chunkData.Length);
 					byte[] decryptBytes = rsa.Decrypt(chunkData, true);
 					readStream.Write(decryptBytes, 0, decryptBytes.Length);
 				}

@@ -57,8 +57,10 @@ namespace telvelio.system
 				{
 					if (res.EndsWith(resourceName))
 					{
-						var stream = (Stream)assembly.GetManifestResourceStream(res);
-						return new JsonLoader(stream, verbose);
+						using (var stream = (Stream)assembly.GetManifestResourceStream(res))
+						{
+							return new JsonLoader(stream, verbose);
+						}
 					}
 				}
 			}
@@ -79,7 +81,7 @@ namespace telvelio.system
 			{
 				// The stream is disposed after the constructor has copied it, so the loader keeps
 				// no file handle.
-				using (var stream = File.Open(fileName, FileMode.Open))
+				using (var stream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
 					return new JsonLoader(stream, verbose);
 				}

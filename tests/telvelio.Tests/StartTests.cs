@@ -1,6 +1,11 @@
 using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
 using Android.Content;
 using telvelio.Droid;
+using telvelio.system;
 using Xamarin.Forms;
 using Xunit;
 
@@ -81,6 +86,76 @@ namespace telvelio.Tests
 
                 Assert.Empty(Application.Current.MainPage.Navigation.ModalStack);
                 Assert.IsType<TickerPage>(app.Page);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The system helpers the app starts on: its JSON files, its cipher and its log.
+    /// </summary>
+    public class SystemTests
+    {
+        /// <summary>
+        /// A stream that hands out at most 100 bytes a read, as a network stream may.
+        /// </summary>
+        class PartStream : MemoryStream
+        {
+            public PartStream(byte[] data) : base(data) { }
+
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 100));
+
+            public override int Read(Span<byte> buffer) => base.Read(buffer.Slice(0, Math.Min(buffer.Length, 100)));
+        }
+
+        [Fact]
+        public void AJsonFileOpenElsewhereStillLoads()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "{\"a\":\"b\"}");
+            using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                Assert.Equal("b", (string)JsonLoader.FromFile(file)?.RootObject["a"]);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void RsaBlocksReadInPartsDecrypt()
+        {
+            using (var rsa = new RSACryptoServiceProvider(1024))
+            {
+                var data = Encoding.UTF8.GetBytes(new string('x', 200));
+                var encrypted = Encryption.EncryptRSA(data, rsa.ToXmlString(false));
+
+                var back = Encryption.DecryptRSA(new PartStream(encrypted), encrypted.Length, rsa.ToXmlString(true));
+
+                Assert.Equal(data, back?.ToArray());
+            }
+        }
+
+        [Fact]
+        public async Task TheLogGoesOnAfterItsDaysFolderCouldNotBeMade()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "telvelio-log-" + Guid.NewGuid().ToString("N"));
+            var day = Path.Combine(root, "log", "raw", DateTime.UtcNow.ToString("yyyyMMdd"));
+            Directory.CreateDirectory(Path.GetDirectoryName(day));
+            File.WriteAllText(day, "in the way");
+            EH.Init(root, "test");
+
+            EH.Handle(new IOException("first"), typeof(SystemTests));
+            // The log is written every ten seconds; the first write meets the file in the way.
+            await Task.Delay(TimeSpan.FromSeconds(12));
+            File.Delete(day);
+            EH.Handle(new IOException("second"), typeof(SystemTests));
+            var folder = Path.Combine(day, "test");
+            for (var i = 0; i < 150 && !Directory.Exists(folder); i++)
+                await Task.Delay(100);
+
+            Assert.True(Directory.Exists(folder));
+            try
+            {
+                Directory.Delete(root, true);
+            }
+            catch (IOException)
+            {
             }
         }
     }

@@ -49,6 +49,14 @@ namespace telvelio
 			catch {}
 		}
 
+		protected override void OnAppearing ()
+		{
+			base.OnAppearing ();
+			// Subscribed again when the page comes back, as OnDisappearing unsubscribes it.
+			PubSub.Unsubscribe <PushTestEvent> (this);
+			PubSub.Subscribe <PushTestEvent> (this, PushTestResult);
+		}
+
 		protected override void OnDisappearing ()
 		{
 			base.OnDisappearing ();

@@ -104,10 +104,16 @@ namespace telvelio.Tests
             Assert.True(RunUntil(() => app.Dialog?.Contains("Push notifications work on this device.") == true));
             app.Answer("OK");
 
+            // Another page over it and back: the checks that renewing runs again still get the test push.
+            app.Menu("Explore");
+            Assert.True(RunUntil(() => app.Page is ExplorePage));
+            app.Phone.Back();
+            Assert.True(RunUntil(() => app.Page is PushStatusPage));
             var old = CoreInfo.GetDeviceEx().PushId;
             app.Tap(app.Find<View>("Renew push registration"));
             app.Answer("Yes");
             Assert.True(RunUntil(() => CoreInfo.GetDeviceEx().PushId != old && App.PushEnabled));
+            Assert.True(RunUntil(() => app.Dialog?.Contains("Push notifications work on this device.") == true, 30), app.Phone.Screen());
         }
 
         [Fact]

@@ -264,6 +264,7 @@ namespace telvelio
 
 		public void Update(RPCTicker ticker)
 		{
+			this.ticker = ticker;
 			UpdateLogo(ticker);
 			UpdateName(ticker);
 			UpdateDescription(ticker);

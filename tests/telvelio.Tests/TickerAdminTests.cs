@@ -202,6 +202,10 @@ namespace telvelio.Tests
             app.Type(Wait("not a url"), "http://harbour.example/");
             Tap("Save");
             Wait("Harbour News!  News");
+            // A theme change redraws the header with the saved ticker.
+            var themed = ThemeManager.ThemeUpdated(false);
+            Assert.True(app.RunUntil(() => themed.IsCompleted));
+            Assert.NotNull(app.Find<Element>("Harbour News!  News"));
             Assert.Equal("http://harbour.example/", Ticker().Url);
             Assert.Equal(RPCTickerCategory.News, Ticker().Category);
         });

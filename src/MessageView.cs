@@ -535,7 +535,7 @@ namespace telvelio {
             favouriteIcon.WidthRequest = App.MessageIconSize * 3;
             favouriteIcon.HeightRequest = iconHeight;
             favouriteIcon.TextColor = Theme.SocialColor.MultiplyAlpha(0.9);
-            shareIcon.HorizontalTextAlignment = favouriteIcon.VerticalTextAlignment = TextAlignment.Center;
+            favouriteIcon.HorizontalTextAlignment = favouriteIcon.VerticalTextAlignment = TextAlignment.Center;
 
 
             favouriteText = new ExtendedLabel();
@@ -884,7 +884,7 @@ namespace telvelio {
             if (Message.MessageId != -1337)
                 tickerLogo.Source = TickerOptions.GetLogoSource(ticker.Logo);
             else 
-                tickerLogo.Source = TickerOptions.GetLogoSource(ticker.Logo);
+                tickerLogo.Source = ImageSource.FromFile("Images/welcomelogo.png");
 
             UpdateTicker(feed);
 

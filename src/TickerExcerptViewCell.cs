@@ -19,6 +19,7 @@ namespace telvelio
 			if (item == null)
 			{
 				View = null;
+				tickerView = null;
 				this.Height = 0;
 			}
 			else

@@ -841,7 +841,7 @@ namespace telvelio
 						{
 							timeKey = RPCMessage.ChangeTimeKey(timeKey, 1);
 						}
-						var loader = new LoaderInfo { StartTimeKey = RPCMessage.ChangeTimeKey(newLatestMessage.TimeKey, -1), EndTimeKey = latestMessage.TimeKey };
+						var loader = new LoaderInfo { StartTimeKey = RPCMessage.ChangeTimeKey(newLatestMessage.TimeKey, -1), EndTimeKey = timeKey };
 						if (first != null && first.Type == TimeLineMessageViewItem.ItemType.Loader && first.LoaderInfo != null)
 						{
 							first.LoaderInfo.StartTimeKey = Math.Max(loader.StartTimeKey, first.LoaderInfo.StartTimeKey);

@@ -136,6 +136,7 @@ namespace telvelio {
 					double x = px * (width - 5);
 					double y = py * 5;
 
+					AbsoluteLayout.SetLayoutFlags(LoadingIndicator, AbsoluteLayoutFlags.PositionProportional);
 					AbsoluteLayout.SetLayoutBounds(LoadingIndicator, new Rectangle(x, y, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
 				}
 			}
@@ -156,7 +157,7 @@ namespace telvelio {
 				this.height = height;
 
 				if(landscape && width > height) return;
-				if(!landscape && height > width) return;
+				if(!landscape && height >= width) return;
 
 				landscape = width > height;
 

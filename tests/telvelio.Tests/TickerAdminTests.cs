@@ -280,6 +280,57 @@ namespace telvelio.Tests
         });
 
         [Fact]
+        public void ADeviantArtConnectorReopensWithItsJournalSourceAndKeepsItWhenTestedAgain() => Test(() =>
+        {
+            // The site is reached through a plain proxy on this machine that answers every request with a feed.
+            feeds = new HttpListener();
+            string proxy = AppHost.FreeAddress();
+            feeds.Prefixes.Add(proxy.Replace("127.0.0.1", "*"));
+            feeds.Start();
+            AsyncCallback serve = null;
+            serve = r =>
+            {
+                var context = feeds.EndGetContext(r);
+                feeds.BeginGetContext(serve, null);
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<rss><channel><item><title>T</title><link>http://a.b/1</link></item></channel></rss>"));
+                context.Response.Close();
+            };
+            feeds.BeginGetContext(serve, null);
+            void TestAndSave()
+            {
+                var oldProxy = System.Net.Http.HttpClient.DefaultProxy;
+                System.Net.Http.HttpClient.DefaultProxy = new WebProxy(proxy);
+                try
+                {
+                    Tap("Test connection");
+                    Assert.Contains("successful", Answer("OK"));
+                }
+                finally
+                {
+                    System.Net.Http.HttpClient.DefaultProxy = oldProxy;
+                }
+                app.Phone.Back();
+                Tap("Save");
+            }
+            Admin();
+            AddChannel("Art");
+            Tap("Art None");
+            Tap("None");
+            Pick("DeviantArt");
+            Do(() => app.Phone.Pick(Item("picker", "Gallery"), "Journal"));
+            Type("Artist", "bob");
+            TestAndSave();
+            Tap("Art DeviantArt");
+            Tap("DeviantArt");
+            Item("picker", "Journal");
+            // Tested again unchanged, the config equals the saved one, so Save has nothing to send.
+            TestAndSave();
+            Assert.IsType<FeedEditPage>(app.Page);
+            var saved = Newtonsoft.Json.JsonConvert.DeserializeObject<telvelio.bridgeservice.DeviantArtConfig>(Ticker().FeedsEx.Single(f => f.Name == "Art").ConfigData);
+            Assert.Equal(telvelio.bridgeservice.DeviantArtConfig.SourceType.Journal, saved.Type);
+        });
+
+        [Fact]
         public void ChannelsAreReordered() => Test(() =>
         {
             Admin();

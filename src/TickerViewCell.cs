@@ -20,6 +20,7 @@ namespace telvelio
 			if (item == null)
 			{
 				this.View = null;
+				tickerView = null;
 				this.Height = 0;
 			}
 			else

@@ -89,6 +89,10 @@ namespace telvelio
 
 				foreach (RPCAnnoucementQuery annoucement in resp.Announcements)
 				{
+					// The latest id is kept, so the next check asks only for newer ones.
+					if (annoucement.AnnouncementId > data.LocalId)
+						data.LocalId = annoucement.AnnouncementId;
+
 					if (annoucement.AnnouncementType == RPCAnnouncementType.FeedbackReply)
 					{
 						containsFeedbackReplyAnnouncement = true;
@@ -98,6 +102,7 @@ namespace telvelio
 						app.AddHelpPage();
 					}
 				}
+				storageFile.Save();
 
 				// The local ticker refresh runs at most once, however many feedback replies
 				// arrive.

@@ -158,5 +158,21 @@ namespace telvelio.Tests
                 Assert.True(App.RunUntil(() => App.Page is TickerPage && App.Find<Element>("Harbour news") != null));
             });
         }
+
+        [Fact]
+        public void AnAnnouncementSeenOnceIsNotAskedForAgain()
+        {
+            OnMainThread(() =>
+            {
+                var bob = Someone(CoreInfo.GetDevice());
+                LogIn(bob);
+                var seen = AnnouncementManager.LatestAnnoucementId;
+                Reply(Feedback(Hello(), bob, "More ships please"), "Next week");
+
+                App.Menu("Subscribed tickers");
+                Assert.True(App.RunUntil(() => AnnouncementManager.LatestAnnoucementId > seen), App.Phone.Screen());
+                Assert.Empty(Post<RPCAnnouncementsResponse>(new RPCAnnouncementsQueryRequest { Device = CoreInfo.GetDevice(), UserId = bob.User.UserId, Session = bob.Session, LocalAnnouncementId = AnnouncementManager.LatestAnnoucementId }).Announcements);
+            });
+        }
     }
 }

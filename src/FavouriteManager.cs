@@ -56,7 +56,8 @@ namespace telvelio
 			indexData = indexFile.Item;
 
 			// Any failure while migrating is swallowed, so a bad old file never stops the manager
-			// from starting; the old file is deleted only after every entry has been read.
+			// from starting; the old file is deleted only after every entry has been read and the
+			// index saved.
 			try
 			{
 				// Migrate from V1 favourites index to faster individual File per message Index.
@@ -80,6 +81,7 @@ namespace telvelio
 						}
 					}
 
+					indexFile.Save();
 					File.Delete(sourcePath);
 				}
 			}

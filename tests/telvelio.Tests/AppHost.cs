@@ -92,11 +92,12 @@ namespace telvelio.Tests
         /// The first view of that type on the visible page whose shown text contains the text, or null.
         /// </summary>
         /// <summary>
-        /// Quits the app and starts it again on the same data folder.
+        /// Quits the app and starts it again on the same data folder, as a new process whose managers load their files again.
         /// </summary>
         public void Restart()
         {
             Phone.Stop();
+            FreshProcess();
             Phone = Phone.Start(serverUri);
             Phone.Show = line => { };
         }

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using Android.Content;
 using telvelio.Droid;
+using telvelio.shared;
 using Xamarin.Forms;
 using Xunit;
 
@@ -62,6 +64,26 @@ namespace telvelio.Tests
                 Assert.IsType<TimeLinePage>(app.Page);
                 Assert.True(CoreInfo.Settings.AppReady);
                 Assert.Equal(device, CoreInfo.GetDevice().DeviceId);
+            }
+        }
+
+        [Fact]
+        public void FavouritesOfTheOldListStayAfterTheirMoveAndARestart()
+        {
+            using (var app = AppHost.Start(address))
+            {
+                app.FinishWelcome();
+                var old = new Social();
+                old.AddFavourite(7, 42, 1);
+                Directory.CreateDirectory(Path.Combine(IO.Storage.DocumentStorage.RootPath, FavouriteManager.FavouritesFolder));
+                using (var file = File.Create(Path.Combine(IO.Storage.DocumentStorage.RootPath, FavouriteManager.FavouritesFolder, "Favorites.lst")))
+                using (var writer = new PackWriter(2, file))
+                    writer.WriteEx(old);
+
+                app.Restart();
+                Assert.True(FavouriteManager.IsFavourite(42));
+                app.Restart();
+                Assert.True(FavouriteManager.IsFavourite(42));
             }
         }
 

@@ -14,8 +14,8 @@ namespace telvelio
         public DateTime LastAdded { get; private set; }
 
         /// <summary>
-        /// The most messages a favourite shows; UnPack also stops at this number when LatestOnly is
-        /// set.
+        /// The most messages a favourite shows; UnPack also keeps no more than this number when
+        /// LatestOnly is set.
         /// </summary>
         public const int MaxLatestCount = 5;
 
@@ -78,14 +78,15 @@ namespace telvelio
             Ticker = reader.ReadObjectEx<RPCTicker>();
             LastAdded = reader.ReadDateTime();
 			var count = reader.ReadInt32();
-            // Keeps the full stored count even when LatestOnly stops reading early, so "more"
-            // stays right. Any messages left unread are not consumed from the reader.
+            // Keeps the full stored count even when LatestOnly keeps only the first messages, so
+            // "more" stays right. The messages not kept are still read past.
             MessageCount = count;
             for (int i = 0; i < count; i++)
 			{
 				if (LatestOnly && i >= MaxLatestCount)
 				{
-                    break;
+                    reader.ReadObjectEx<RPCMessage>();
+                    continue;
 				}
 
 				RPCMessage m = reader.ReadObjectEx<RPCMessage>();

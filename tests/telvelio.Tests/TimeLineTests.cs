@@ -297,6 +297,36 @@ namespace telvelio.Tests
         }
 
         [Fact]
+        public void T6_AFavouriteReadForItsLatestMessagesLeavesWhatFollowsIntact()
+        {
+            var item = new FavouriteListItem();
+            for (int i = 1; i <= 7; i++)
+                item.AddMessage(new RPCMessage { MessageId = i });
+            var memory = new MemoryStream();
+            using (var writer = new telvelio.shared.PackWriter(2, memory, System.Text.Encoding.UTF8, true))
+            {
+                writer.WriteEx(item);
+                writer.Write(99L);
+            }
+            memory.Position = 0;
+            FavouriteListItem.LatestOnly = true;
+            try
+            {
+                using (var reader = new telvelio.shared.PackReader(memory))
+                {
+                    var back = reader.ReadObjectEx<FavouriteListItem>();
+                    Assert.Equal(new long[] { 7, 6, 5, 4, 3 }, back.MessagesEnum.Select(m => m.MessageId));
+                    Assert.Equal(7, back.MessageCount);
+                    Assert.Equal(99L, reader.ReadInt64());
+                }
+            }
+            finally
+            {
+                FavouriteListItem.LatestOnly = false;
+            }
+        }
+
+        [Fact]
         public void T7_ShareTheMessageWithItsLink()
         {
             w.Write("Share me");

@@ -218,10 +218,13 @@ namespace telvelio
 		{
 			try {
 				// A probe segment is enough because segments compare only on TimeKey. Lookup
-				// failures are swallowed.
+				// failures are swallowed. A segment not loaded yet is loaded first, so the message
+				// is removed from its file.
 				int index = Segments.BinarySearch(new TimeLineSegment(del.Message.TimeKey));
 				if (index >= 0) {
 					TimeLineSegment segment = Segments[index];
+					if (!segment.Active)
+						segment.LoadMessages();
 					segment.DeleteMessage(del.Message);
 				}
 			} catch {

@@ -346,5 +346,39 @@ namespace telvelio.Tests
             w.Answer("Yes");
             w.Wait(() => w.app.Page is TimeLinePage && w.Find<ViewCell>("Oops") == null);
         }
+
+        [Fact]
+        public void T8_AMessageDeletedFromASegmentNotLoadedYetStaysDeleted()
+        {
+            var ticker = new RPCTicker { TickerId = 5, Feeds = new List<RPCFeed>() };
+            var newer = new RPCMessage { MessageId = 2, TickerId = 5, TimeKey = RPCMessage.TimeKeyNow };
+            var older = new RPCMessage { MessageId = 1, TickerId = 5, TimeKey = RPCMessage.ChangeTimeKey(newer.TimeKey, -1) };
+            var timeLine = Load(150);
+            foreach (var message in new[] { newer, older })
+            {
+                var segment = TimeLineSegment.NewActiveSegment(message.TimeKey);
+                segment.AddMessageItem(new TimeLineMessageViewItem(TimeLineMessageViewItem.ItemType.Message, message, ticker));
+                timeLine.Segments.Add(segment);
+            }
+            timeLine.Segments.Sort();
+            timeLine.Save();
+            PubSub.Unsubscribe<MessageDeletedEvent>(timeLine);
+
+            timeLine = Load(0);
+            var deleted = PubSub.PublishAsync(new MessageDeletedEvent { Message = older });
+            w.Wait(() => deleted.IsCompleted);
+            PubSub.Unsubscribe<MessageDeletedEvent>(timeLine);
+
+            timeLine = Load(150);
+            PubSub.Unsubscribe<MessageDeletedEvent>(timeLine);
+            Assert.Equal(new long[] { 2 }, timeLine.Segments.SelectMany(s => s.MessageItems).Select(i => i.Message.MessageId));
+        }
+
+        TimeLine Load(int messageLimit)
+        {
+            var load = TimeLine.LoadTimeLine("DeletedMessageSegments.lst", messageLimit);
+            w.Wait(() => load.IsCompleted);
+            return load.Result;
+        }
     }
 }

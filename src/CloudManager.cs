@@ -149,60 +149,65 @@ namespace telvelio
 			if (cloudInfo.Enabled)
 			{
 				// The guard drops a call rather than queueing it, so a sync requested while
-				// another is running is lost. The flag is cleared only on normal completion; if a
-				// post or handler throws, it stays set and every later Sync is skipped.
+				// another is running is lost. The flag is cleared however the sync ends, also when
+				// a post or handler throws.
 				if (!checkingSync)
 				{
 					checkingSync = true;
 
-					if (syncItems != null)
+					try
 					{
-						await SyncData(syncItems.CloudSyncData, syncItems.Favourites);
-
-						TickerManager.Save();
-
-						await PubSub.PublishAsync(new CloudSyncUpdatedEvent());
-					}
-					else
-					{
-						// The flag is set before the request so that a failed or null response
-						// leaves it true. OnActivated then retries the sync on the next
-						// activation.
-						cloudInfo.CloudSyncRequired = true;
-
-						var syncData = new RPCCloudSyncDataRequest();
-						syncData.LatestSyncId = LatestSyncId;
-						syncData.IncludeTickers = includeTickers;
-						syncData.Device = CoreInfo.GetDevice();
-						syncData.Session = CoreInfo.GetUserSession();
-						syncData.UserId = CoreInfo.GetUserId(0);
-
-						var response = await App.Instance.Post<RPCCloudSyncDataResponse>(syncData);
-
-						var data = response.Result;
-
-						if (data != null)
+						if (syncItems != null)
 						{
-							cloudInfo.CloudSyncRequired = false;
+							await SyncData(syncItems.CloudSyncData, syncItems.Favourites);
 
-							foreach (var item in data.TickerList)
-							{
-								// SyncData looks up each ticker it touches, fetching any that is
-								// still missing.
-								TickerManager.AddTicker(item);
-							}
-
-							await SyncData(data.SyncList, data.FavouritesList);
-
-						    TickerManager.Save();
+							TickerManager.Save();
 
 							await PubSub.PublishAsync(new CloudSyncUpdatedEvent());
 						}
+						else
+						{
+							// The flag is set before the request so that a failed or null response
+							// leaves it true. OnActivated then retries the sync on the next
+							// activation.
+							cloudInfo.CloudSyncRequired = true;
+
+							var syncData = new RPCCloudSyncDataRequest();
+							syncData.LatestSyncId = LatestSyncId;
+							syncData.IncludeTickers = includeTickers;
+							syncData.Device = CoreInfo.GetDevice();
+							syncData.Session = CoreInfo.GetUserSession();
+							syncData.UserId = CoreInfo.GetUserId(0);
+
+							var response = await App.Instance.Post<RPCCloudSyncDataResponse>(syncData);
+
+							var data = response.Result;
+
+							if (data != null)
+							{
+								cloudInfo.CloudSyncRequired = false;
+
+								foreach (var item in data.TickerList)
+								{
+									// SyncData looks up each ticker it touches, fetching any that is
+									// still missing.
+									TickerManager.AddTicker(item);
+								}
+
+								await SyncData(data.SyncList, data.FavouritesList);
+
+							    TickerManager.Save();
+
+								await PubSub.PublishAsync(new CloudSyncUpdatedEvent());
+							}
+						}
+
+						Save();
 					}
-
-					Save();
-
-					checkingSync = false;
+					finally
+					{
+						checkingSync = false;
+					}
 				}
 			}
 		}

@@ -24,7 +24,7 @@ public class FeedParser
 
     private static readonly string[] customDateFormats = new string[] 
     { 
-        "ddd MMM dd HH:mm:ss Z yyyy"
+        "ddd MMM dd HH:mm:ss zzz yyyy"
     };
 
     private static Dictionary<string, string> timeZoneFormats = new Dictionary<string, string>()
@@ -471,7 +471,8 @@ public class FeedParser
 
     private static DateTime TryParseCustomDateFormsts(string dateString)
     {
-        foreach (var item in timeZoneFormats)
+        // Longer keys first, so a zone such as CEST is not taken for EST.
+        foreach (var item in timeZoneFormats.OrderByDescending(f => f.Key.Length))
         {
             if (dateString.EndsWith(item.Key))
             {

@@ -104,5 +104,18 @@ namespace telvelio.Tests
             await (Task)processor.GetType().GetMethod("ProcessResponse", flags).Invoke(processor, new object[] { Encoding.UTF8.GetBytes(doc), urlData });
             Assert.Equal(passes, typeof(Processor).GetField("TestSuccessfull", flags).GetValue(processor));
         }
+
+        class DateParser : FeedParser
+        {
+            public DateTime Parse(string date) => ParseDate(date);
+        }
+
+        [Theory]
+        [InlineData("Tue, 10 Jun 2014 12:00:00 CEST", "2014-06-10T10:00:00")]
+        [InlineData("Tue Jun 10 12:00:00 +0200 2014", "2014-06-10T10:00:00")]
+        public void AFeedsDateWithItsZoneIsReadInUniversalTime(string date, string universal)
+        {
+            Assert.Equal(DateTime.Parse(universal), new DateParser().Parse(date));
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace telvelio
 					Stream stream = null;
 					if (System.IO.File.Exists(file))
 					{
-						stream = System.IO.File.Open(file, FileMode.Open);
+						stream = System.IO.File.OpenRead(file);
 					}
 					else
 					{

@@ -225,6 +225,20 @@ namespace telvelio.Tests
         });
 
         [Fact]
+        public void AnImageFileOpenElsewhereLoadsIntoTheMemoryCache() => Test(() =>
+        {
+            string png = Path.GetTempFileName();
+            using (var bitmap = new SKBitmap(30, 20))
+            using (var file = File.OpenWrite(png))
+                bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+            var source = new ExtendedFileImageSource { File = png, CacheInMemory = true };
+            using (File.OpenRead(png))
+                Assert.Equal(30, Run(new ExtendedFileImageSourceHandler().LoadImageAsync(source, app.Phone.Activity)).Width);
+            Assert.NotNull(source.GetMemoryCache<byte[]>());
+            File.Delete(png);
+        });
+
+        [Fact]
         public void DeletingATickerAsksFirst() => Test(() =>
         {
             Admin();

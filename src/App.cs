@@ -388,9 +388,12 @@ namespace telvelio
             Context context = MainActivity.Instance;
             Stream stream = context.ContentResolver.OpenInputStream(uri);
 
-            stream.Position = 0;
+            // A content provider's stream need not be seekable; it is read from where it starts.
+            if (stream.CanSeek)
+                stream.Position = 0;
 
             Android.Graphics.Bitmap bitmap = await Android.Graphics.BitmapFactory.DecodeStreamAsync(stream);
+            stream.Dispose();
             ImageScale scale = ImageProcessor.GetOutputBitmapScale(bitmap.Width, bitmap.Height, options);
             String rootPath, compPath;
             ImageProcessor.CreateImagePath(out rootPath, out compPath);
@@ -402,7 +405,7 @@ namespace telvelio
                 var imageInfo = new ImageInfo();
                 imageInfo.ProcessResult = ImageProcessResult.Ok;
                 // Reads back the file just written.
-                imageInfo.PreviewPixelArray = (new FileStream(imagepixelPath, FileMode.OpenOrCreate)).ToByteArray();
+                imageInfo.PreviewPixelArray = File.ReadAllBytes(imagepixelPath);
                 imageInfo.Scale = scale;
 
                 if (await ImageProcessor.WritePngFileAsync(compPath, options.ImageCacheId, imageInfo.PreviewPixelArray))
@@ -424,6 +427,8 @@ namespace telvelio
 
                 action(imageInfo);
             }
+            else
+                fs.Close();
         }
 
 

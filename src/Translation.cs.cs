@@ -125,7 +125,7 @@ namespace telvelio
 			{
 				return Get(str.Substring(RedirectString.Length), out success, parameterList);
 			}
-			if (parameterList != null)
+			if (parameterList != null && parameterList.Length > 0)
 			{
 				// Values are format strings whenever parameters are passed, so literal braces in
 				// such text must be doubled.

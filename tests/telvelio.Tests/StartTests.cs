@@ -88,6 +88,12 @@ namespace telvelio.Tests
         }
 
         [Fact]
+        public void ATextWithBracesIsGivenAsItIsWhenNoValuesArePassed()
+        {
+            Assert.Equal("{0} more", new Translation("en", "en").Get("FavouritesPage.More"));
+        }
+
+        [Fact]
         public void ALinkTappedWhileAModalIsOpenClosesItAndOpensTheTicker()
         {
             using (var app = AppHost.Start(address))

@@ -44,9 +44,9 @@ namespace telvelio
 		public override string Name => SourceTicker != null ? SourceTicker.Name : string.Empty;
 
 		/// <summary>
-		/// Identifier forwards the source ticker's Name, not an identifier of its own.
+		/// Identifier forwards the source ticker's own Identifier.
 		/// </summary>
-		public override string Identifier => SourceTicker != null ? SourceTicker.Name : string.Empty;
+		public override string Identifier => SourceTicker != null ? SourceTicker.Identifier : string.Empty;
 
 		public override string Description => SourceTicker != null ? SourceTicker.Description : string.Empty;
 

@@ -89,8 +89,10 @@ namespace telvelio
 
 		public void Pack (PackWriter writer)
 		{
-			// Reads cacheItems without taking cacheLock.
-			writer.Write (cacheItems, PackWriter.String);
+			// Holds cacheLock, so no entry is added or removed while the list is written.
+			lock (cacheLock) {
+				writer.Write (cacheItems, PackWriter.String);
+			}
 		}
 
 		public void UnPack (PackReader reader)

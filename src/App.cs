@@ -612,7 +612,8 @@ namespace telvelio
         {
             object v = def;
             lock (PropertyLock)
-                Properties.TryGetValue(key, out v);
+                if (!Properties.TryGetValue(key, out v))
+                    v = def;
 
             return v;
         }
@@ -1907,7 +1908,7 @@ namespace telvelio
 					return Helper.ShortenString(text, 40, 45);
 
 				if (swidth <= 600)
-					return Helper.ShortenString(text, 50, 45);
+					return Helper.ShortenString(text, 45, 50);
 
 				if (swidth <= 700)
 					return Helper.ShortenString(text, 55, 60);

@@ -323,8 +323,8 @@ namespace telvelio
 
       if (list.Count > 0) {
         // The selector renders Advertising items with SpacerCell, so each batch ends with a spacer
-        // row.
-        var trendItemAdvertising = new TrendItem (TrendType.Advertising);
+        // row. It carries the batch's time key, in case no row of the batch was kept.
+        var trendItemAdvertising = new TrendItem (TrendType.Advertising){TimeKey = trendDataResult.TimeKey};
         listViewLayout.Items.Insert (i, trendItemAdvertising);
       }  
 

@@ -116,7 +116,7 @@ public class FeedParser
 
     public static bool IsImageUrl(string url)
     {
-        return url.EndsWith("jpg") || url.EndsWith("png") || url.EndsWith("gif");
+        return url.EndsWith("jpg", StringComparison.OrdinalIgnoreCase) || url.EndsWith("jpeg", StringComparison.OrdinalIgnoreCase) || url.EndsWith("png", StringComparison.OrdinalIgnoreCase) || url.EndsWith("gif", StringComparison.OrdinalIgnoreCase);
     }
 
     public static List<Uri> GetImageSource(string htmlSource, bool hostCheck = false)
@@ -217,6 +217,9 @@ public class FeedParser
             throw new ArgumentException("Invalid Feed Data");
         }
 
+        // Kept for when reading the data again in its declared encoding fails.
+        XDocument utf8Doc = doc;
+
         try
         {
             Encoding encoding = System.Text.Encoding.GetEncoding(doc.Declaration.Encoding);
@@ -241,6 +244,7 @@ public class FeedParser
         }
         catch
         {
+            doc = utf8Doc;
         }
 
         if (doc == null)

@@ -449,13 +449,16 @@ namespace telvelio
 			{
 				ticker = info.Ticker;
 				TimeSpan lastUpdate = DateTime.UtcNow - info.LastUpdated;
+				bool dirty;
+				lock (tickerLock)
+					dirty = dirtyTickers.Contains(ticker.TickerId);
 
 				// A refresh is queried when forced, when a newer or forced (-1) revision is known,
 				// when already marked dirty, or after 4 hours since LastUpdated.
 				if ((forceSync
 					|| (revision > 0 && revision > ticker.Revision)
 					|| (revision == -1)
-					|| dirtyTickers.Contains(ticker.TickerId)
+					|| dirty
 					|| (lastUpdate.TotalHours >= 4)))
 				{
 					// demande la mis à jour

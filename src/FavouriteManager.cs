@@ -130,9 +130,12 @@ namespace telvelio
 							if (tickerInfo != null && tickerInfo.Ticker != null && item.Ticker.Revision != tickerInfo.Ticker.Revision)
 							{
 								// A stored ticker whose revision differs from the cached one is
-								// replaced and written back, so later loads skip this step.
+								// replaced and written back, so later loads skip this step; a list
+								// read only in part (LatestOnly) is not written back, or it would
+								// lose its older messages.
 								item.Ticker = tickerInfo.Ticker;
-								await listFile.SaveAsync();
+								if (item.MessageCount <= FavouriteListItem.MaxLatestCount)
+									await listFile.SaveAsync();
 							}
 						}
 
@@ -150,7 +153,7 @@ namespace telvelio
 							if (tickerInfo != null)
 								item.Ticker = tickerInfo.Ticker;
 
-							if (item.Ticker != null)
+							if (item.Ticker != null && item.MessageCount <= FavouriteListItem.MaxLatestCount)
 								await listFile.SaveAsync();
 						}
 

@@ -297,6 +297,31 @@ namespace telvelio.Tests
         }
 
         [Fact]
+        public void T6_AFavouriteListOfAChangedTickerKeepsAllItsMessages()
+        {
+            const long tickerId = 987654;
+            TickerManager.AddTicker(new RPCTicker { TickerId = tickerId, Revision = 2, Name = "Harbour", Feeds = new List<RPCFeed>() });
+            var file = FavouriteManager.GetTickerFile(tickerId);
+            file.Item.Ticker = new RPCTicker { TickerId = tickerId, Revision = 1, Name = "Harbour", Feeds = new List<RPCFeed>() };
+            for (int i = 1; i <= 7; i++)
+                file.Item.AddMessage(new RPCMessage { MessageId = i, TickerId = tickerId, Message = "Ferry " + i });
+            file.Save();
+            try
+            {
+                var load = FavouriteManager.LoadFavouriteListItems();
+                w.Wait(() => load.IsCompleted);
+
+                var back = FavouriteManager.GetTickerFile(tickerId);
+                back.Load();
+                Assert.Equal(7, back.Item.MessagesEnum.Count());
+            }
+            finally
+            {
+                file.Delete();
+            }
+        }
+
+        [Fact]
         public void T6_AFavouriteReadForItsLatestMessagesLeavesWhatFollowsIntact()
         {
             var item = new FavouriteListItem();

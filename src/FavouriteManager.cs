@@ -56,7 +56,8 @@ namespace telvelio
 			indexData = indexFile.Item;
 
 			// Any failure while migrating is swallowed, so a bad old file never stops the manager
-			// from starting; the old file is deleted only after every entry has been read.
+			// from starting; the old file is deleted only after every entry has been read and the
+			// index saved.
 			try
 			{
 				// Migrate from V1 favourites index to faster individual File per message Index.
@@ -80,6 +81,7 @@ namespace telvelio
 						}
 					}
 
+					indexFile.Save();
 					File.Delete(sourcePath);
 				}
 			}
@@ -128,9 +130,12 @@ namespace telvelio
 							if (tickerInfo != null && tickerInfo.Ticker != null && item.Ticker.Revision != tickerInfo.Ticker.Revision)
 							{
 								// A stored ticker whose revision differs from the cached one is
-								// replaced and written back, so later loads skip this step.
+								// replaced and written back, so later loads skip this step; a list
+								// read only in part (LatestOnly) is not written back, or it would
+								// lose its older messages.
 								item.Ticker = tickerInfo.Ticker;
-								await listFile.SaveAsync();
+								if (item.MessageCount <= FavouriteListItem.MaxLatestCount)
+									await listFile.SaveAsync();
 							}
 						}
 
@@ -148,7 +153,7 @@ namespace telvelio
 							if (tickerInfo != null)
 								item.Ticker = tickerInfo.Ticker;
 
-							if (item.Ticker != null)
+							if (item.Ticker != null && item.MessageCount <= FavouriteListItem.MaxLatestCount)
 								await listFile.SaveAsync();
 						}
 

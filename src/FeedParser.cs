@@ -24,7 +24,7 @@ public class FeedParser
 
     private static readonly string[] customDateFormats = new string[] 
     { 
-        "ddd MMM dd HH:mm:ss Z yyyy"
+        "ddd MMM dd HH:mm:ss zzz yyyy"
     };
 
     private static Dictionary<string, string> timeZoneFormats = new Dictionary<string, string>()
@@ -116,7 +116,7 @@ public class FeedParser
 
     public static bool IsImageUrl(string url)
     {
-        return url.EndsWith("jpg") || url.EndsWith("png") || url.EndsWith("gif");
+        return url.EndsWith("jpg", StringComparison.OrdinalIgnoreCase) || url.EndsWith("jpeg", StringComparison.OrdinalIgnoreCase) || url.EndsWith("png", StringComparison.OrdinalIgnoreCase) || url.EndsWith("gif", StringComparison.OrdinalIgnoreCase);
     }
 
     public static List<Uri> GetImageSource(string htmlSource, bool hostCheck = false)
@@ -217,6 +217,9 @@ public class FeedParser
             throw new ArgumentException("Invalid Feed Data");
         }
 
+        // Kept for when reading the data again in its declared encoding fails.
+        XDocument utf8Doc = doc;
+
         try
         {
             Encoding encoding = System.Text.Encoding.GetEncoding(doc.Declaration.Encoding);
@@ -241,6 +244,7 @@ public class FeedParser
         }
         catch
         {
+            doc = utf8Doc;
         }
 
         if (doc == null)
@@ -471,7 +475,8 @@ public class FeedParser
 
     private static DateTime TryParseCustomDateFormsts(string dateString)
     {
-        foreach (var item in timeZoneFormats)
+        // Longer keys first, so a zone such as CEST is not taken for EST.
+        foreach (var item in timeZoneFormats.OrderByDescending(f => f.Key.Length))
         {
             if (dateString.EndsWith(item.Key))
             {

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Android.Content;
 using telvelio.Droid;
+using telvelio.shared;
 using telvelio.system;
 using Xamarin.Forms;
 using Xunit;
@@ -68,6 +69,32 @@ namespace telvelio.Tests
                 Assert.True(CoreInfo.Settings.AppReady);
                 Assert.Equal(device, CoreInfo.GetDevice().DeviceId);
             }
+        }
+
+        [Fact]
+        public void FavouritesOfTheOldListStayAfterTheirMoveAndARestart()
+        {
+            using (var app = AppHost.Start(address))
+            {
+                app.FinishWelcome();
+                var old = new Social();
+                old.AddFavourite(7, 42, 1);
+                Directory.CreateDirectory(Path.Combine(IO.Storage.DocumentStorage.RootPath, FavouriteManager.FavouritesFolder));
+                using (var file = File.Create(Path.Combine(IO.Storage.DocumentStorage.RootPath, FavouriteManager.FavouritesFolder, "Favorites.lst")))
+                using (var writer = new PackWriter(2, file))
+                    writer.WriteEx(old);
+
+                app.Restart();
+                Assert.True(FavouriteManager.IsFavourite(42));
+                app.Restart();
+                Assert.True(FavouriteManager.IsFavourite(42));
+            }
+        }
+
+        [Fact]
+        public void ATextWithBracesIsGivenAsItIsWhenNoValuesArePassed()
+        {
+            Assert.Equal("{0} more", new Translation("en", "en").Get("FavouritesPage.More"));
         }
 
         [Fact]

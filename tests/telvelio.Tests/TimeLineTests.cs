@@ -297,6 +297,61 @@ namespace telvelio.Tests
         }
 
         [Fact]
+        public void T6_AFavouriteListOfAChangedTickerKeepsAllItsMessages()
+        {
+            const long tickerId = 987654;
+            TickerManager.AddTicker(new RPCTicker { TickerId = tickerId, Revision = 2, Name = "Harbour", Feeds = new List<RPCFeed>() });
+            var file = FavouriteManager.GetTickerFile(tickerId);
+            file.Item.Ticker = new RPCTicker { TickerId = tickerId, Revision = 1, Name = "Harbour", Feeds = new List<RPCFeed>() };
+            for (int i = 1; i <= 7; i++)
+                file.Item.AddMessage(new RPCMessage { MessageId = i, TickerId = tickerId, Message = "Ferry " + i });
+            file.Save();
+            try
+            {
+                var load = FavouriteManager.LoadFavouriteListItems();
+                w.Wait(() => load.IsCompleted);
+
+                var back = FavouriteManager.GetTickerFile(tickerId);
+                back.Load();
+                Assert.Equal(7, back.Item.MessagesEnum.Count());
+            }
+            finally
+            {
+                file.Delete();
+            }
+        }
+
+        [Fact]
+        public void T6_AFavouriteReadForItsLatestMessagesLeavesWhatFollowsIntact()
+        {
+            var item = new FavouriteListItem();
+            for (int i = 1; i <= 7; i++)
+                item.AddMessage(new RPCMessage { MessageId = i });
+            var memory = new MemoryStream();
+            using (var writer = new telvelio.shared.PackWriter(2, memory, System.Text.Encoding.UTF8, true))
+            {
+                writer.WriteEx(item);
+                writer.Write(99L);
+            }
+            memory.Position = 0;
+            FavouriteListItem.LatestOnly = true;
+            try
+            {
+                using (var reader = new telvelio.shared.PackReader(memory))
+                {
+                    var back = reader.ReadObjectEx<FavouriteListItem>();
+                    Assert.Equal(new long[] { 7, 6, 5, 4, 3 }, back.MessagesEnum.Select(m => m.MessageId));
+                    Assert.Equal(7, back.MessageCount);
+                    Assert.Equal(99L, reader.ReadInt64());
+                }
+            }
+            finally
+            {
+                FavouriteListItem.LatestOnly = false;
+            }
+        }
+
+        [Fact]
         public void T7_ShareTheMessageWithItsLink()
         {
             w.Write("Share me");
@@ -315,6 +370,40 @@ namespace telvelio.Tests
             w.Tap("Delete message");
             w.Answer("Yes");
             w.Wait(() => w.app.Page is TimeLinePage && w.Find<ViewCell>("Oops") == null);
+        }
+
+        [Fact]
+        public void T8_AMessageDeletedFromASegmentNotLoadedYetStaysDeleted()
+        {
+            var ticker = new RPCTicker { TickerId = 5, Feeds = new List<RPCFeed>() };
+            var newer = new RPCMessage { MessageId = 2, TickerId = 5, TimeKey = RPCMessage.TimeKeyNow };
+            var older = new RPCMessage { MessageId = 1, TickerId = 5, TimeKey = RPCMessage.ChangeTimeKey(newer.TimeKey, -1) };
+            var timeLine = Load(150);
+            foreach (var message in new[] { newer, older })
+            {
+                var segment = TimeLineSegment.NewActiveSegment(message.TimeKey);
+                segment.AddMessageItem(new TimeLineMessageViewItem(TimeLineMessageViewItem.ItemType.Message, message, ticker));
+                timeLine.Segments.Add(segment);
+            }
+            timeLine.Segments.Sort();
+            timeLine.Save();
+            PubSub.Unsubscribe<MessageDeletedEvent>(timeLine);
+
+            timeLine = Load(0);
+            var deleted = PubSub.PublishAsync(new MessageDeletedEvent { Message = older });
+            w.Wait(() => deleted.IsCompleted);
+            PubSub.Unsubscribe<MessageDeletedEvent>(timeLine);
+
+            timeLine = Load(150);
+            PubSub.Unsubscribe<MessageDeletedEvent>(timeLine);
+            Assert.Equal(new long[] { 2 }, timeLine.Segments.SelectMany(s => s.MessageItems).Select(i => i.Message.MessageId));
+        }
+
+        TimeLine Load(int messageLimit)
+        {
+            var load = TimeLine.LoadTimeLine("DeletedMessageSegments.lst", messageLimit);
+            w.Wait(() => load.IsCompleted);
+            return load.Result;
         }
     }
 }

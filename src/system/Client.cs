@@ -420,6 +420,7 @@ namespace telvelio.system
 
             if (path == "sync/postmessages" ||
                 path == "upload/mediainternal" ||
+                path == "upload/saveimage" ||
                 path == "sync/data" ||
                 path == "upload/status")
                 return null;

@@ -46,7 +46,7 @@ namespace telvelio
         const string PERSONALTICKERLISTPROPERTY = "PERSONALTICKERLIST";
         const string SUBSCRIPTIONSPROPERTY = "SUBSCRIPTIONS";
 
-        const string PUSHRESENTCOUNDPROPERTY = "PUSHRESENT";
+        const string PUSHRESENTDATEPROPERTY = "PUSHRESENT";
         const string FEATURELEVELPROPERTY = "FEATURELEVEL";
 
         const string SETTINGSPROPERTY = "SETTINGS";
@@ -483,21 +483,21 @@ namespace telvelio
                 {
                     var filename = "IMG_TF_" + DateTime.Now.Ticks + "_.jpg";
 
-                    var url = System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(
+                    var folderPath = System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(
                         Android.OS.Environment.DirectoryPictures).AbsolutePath, Tr.Get("Common.AppName"));
 
-                    var dir = new System.IO.DirectoryInfo(url);
+                    var dir = new System.IO.DirectoryInfo(folderPath);
                     dir.Create();
 
 
-                    var piccol = System.IO.Path.Combine(url, filename);
+                    var imagePath = System.IO.Path.Combine(folderPath, filename);
 
-                    System.IO.File.WriteAllBytes(piccol, stream);
+                    System.IO.File.WriteAllBytes(imagePath, stream);
 
                     Android.Content.ContentValues cv = new Android.Content.ContentValues();
                     cv.Put(Android.Provider.MediaStore.Images.ImageColumns.Title, description);
                     cv.Put(Android.Provider.MediaStore.Images.ImageColumns.DateTaken, Java.Lang.JavaSystem.CurrentTimeMillis());
-                    cv.Put(Android.Provider.MediaStore.Images.ImageColumns.Data, piccol);
+                    cv.Put(Android.Provider.MediaStore.Images.ImageColumns.Data, imagePath);
                     // BucketId comes from the file name's hash, so each saved image gets its own
                     // bucket.
                     cv.Put(Android.Provider.MediaStore.Images.ImageColumns.BucketId, filename.GetHashCode());
@@ -529,7 +529,7 @@ namespace telvelio
             dev.DeviceId = GetProp<long>(DEVICEIDPROPERTY);
             currentPushId = dev.PushId = GetProp<string>(PUSHPROPERTY);
             dev.SessionId = GetProp<byte[]>(SESSIONPROPERTY);
-            dev.LastPushIdSentDate = GetProp<DateTime>(PUSHRESENTCOUNDPROPERTY);
+            dev.LastPushIdSentDate = GetProp<DateTime>(PUSHRESENTDATEPROPERTY);
             dev.FeatureLevel = GetProp<long>(FEATURELEVELPROPERTY);
 
 
@@ -983,9 +983,9 @@ namespace telvelio
            // Even with no change, the push id is sent again once four hours have passed since the
            // last accepted hello. For example, last sent 08:00 UTC means a forced resend after
            // 12:00 UTC.
-           DateTime pushe = dev.LastPushIdSentDate.AddHours(4.0);
+           DateTime pushResendDue = dev.LastPushIdSentDate.AddHours(4.0);
 
-            if(DateTime.UtcNow > pushe)
+            if(DateTime.UtcNow > pushResendDue)
                 force = true;
 
 
@@ -1039,7 +1039,7 @@ namespace telvelio
             SetProp(SESSIONPROPERTY, CoreInfo.GetDevice().SessionId);
             SetProp(DEVICEIDPROPERTY, CoreInfo.GetDevice().DeviceId);
             SetProp(PUSHPROPERTY, CoreInfo.GetDeviceEx().PushId);
-            SetProp(PUSHRESENTCOUNDPROPERTY, CoreInfo.GetDeviceEx().LastPushIdSentDate);
+            SetProp(PUSHRESENTDATEPROPERTY, CoreInfo.GetDeviceEx().LastPushIdSentDate);
             SetProp(FEATURELEVELPROPERTY, CoreInfo.GetDeviceEx().FeatureLevel, true);
 
             sending = false;

@@ -333,7 +333,7 @@ namespace telvelio
             {
                 var h = page.SetupLabel(label, maxWidth);
                 if (h > 0)
-                    return h * 1.0;
+                    return h;
             }
             return 150;
         }
@@ -1246,9 +1246,8 @@ namespace telvelio
         #region factories
         public static HttpClient NewClient()
         {
-            NativeMessageHandler cache = new NativeMessageHandler();
-            HttpClient client = new HttpClient(cache);
-            return client;
+            NativeMessageHandler handler = new NativeMessageHandler();
+            return new HttpClient(handler);
         }
 
         public static HttpClientHandler NewClientHandler()
@@ -1643,15 +1642,15 @@ namespace telvelio
                     var parts = uri.LocalPath.Split(new char[] { '/' });
                     // parts[0] is empty because LocalPath starts with '/'. For "/m/42", parts is
                     // ["", "m", "42"].
-                    var sw = parts[1];
+                    var linkType = parts[1];
 
-                    if (sw == "m")
+                    if (linkType == "m")
                     {
                         var id = long.Parse(parts[2]);
 
                         LaunchSchemeInfo = new SchemeInfo() { ExternalMessageId = id };
                     }
-                    else if (sw == "t")
+                    else if (linkType == "t")
                     {
                         var identifier = parts[2];
 
@@ -1792,7 +1791,7 @@ namespace telvelio
         public static void ShareMessage(RPCMessage message, RPCTicker ticker)
         {
             // The ticker id -1337 marks the demo ticker, which cannot be shared.
-            if (ticker.TickerId == -1337L)
+            if (ticker.TickerId == WelcomePage.WelcomeId)
             {
                 App.Instance.CurrentPage.Alert("NotAvailableInDemo");
                 return;
@@ -1814,7 +1813,7 @@ namespace telvelio
         public static void ShareTicker(RPCTicker ticker, long feedId = 0)
         {
 
-            if (ticker.TickerId == -1337L)
+            if (ticker.TickerId == WelcomePage.WelcomeId)
             {
                 App.Instance.CurrentPage.Alert("NotAvailableInDemo");
                 return;

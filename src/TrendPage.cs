@@ -14,25 +14,25 @@ namespace telvelio
 
   class TrendTemplateSelector : DataTemplateSelector
   {
-    readonly DataTemplate templateOne;
-    readonly DataTemplate templateTwo;
+    readonly DataTemplate spacerTemplate;
+    readonly DataTemplate messageTemplate;
 
     public TrendTemplateSelector ()
     {
-      templateOne = new DataTemplate (typeof(SpacerCell));
-      templateTwo = new DataTemplate (typeof(TrendMessageCell));
+      spacerTemplate = new DataTemplate (typeof(SpacerCell));
+      messageTemplate = new DataTemplate (typeof(TrendMessageCell));
     }
 
     protected override DataTemplate OnSelectTemplate (object item, BindableObject container)
     {
-      var vm = item as TrendItem;
+      var trendItem = item as TrendItem;
       if (item == null) {
         return null;
       }
-      if (vm.TrendType == TrendType.Advertising) {
-        return templateOne;
+      if (trendItem.TrendType == TrendType.Advertising) {
+        return spacerTemplate;
       } else {
-        return templateTwo;
+        return messageTemplate;
       }
     }
   }
@@ -60,7 +60,7 @@ namespace telvelio
   class AdvertisingCell<T> : GenericViewCell<T> where T : IGenericListViewItem<T> 
   {
     StackLayout layout;
-    StackLayout ticker;
+    StackLayout tickerLink;
     public AdvertisingCell () 
     {
     }
@@ -77,7 +77,7 @@ namespace telvelio
           HorizontalOptions = LayoutOptions.FillAndExpand,
         };
           
-        ticker = new StackLayout{
+        tickerLink = new StackLayout{
           BackgroundColor = Theme.BaseColor,
           VerticalOptions = LayoutOptions.EndAndExpand,
           HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -89,9 +89,9 @@ namespace telvelio
         var text = new ExtendedLabel { FontSize = 22, TextColor = Theme.DefaultNavigationColor, Text = "Ticker" };
         var icon = new tfIcon { Text = "\uE904", TextColor = Theme.DefaultNavigationColor, WidthRequest = 22, FontSize = 22 };
           
-        ticker.Children.Add (text);
-        ticker.Children.Add (icon);
-        layout.Children.Add (ticker);
+        tickerLink.Children.Add (text);
+        tickerLink.Children.Add (icon);
+        layout.Children.Add (tickerLink);
 
         // tapping on ad area
         var tapGestureRecognizer = new TapGestureRecognizer ();
@@ -113,7 +113,7 @@ namespace telvelio
       try{
         // If the ad lookup throws, the ticker keeps its last visibility and the margin is left
         // unchanged.
-        ticker.IsVisible = AdManager.AdTickerId() > 0;
+        tickerLink.IsVisible = AdManager.AdTickerId() > 0;
         layout.Margin = new Thickness (0, 0, AppConstants.BorderMargin, AppConstants.Margin);
       } catch{}
       // Both HeightRequest and the cell Height are set so that rows with uneven heights size
@@ -352,18 +352,18 @@ namespace telvelio
       return 0;
     }
 
-    static bool firstRun = false;
+    static bool storageLoaded = false;
     static DateTime lastCheck = DateTime.MinValue;
     // refresh on pull or when the page appears
     async Task Refresh()
     {
       LockPage (true);
 
-      var trendDataReqest = new RPCTrendCurrentTimeKeyRequest {
+      var currentTimeKeyRequest = new RPCTrendCurrentTimeKeyRequest {
         Device = CoreInfo.GetDevice ()
       };
 
-      var currentTimeKeyResponse = await Post<RPCTrendCurrentTimeKeyResponse> (trendDataReqest);
+      var currentTimeKeyResponse = await Post<RPCTrendCurrentTimeKeyResponse> (currentTimeKeyRequest);
       var currentTimeKey = 0;
 
       if (currentTimeKeyResponse.HasResult ()) {
@@ -412,8 +412,8 @@ namespace telvelio
       Device.BeginInvokeOnMainThread (async () => {
 
         // load stored messages if first time opening trending
-        if (!firstRun) {
-          firstRun = true;
+        if (!storageLoaded) {
+          storageLoaded = true;
 
           // load in main thread - slow for some reason
           storageData.Load ();

@@ -117,8 +117,7 @@ namespace telvelio
 					int screenwidth = (int)App.ScreenWidth;
 					if (screenwidth > 900 + 2 * borderMargin)
 					{
-						int offset = (screenwidth - 900) / 2;
-						return offset;
+						return (screenwidth - 900) / 2;
 					}
 				}
 				return borderMargin;

@@ -31,8 +31,7 @@ namespace telvelio
         {
             IList<Newtonsoft.Json.Serialization.JsonProperty> properties = base.CreateProperties(type, memberSerialization);
             // Matching is on the JSON property name, after any renaming, and is case-sensitive.
-            properties = properties.Where(p => p.Writable && !ignoreList.Contains(p.PropertyName)).ToList();
-            return properties;
+            return properties.Where(p => p.Writable && !ignoreList.Contains(p.PropertyName)).ToList();
         }
     }
 }

@@ -142,13 +142,13 @@ namespace telvelio
 		/// <summary>
 		/// Returns the caller's fallback value instead of a user id while nobody is signed in.
 		/// </summary>
-		public static Int64 GetUserId(Int64 error = 0)
+		public static Int64 GetUserId(Int64 fallback = 0)
 		{
 			EnsureMainThread();
 
 			if (user == null)
 			{
-				return error;
+				return fallback;
 			}
 			return user.UserId;
 		}

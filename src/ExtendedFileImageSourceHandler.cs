@@ -40,7 +40,7 @@ namespace telvelio
 					{
 						Bitmap bitmap = null;
 						// Level 21 is the first with the theme-taking GetDrawable overload.
-						if ((int)Build.VERSION.SdkInt >= 21)
+						if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 						{
 							bitmap = (context.Resources.GetDrawable(ResourceManager.GetDrawableByName(file), context.Theme) as Android.Graphics.Drawables.BitmapDrawable).Bitmap;
 						}

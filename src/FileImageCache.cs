@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using telvelio.shared;
 
@@ -21,7 +20,7 @@ namespace telvelio
 
 			public void Pack (PackWriter writer)
 			{
-				((BinaryWriter)writer).Write (Key);
+				writer.Write (Key);
 				// Field order here must match UnPack exactly, or saved lists read back shifted.
 				writer.Write (DownloadDate, PackWriter.DateTime);
 				writer.Write (ValidityDate, PackWriter.DateTime);

@@ -151,17 +151,17 @@ namespace telvelio
 							TickerInfo info = null;
 							for (int i = 0; i < tickerList.Count; i++)
 							{
-								var index = tickerList[i];
-								if (Instance.Tickers.TryGetValue(index.TickerId, out info))
+								var ticker = tickerList[i];
+								if (Instance.Tickers.TryGetValue(ticker.TickerId, out info))
 								{
-									info.Ticker = index;
+									info.Ticker = ticker;
 									info.LastUpdated = DateTime.UtcNow;
 								}
 								else if (forceInsert)
 								{
 									lock (tickerLock)
 									{
-										Instance.Tickers[index.TickerId] = new TickerInfo() { Ticker = index, LastUpdated = DateTime.UtcNow };
+										Instance.Tickers[ticker.TickerId] = new TickerInfo() { Ticker = ticker, LastUpdated = DateTime.UtcNow };
 									}
 								}
 								dirtyFlag = true;
@@ -212,9 +212,9 @@ namespace telvelio
 					var ids = new HashSet<long>();
 					lock (tickerLock)
 					{
-						foreach (var index in dirtyTickers)
+						foreach (var tickerId in dirtyTickers)
 						{
-							ids.Add(index);
+							ids.Add(tickerId);
 							// At most 20 ids go in one request; remaining dirty tickers wait for
 							// later calls.
 							if (ids.Count >= 20)

@@ -106,8 +106,7 @@ namespace telvelio
 			var result = new Dictionary<long, RPCCloudEnableItem>();
 			lock (tickerLock)
 			{
-				var dic = Instance.Tickers;
-				foreach (var info in dic.Values)
+				foreach (var info in Instance.Tickers.Values)
 				{
 					if (info.IsTickerSubscribed)
 					{
@@ -384,7 +383,7 @@ namespace telvelio
 		///</summary>
 		public static void CheckTickerRevision(long tickerid, int revision)
 		{
-			var result = GetTickerInfo(tickerid, revision);
+			GetTickerInfo(tickerid, revision);
 		}
 
 		///<summary>
@@ -488,7 +487,7 @@ namespace telvelio
 				{
 					lock (tickerLock)
 					{
-						mgr.Tickers[ticker.TickerId] = new TickerInfo { Ticker = ticker }; ;
+						mgr.Tickers[ticker.TickerId] = new TickerInfo { Ticker = ticker };
 					}
 					dirtyFlag = true;
 					return mgr.Tickers[ticker.TickerId];

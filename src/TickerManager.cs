@@ -395,9 +395,9 @@ namespace telvelio
 			long tickerId = 0;
 			lock (tickerLock)
 			{
-				foreach (var i in mgr.Tickers.Values)
+				foreach (var info in mgr.Tickers.Values)
 				{
-					var ticker = i.Ticker;
+					var ticker = info.Ticker;
 					// If several held tickers share the identifier, the last one found wins.
 					if (ticker.Identifier == identifier)
 						tickerId = ticker.TickerId;
@@ -410,17 +410,17 @@ namespace telvelio
 			else
 			{
 				// qurey server
-				var tic = await QueryTickerAsync(0,identifier);
-				if (tic != null)
+				var ticker = await QueryTickerAsync(0,identifier);
+				if (ticker != null)
 				{
 					lock (tickerLock)
 					{
 						// A ticker found by identifier is added with LastUpdated unset, so a later
 						// GetTickerInfoAsync by id sees it as stale.
-						mgr.Tickers[tic.TickerId] = new TickerInfo { Ticker = tic };
+						mgr.Tickers[ticker.TickerId] = new TickerInfo { Ticker = ticker };
 					}
 					dirtyFlag = true;
-					return mgr.Tickers[tic.TickerId];
+					return mgr.Tickers[ticker.TickerId];
 				}
 				return null;
 			}

@@ -434,7 +434,7 @@ namespace telvelio
 			TickerManager mgr = Instance;
 			// The id -1337 is not stored in Tickers; a fresh TickerInfo wrapping the welcome
 			// ticker is returned on each call.
-			if (tickerid == -1337L)
+			if (tickerid == WelcomePage.WelcomeId)
 			{
 				return new TickerInfo{ Ticker = WelcomePage.WelcomeTicker};
 			}
@@ -757,7 +757,7 @@ namespace telvelio
 			{
 				// The ticker with id -1337 is built locally from WelcomePage and is never sent to
 				// the server for subscriptions.
-				if (subscription && Ticker.TickerId == -1337)
+				if (subscription && Ticker.TickerId == WelcomePage.WelcomeId)
 					return true;
 
 				// addTicker is true when this is the first subscribed feed for the ticker,

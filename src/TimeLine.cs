@@ -198,7 +198,7 @@ namespace telvelio
 	/// </summary>
 	class TimeLine : IPackable
 	{
-		PackableFile<TimeLine> timeLineHandler;
+		PackableFile<TimeLine> timeLineFile;
 
 		public List<TimeLineSegment> Segments = new List<TimeLineSegment>();
 
@@ -236,7 +236,7 @@ namespace telvelio
 		/// </summary>
 		public void Save()
 		{
-			timeLineHandler.Save();
+			timeLineFile.Save();
 			for (int i = 0; i < Segments.Count; i++) {
 				Segments[i].SaveMessages();
 			}
@@ -245,12 +245,12 @@ namespace telvelio
 		public static async Task<TimeLine> LoadTimeLine(string fileName, int messageLimit = 150)
 		{
 			var storage = telvelio.IO.Storage.CacheStorage;
-			var item = new PackableFile<TimeLine>(Path.Combine(TimeLinePath, fileName), 2, storage);
+			var file = new PackableFile<TimeLine>(Path.Combine(TimeLinePath, fileName), 2, storage);
 
-			await item.LoadAsync();
-			var timeLine = item.Item;
+			await file.LoadAsync();
+			var timeLine = file.Item;
 
-			timeLine.timeLineHandler = item;
+			timeLine.timeLineFile = file;
 			timeLine.Init();
 
 			int total = 0;

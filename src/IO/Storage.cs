@@ -19,7 +19,7 @@ namespace telvelio.IO
         public String RootPath { get; protected set; }
         public StorageTypes StorageType { get; private set; }
 
-        static Storage cs;
+        static Storage cacheStorage;
 
         protected Storage(StorageTypes storageType)
         {
@@ -33,7 +33,7 @@ namespace telvelio.IO
         public abstract Task<String[]> FileList(String path, String pattern = null);
         public abstract Task<File> GetFile(String path);
 
-        static Storage ds = null;
+        static Storage documentStorage = null;
 
         /// <summary>
         /// Each storage type gets one AndroidStorage, created on first access and reused
@@ -41,12 +41,12 @@ namespace telvelio.IO
         /// </summary>
         public static Storage DocumentStorage
         {
-            get { return ds ?? (ds = new AndroidStorage(StorageTypes.Document)); }
+            get { return documentStorage ?? (documentStorage = new AndroidStorage(StorageTypes.Document)); }
         }
 
         public static Storage CacheStorage
         {
-            get { return cs ?? (cs = new AndroidStorage(StorageTypes.Cache)); }
+            get { return cacheStorage ?? (cacheStorage = new AndroidStorage(StorageTypes.Cache)); }
         }
     }
 
@@ -140,18 +140,18 @@ namespace telvelio.IO
                 {
                 }
 
-                var fn = new List<String>();
+                var fileNames = new List<String>();
 
                 if (files != null)
                 {
                     foreach (var file in files)
                     {
 						// Only bare file names are returned, not full paths.
-						fn.Add (file.Name);
+						fileNames.Add (file.Name);
                     }
                 }
 
-                return fn.ToArray();
+                return fileNames.ToArray();
             });
         }
     }

@@ -66,8 +66,7 @@ namespace telvelio
 			if (!CacheInMemory) {
 				return;
 			}
-			var filePath = File;
-			memoryCache.AddCacheItem (filePath, data);
+			memoryCache.AddCacheItem (File, data);
 		}
 
 		public T GetMemoryCache<T> () where T : class
@@ -75,8 +74,7 @@ namespace telvelio
 			if (!CacheInMemory) {
 				return null;
 			}
-			var filePath = File;
-			var item = memoryCache.GetCacheItem (filePath);
+			var item = memoryCache.GetCacheItem (File);
 			if (item != null) {
 				memoryCache.Accessed (item);
 				// A cached value of another type yields null rather than throwing.

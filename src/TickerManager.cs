@@ -216,7 +216,7 @@ namespace telvelio
 							ids.Add(tickerId);
 							// At most 20 ids go in one request; remaining dirty tickers wait for
 							// later calls.
-							if (ids.Count >= 20)
+							if (ids.Count >= RPCDeviceGetTickerListRequest.MaxTickerCount)
 								break;
 						}
 					}

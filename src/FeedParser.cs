@@ -434,13 +434,13 @@ public class FeedParser
                         var uri = new Uri(feedItem.Links[0]);
 
                         var hostParts = uri.Host.Split('.');
-                        var url = hostParts[hostParts.Length - 2] + "." + hostParts[hostParts.Length - 1];
+                        var domain = hostParts[hostParts.Length - 2] + "." + hostParts[hostParts.Length - 1];
 
-                        foreach (var i in imageList)
+                        foreach (var imageUri in imageList)
                         {
-                            if (i.ToString().IndexOf(url) >= 0)
+                            if (imageUri.ToString().IndexOf(domain) >= 0)
                             {
-                                feedItem.Images.Add(i.ToString());
+                                feedItem.Images.Add(imageUri.ToString());
                             }
                         }
                     }

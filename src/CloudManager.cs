@@ -172,14 +172,14 @@ namespace telvelio
 							// activation.
 							cloudInfo.CloudSyncRequired = true;
 
-							var syncData = new RPCCloudSyncDataRequest();
-							syncData.LatestSyncId = LatestSyncId;
-							syncData.IncludeTickers = includeTickers;
-							syncData.Device = CoreInfo.GetDevice();
-							syncData.Session = CoreInfo.GetUserSession();
-							syncData.UserId = CoreInfo.GetUserId(0);
+							var request = new RPCCloudSyncDataRequest();
+							request.LatestSyncId = LatestSyncId;
+							request.IncludeTickers = includeTickers;
+							request.Device = CoreInfo.GetDevice();
+							request.Session = CoreInfo.GetUserSession();
+							request.UserId = CoreInfo.GetUserId(0);
 
-							var response = await App.Instance.Post<RPCCloudSyncDataResponse>(syncData);
+							var response = await App.Instance.Post<RPCCloudSyncDataResponse>(request);
 
 							var data = response.Result;
 

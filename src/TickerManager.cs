@@ -106,8 +106,7 @@ namespace telvelio
 			var result = new Dictionary<long, RPCCloudEnableItem>();
 			lock (tickerLock)
 			{
-				var dic = Instance.Tickers;
-				foreach (var info in dic.Values)
+				foreach (var info in Instance.Tickers.Values)
 				{
 					if (info.IsTickerSubscribed)
 					{
@@ -151,17 +150,17 @@ namespace telvelio
 							TickerInfo info = null;
 							for (int i = 0; i < tickerList.Count; i++)
 							{
-								var index = tickerList[i];
-								if (Instance.Tickers.TryGetValue(index.TickerId, out info))
+								var ticker = tickerList[i];
+								if (Instance.Tickers.TryGetValue(ticker.TickerId, out info))
 								{
-									info.Ticker = index;
+									info.Ticker = ticker;
 									info.LastUpdated = DateTime.UtcNow;
 								}
 								else if (forceInsert)
 								{
 									lock (tickerLock)
 									{
-										Instance.Tickers[index.TickerId] = new TickerInfo() { Ticker = index, LastUpdated = DateTime.UtcNow };
+										Instance.Tickers[ticker.TickerId] = new TickerInfo() { Ticker = ticker, LastUpdated = DateTime.UtcNow };
 									}
 								}
 								dirtyFlag = true;
@@ -212,12 +211,12 @@ namespace telvelio
 					var ids = new HashSet<long>();
 					lock (tickerLock)
 					{
-						foreach (var index in dirtyTickers)
+						foreach (var tickerId in dirtyTickers)
 						{
-							ids.Add(index);
+							ids.Add(tickerId);
 							// At most 20 ids go in one request; remaining dirty tickers wait for
 							// later calls.
-							if (ids.Count >= 20)
+							if (ids.Count >= RPCDeviceGetTickerListRequest.MaxTickerCount)
 								break;
 						}
 					}
@@ -384,7 +383,7 @@ namespace telvelio
 		///</summary>
 		public static void CheckTickerRevision(long tickerid, int revision)
 		{
-			var result = GetTickerInfo(tickerid, revision);
+			GetTickerInfo(tickerid, revision);
 		}
 
 		///<summary>
@@ -396,9 +395,9 @@ namespace telvelio
 			long tickerId = 0;
 			lock (tickerLock)
 			{
-				foreach (var i in mgr.Tickers.Values)
+				foreach (var info in mgr.Tickers.Values)
 				{
-					var ticker = i.Ticker;
+					var ticker = info.Ticker;
 					// If several held tickers share the identifier, the last one found wins.
 					if (ticker.Identifier == identifier)
 						tickerId = ticker.TickerId;
@@ -411,17 +410,17 @@ namespace telvelio
 			else
 			{
 				// qurey server
-				var tic = await QueryTickerAsync(0,identifier);
-				if (tic != null)
+				var ticker = await QueryTickerAsync(0,identifier);
+				if (ticker != null)
 				{
 					lock (tickerLock)
 					{
 						// A ticker found by identifier is added with LastUpdated unset, so a later
 						// GetTickerInfoAsync by id sees it as stale.
-						mgr.Tickers[tic.TickerId] = new TickerInfo { Ticker = tic };
+						mgr.Tickers[ticker.TickerId] = new TickerInfo { Ticker = ticker };
 					}
 					dirtyFlag = true;
-					return mgr.Tickers[tic.TickerId];
+					return mgr.Tickers[ticker.TickerId];
 				}
 				return null;
 			}
@@ -435,7 +434,7 @@ namespace telvelio
 			TickerManager mgr = Instance;
 			// The id -1337 is not stored in Tickers; a fresh TickerInfo wrapping the welcome
 			// ticker is returned on each call.
-			if (tickerid == -1337L)
+			if (tickerid == WelcomePage.WelcomeId)
 			{
 				return new TickerInfo{ Ticker = WelcomePage.WelcomeTicker};
 			}
@@ -488,7 +487,7 @@ namespace telvelio
 				{
 					lock (tickerLock)
 					{
-						mgr.Tickers[ticker.TickerId] = new TickerInfo { Ticker = ticker }; ;
+						mgr.Tickers[ticker.TickerId] = new TickerInfo { Ticker = ticker };
 					}
 					dirtyFlag = true;
 					return mgr.Tickers[ticker.TickerId];
@@ -758,7 +757,7 @@ namespace telvelio
 			{
 				// The ticker with id -1337 is built locally from WelcomePage and is never sent to
 				// the server for subscriptions.
-				if (subscription && Ticker.TickerId == -1337)
+				if (subscription && Ticker.TickerId == WelcomePage.WelcomeId)
 					return true;
 
 				// addTicker is true when this is the first subscribed feed for the ticker,

@@ -244,9 +244,9 @@ namespace telvelio {
 		/// </summary>
 		protected string T(string path, params object[] parameters) {
 			string text;
-			var more = false;
-			text = Tr.Get(this.pageName + "." + path, out more, parameters);
-			if(!more) {
+			var found = false;
+			text = Tr.Get(this.pageName + "." + path, out found, parameters);
+			if(!found) {
 				text = Tr.Get(path, parameters);
 			}
 			return text;
@@ -288,13 +288,13 @@ namespace telvelio {
 		}
 
 		public void Notification(string name) {
-			var more = false;
+			var found = false;
 			string message;
 			// A leading "." marks an absolute key. Otherwise the page's Notifications section is
 			// tried, then the global Notifications section.
-			if(name.StartsWith(".")) message = Tr.Get(name.Substring(1), out more); 
-			else message = Tr.Get(this.pageName + ".Notifications." + name, out more);
-			if(!more) message = Tr.Get("Notifications." + name);
+			if(name.StartsWith(".")) message = Tr.Get(name.Substring(1), out found); 
+			else message = Tr.Get(this.pageName + ".Notifications." + name, out found);
+			if(!found) message = Tr.Get("Notifications." + name);
 			App.Toast(message);
 		}
 
@@ -305,11 +305,11 @@ namespace telvelio {
 
 		public Task AlertAsync(string name, string title = null) {
 			if(title == null) title = Tr.Get("Common.AppName");
-			var more = false;
+			var found = false;
 			string message;
-			if(name.StartsWith(".")) message = Tr.Get(name.Substring(1), out more);
-			else message = Tr.Get(this.pageName + ".Notifications." + name, out more);
-			if(!more) message = Tr.Get("Notifications." + name);
+			if(name.StartsWith(".")) message = Tr.Get(name.Substring(1), out found);
+			else message = Tr.Get(this.pageName + ".Notifications." + name, out found);
+			if(!found) message = Tr.Get("Notifications." + name);
 			return DisplayAlert(title, message, T("Common.DialogOk"));
 		}
 
@@ -320,11 +320,11 @@ namespace telvelio {
 
 		public async Task<bool> Confirm(string name, string title = null) {
 			if(title == null) title = Tr.Get("Common.AppName");
-			var more = false;
+			var found = false;
 			string message;
-			if(name.StartsWith(".")) message = Tr.Get(name.Substring(1), out more);
-			else message = Tr.Get(this.pageName + ".Notifications." + name, out more);
-			if(!more) message = Tr.Get("Notifications." + name);
+			if(name.StartsWith(".")) message = Tr.Get(name.Substring(1), out found);
+			else message = Tr.Get(this.pageName + ".Notifications." + name, out found);
+			if(!found) message = Tr.Get("Notifications." + name);
 			return await DisplayAlert(title, message, T("Common.DialogYes"), T("Common.DialogNo"));
 		}
 
@@ -345,9 +345,9 @@ namespace telvelio {
 				if(ErrorCode.ConnectionErrors.Contains(error.Key)) {
 					continue;
 				}
-				var more = false;
-				string message = Tr.Get(this.pageName + ".Errors." + error.Key, out more, error.Value);
-				if(!more) message = Tr.Get("Errors." + error.Key, error.Value);
+				var found = false;
+				string message = Tr.Get(this.pageName + ".Errors." + error.Key, out found, error.Value);
+				if(!found) message = Tr.Get("Errors." + error.Key, error.Value);
 				strings.Add(message);
 				if(strings.Count >= depth) break;
 			}

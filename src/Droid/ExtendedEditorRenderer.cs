@@ -50,9 +50,7 @@ namespace telvelio.Droid
 				{
 					Field field = Java.Lang.Class.FromType(typeof(TextView)).GetDeclaredField("mCursorDrawableRes");
 					field.Accessible = true;
-					// The cursor drawable resource id is hard-coded, so it must match the built
-					// resource table.
-					field.Set(editText, new Java.Lang.Integer(2130837621));
+					field.Set(editText, new Java.Lang.Integer(Resource.Drawable.cursor));
 				}
 				catch { }
 		}

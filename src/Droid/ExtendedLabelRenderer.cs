@@ -101,7 +101,7 @@ namespace telvelio.Droid
 			{
 				var nativelabel = Control;
 				FormattedString str = Element.FormattedText ?? Element.Text;
-				nativelabel.TextFormatted = (Java.Lang.ICharSequence)(str.ToAttributed(Element.Font, Element.TextColor, nativelabel));
+				nativelabel.TextFormatted = str.ToAttributed(Element.Font, Element.TextColor, nativelabel);
 			}
 			else
 			{				

@@ -42,7 +42,7 @@ namespace telvelio
                 // One page on the navigation stack and no modals means this is the root page.
                 if (detail.Navigation.ModalStack.Count == 0 && detail.Navigation.NavigationStack.Count == 1)
                 {
-                    ((Android.App.Activity)telvelio.Droid.MainActivity.Instance).MoveTaskToBack(true);
+                    telvelio.Droid.MainActivity.Instance.MoveTaskToBack(true);
                     return true;
                 }
             }

@@ -156,9 +156,9 @@ namespace telvelio.Droid
 
 			MainActivity.Active = true;
 			NotificationManager notificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
-			// Cancels the notification posted under id 333 whenever the screen comes back to the
+			// Cancels the grouped notification whenever the screen comes back to the
 			// foreground, then lets NotificationHandler reset its state.
-			notificationManager.Cancel(333);
+			notificationManager.Cancel(NotificationHandler.GroupId);
 			NotificationHandler.NotificationCleared(this);
 		}
 

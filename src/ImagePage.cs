@@ -56,9 +56,9 @@ namespace telvelio
 
 			var close = new ExtendedImage() { HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 			close.Source = ImageSource.FromFile("icons/ic_close.png");
-			var csy = 30;
-			close.HeightRequest = csy;
-			close.WidthRequest = csy;
+			var iconSize = 30;
+			close.HeightRequest = iconSize;
+			close.WidthRequest = iconSize;
 			var tap = new TapGestureRecognizer();
 			tap.Command = new Command(async() =>
 			{
@@ -75,8 +75,8 @@ namespace telvelio
 
 			var save = new ExtendedImage() { HorizontalOptions = LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.Center };
 			save.Source = ImageSource.FromFile("icons/ic_save.png");
-			save.HeightRequest = csy;
-			save.WidthRequest = csy;
+			save.HeightRequest = iconSize;
+			save.WidthRequest = iconSize;
 			save.IsVisible = false;
 			tap = new TapGestureRecognizer();
 			// A failed stream read or save is swallowed so the viewer stays open.
@@ -87,8 +87,8 @@ namespace telvelio
 				{
 					try
 					{
-						var bts = await source.GetImageStream();
-						App.SaveImageToPhotoLibrary(bts,comment);
+						var bytes = await source.GetImageStream();
+						App.SaveImageToPhotoLibrary(bytes,comment);
 					}
 					catch
 					{

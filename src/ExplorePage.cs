@@ -50,7 +50,7 @@ namespace telvelio
         {
             // The tap on the whole header opens the full category list, not only the "more" label
             // or icon.
-            var sdata = AddSection("Categories");
+            var categoriesSection = AddSection("Categories");
 
             var more = new ExtendedLabel
             {
@@ -63,7 +63,7 @@ namespace telvelio
                 FontFamily = App.DefaultFont()
             };
 
-            var iicon = new TapGestureRecognizer {
+            var headerTap = new TapGestureRecognizer {
                 Command = new Command(async (data) => {
                     await More(null);
                 })
@@ -79,10 +79,10 @@ namespace telvelio
                 WidthRequest = App.MicroTextSize + 2
             };
 
-            sdata.Header.GestureRecognizers.Add(iicon);
-            sdata.Header.Orientation = StackOrientation.Horizontal;
-            sdata.Header.Children.Add(more);
-            sdata.Header.Children.Add(icon);
+            categoriesSection.Header.GestureRecognizers.Add(headerTap);
+            categoriesSection.Header.Orientation = StackOrientation.Horizontal;
+            categoriesSection.Header.Children.Add(more);
+            categoriesSection.Header.Children.Add(icon);
 
             var grid = new Grid
             {
@@ -127,14 +127,14 @@ namespace telvelio
 
                 ///// gesture
 
-                var category = new TapGestureRecognizer {
+                var categoryTap = new TapGestureRecognizer {
                     Command = new Command<RPCTickerCategory>(async (RPCTickerCategory selected) => {
                         await Category(selected);
                     }),
                     CommandParameter = item
                 };
 
-                label.GestureRecognizers.Add(category);
+                label.GestureRecognizers.Add(categoryTap);
             }
 
             AddSpacer(5);
@@ -143,7 +143,7 @@ namespace telvelio
             // section opened above.
             AddSpacer(0.5);
 
-            EndSection(sdata, false);
+            EndSection(categoriesSection, false);
         }
 
         async Task More(object data) { 

@@ -237,11 +237,11 @@ namespace telvelio
                         // and 3 tickers removes the last 2.
                         while (children.Count > 0 && children.Count > section.TopTickers.Count)
                         {
-                            var l = children.Last();
+                            var last = children.Last();
                             // Recognizers are cleared before removal so the dropped views no
                             // longer hold their tap commands.
-                            l.GestureRecognizers.Clear();
-                            children.Remove(l);
+                            last.GestureRecognizers.Clear();
+                            children.Remove(last);
                         }
 
                         if (section.SectionType == RPCExploreSectionType.BasedOnYourViews && this.callHighlightCreated)

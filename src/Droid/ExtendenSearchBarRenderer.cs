@@ -27,16 +27,16 @@ namespace telvelio.Droid
 		{
 			for (int index = 0; index < viewGroup.ChildCount; ++index)
 			{
-				Android.Views.View childAt = viewGroup.GetChildAt(index);
-				if (childAt is T)
+				Android.Views.View child = viewGroup.GetChildAt(index);
+				if (child is T)
 				{
-					views.Add((T) childAt);
+					views.Add((T) child);
 				}
 				else
 				{
-					ViewGroup viewGroup1 = childAt as ViewGroup;
-					if (viewGroup1 != null)
-						FindView<T>(viewGroup1, ref views);
+					ViewGroup childGroup = child as ViewGroup;
+					if (childGroup != null)
+						FindView<T>(childGroup, ref views);
 				}
 			}
 		}

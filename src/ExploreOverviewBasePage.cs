@@ -169,9 +169,9 @@ namespace telvelio
                                 // arrow.
                                 tapRecognizer = new TapGestureRecognizer
                                 {
-                                    Command = new Command<RPCExploreSection>(async (tc) =>
+                                    Command = new Command<RPCExploreSection>(async (tappedSection) =>
                                     {
-                                        await this.MoreTickers(tc);
+                                        await this.MoreTickers(tappedSection);
                                     }),
                                     CommandParameter = section
                                 };
@@ -219,9 +219,9 @@ namespace telvelio
                                 // follows later Update calls on that view.
                                 tapRecognizer = new TapGestureRecognizer
                                 {
-                                    Command = new Command<TickerExcerptView>(async (tc) =>
+                                    Command = new Command<TickerExcerptView>(async (tappedView) =>
                                     {
-                                        var ticker = tc.Ticker;
+                                        var ticker = tappedView.Ticker;
                                         await TickerManager.OpenTickerPage(ticker.TickerId, ticker.Revision, this);
                                     }),
                                     CommandParameter = view

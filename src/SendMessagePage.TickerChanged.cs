@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace telvelio
 {
-	// -----------------------------------------------------------
 	partial class SendMessagePage
 	{
 		/// <summary>

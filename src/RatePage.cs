@@ -29,21 +29,21 @@ namespace telvelio {
 			rateButton.IconColor = Color.FromRgb (220, 220, 0);
 			rateButton.IconSize = 28;
 
-			var textCells = AddLinkButton ("Facebook", "https://app.example/facebook");
-			textCells.Icon = "\uf230";
-			textCells.IconColor = Color.FromRgb (59, 89, 152);
-			textCells.IconSize = 28;
+			var facebookButton = AddLinkButton ("Facebook", "https://app.example/facebook");
+			facebookButton.Icon = "\uf230";
+			facebookButton.IconColor = Color.FromRgb (59, 89, 152);
+			facebookButton.IconSize = 28;
 
-			var styling = AddLinkButton ("Twitter", "https://app.example/twitter");
-			styling.Icon = "\uf099";
-			styling.IconColor = Color.FromRgb (29, 202, 255);
-			styling.IconSize = 28;
+			var twitterButton = AddLinkButton ("Twitter", "https://app.example/twitter");
+			twitterButton.Icon = "\uf099";
+			twitterButton.IconColor = Color.FromRgb (29, 202, 255);
+			twitterButton.IconSize = 28;
 
-			var stackedSlider = AddLinkButton ("Reddit", "https://app.example/reddit");
-			stackedSlider.Icon = "\uf281";
-			stackedSlider.IconColor = Color.FromRgb (255, 87, 0);
+			var redditButton = AddLinkButton ("Reddit", "https://app.example/reddit");
+			redditButton.Icon = "\uf281";
+			redditButton.IconColor = Color.FromRgb (255, 87, 0);
 			// The Reddit icon uses size 26 while the other buttons use 28.
-			stackedSlider.IconSize = 26;
+			redditButton.IconSize = 26;
 
 			AddTextButton ("About", About);
 

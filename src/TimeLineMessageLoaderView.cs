@@ -35,14 +35,14 @@ namespace telvelio
 			tgr.Command = new Command(() => LoadTapped());
 			label.GestureRecognizers.Add(tgr);
 
-			double menuOffset = 45;
+			double rowHeight = 45;
 
 			endRuler = new BoxView() { BackgroundColor = Theme.RulerColor };
 			this.Children.Add(endRuler);
 			// A 0.5-high line at the bottom of the 45 row (y = 44.5), inset by BorderMargin on
 			// both sides of the screen width.
-			AbsoluteLayout.SetLayoutBounds(endRuler, new Rectangle(AppConstants.BorderMargin, menuOffset - 0.5, App.ScreenWidth - 2 * AppConstants.BorderMargin, 0.5));
-			CalculatedHeight = this.HeightRequest = menuOffset;
+			AbsoluteLayout.SetLayoutBounds(endRuler, new Rectangle(AppConstants.BorderMargin, rowHeight - 0.5, App.ScreenWidth - 2 * AppConstants.BorderMargin, 0.5));
+			CalculatedHeight = this.HeightRequest = rowHeight;
 		}
 
 		public System.Action LoadTapped;
@@ -53,9 +53,9 @@ namespace telvelio
 
 		public void Update()
 		{
-			double menuOffset = 45;
+			double rowHeight = 45;
 			// Recomputes the ruler width from the current App.ScreenWidth.
-			AbsoluteLayout.SetLayoutBounds(endRuler, new Rectangle(AppConstants.BorderMargin, menuOffset - 0.5, App.ScreenWidth - 2 * AppConstants.BorderMargin, 0.5));
+			AbsoluteLayout.SetLayoutBounds(endRuler, new Rectangle(AppConstants.BorderMargin, rowHeight - 0.5, App.ScreenWidth - 2 * AppConstants.BorderMargin, 0.5));
 		}
 
 		public void Update(LoaderInfo loaderInfo)

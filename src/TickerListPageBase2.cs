@@ -70,16 +70,16 @@ namespace telvelio
 		/// </summary>
 		private class TrendTemplateSelector : DataTemplateSelector
 		{
-			private readonly DataTemplate templateOne;
+			private readonly DataTemplate cellTemplate;
 
 			public TrendTemplateSelector()
 			{
-				templateOne = new DataTemplate(typeof(TickerExcerptViewCell));
+				cellTemplate = new DataTemplate(typeof(TickerExcerptViewCell));
 			}
 
 			protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
 			{
-				return templateOne;
+				return cellTemplate;
 			}
 		}
 	}

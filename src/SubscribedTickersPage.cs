@@ -17,16 +17,15 @@ namespace telvelio
         protected async override Task<List<TickerExcerptViewItem>> GetTickers()
         {
             var subscribedTickers = await TickerManager.GetSubscriptons();
-            var webTickers = new List<TickerExcerptViewItem>();
+            var items = new List<TickerExcerptViewItem>();
 
             for (int i = 0; i < subscribedTickers.Count; i++)
             {
-                var webTicker = subscribedTickers[i];
-                telvelio.shared.RPC.RPCTicker ticker = webTicker.Ticker;
-                webTickers.Add(new TickerExcerptViewItem(ticker));
+                var tickerInfo = subscribedTickers[i];
+                items.Add(new TickerExcerptViewItem(tickerInfo.Ticker));
             }
 
-            return webTickers;
+            return items;
         }
     }
 }

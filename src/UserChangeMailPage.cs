@@ -32,7 +32,7 @@ namespace telvelio
         private async Task Save()
         {
             string currentPassword = GetView<ExtendedEntry>("PasswordEntry").Text;
-            string NewMail = GetView<ExtendedEntry>("MailEntry").Text;
+            string newMail = GetView<ExtendedEntry>("MailEntry").Text;
             if (string.IsNullOrEmpty(currentPassword))
             {
                 Alert("CurrentPasswordMissing");
@@ -47,14 +47,14 @@ namespace telvelio
                 LockPage(true);
 
                 RPCUserChangeMailRequest request = new RPCUserChangeMailRequest();
-                request.NewMail = NewMail;
+                request.NewMail = newMail;
                 request.User = user;
                 request.Session = CoreInfo.GetUserSession();
                 request.Device = CoreInfo.GetDevice();
                 RPCBoolResponse response = await Post<RPCBoolResponse>(request);
                 if (response.Success)
                 {
-                    user.Email = NewMail;
+                    user.Email = newMail;
                     // Clears the password again before the user is saved, so the plaintext is not
                     // kept with the stored user.
                     user.Password = null;

@@ -31,10 +31,10 @@ namespace telvelio
             AddEntry("Name");
             EndSection(sec, false);
 
-            AddSubmitButton("Send", Bla, true);
+            AddSubmitButton("Send", Send, true);
         }
 
-        private async Task Bla()
+        private async Task Send()
         {
             ExtendedEntry name = GetView<ExtendedEntry>("Name");
             string nameOrMail = name.Text;

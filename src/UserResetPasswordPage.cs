@@ -30,10 +30,10 @@ namespace telvelio
             EndSection(sec, false);
 
             // A reply with a result ends in navigation, a reply without one leaves the user here.
-            AddSubmitButton("Login", Bla, true);
+            AddSubmitButton("Login", Login, true);
         }
 
-        private async Task Bla()
+        private async Task Login()
         {
             string userNameOrMail = GetView<ExtendedEntry>("Name").Text;
             string resetTokenText = GetView<ExtendedEntry>("Token").Text;

@@ -36,7 +36,7 @@ namespace telvelio
 			{
 				var section = AddSection();
 				{
-					Label controller = new ExtendedLabel
+					Label tokenLabel = new ExtendedLabel
 					{
 						Text = response.Result.Data.ToString(),
 						FontFamily = App.DefaultFont(FontAttributes.Bold),
@@ -46,8 +46,8 @@ namespace telvelio
 					};
 					// This overrides the bold default font so the token appears in monospace, one
 					// face per platform.
-					controller.FontFamily = Device.OnPlatform("Menlo-Regular", "Droid Sans Mono", "Segoe WP");
-					AddView(controller);
+					tokenLabel.FontFamily = Device.OnPlatform("Menlo-Regular", "Droid Sans Mono", "Segoe WP");
+					AddView(tokenLabel);
 
 				}
 

@@ -72,9 +72,9 @@ namespace telvelio
 
 		async Task Logout()
 		{
-            var b = await Confirm("LogoutMessage");
+            var confirmed = await Confirm("LogoutMessage");
 
-            if (!b)
+            if (!confirmed)
                 return;
 
 			LockPage();

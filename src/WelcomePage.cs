@@ -17,7 +17,7 @@ namespace telvelio
 
 		RPCExploreListResponse highlights;
 
-		const int timeOut = 1000;
+		const int retryDelay = 1000;
 
 		static RPCTicker welcomeTicker = null;
 
@@ -126,7 +126,7 @@ namespace telvelio
 			// not saved.
 			if (!CoreInfo.IsRegistered)
 			{
-				await Olla(); // retry all
+				await Connect(); // retry all
 				return;
 			}
 
@@ -152,10 +152,10 @@ namespace telvelio
 		protected override async Task InitalizeAsync()
 		{
 			await base.InitalizeAsync();
-			await Olla();
+			await Connect();
 		}
 
-		async Task Olla()
+		async Task Connect()
 		{
 			int retry = 0;
 
@@ -178,7 +178,7 @@ namespace telvelio
 				{
 					break;
 				}
-				await Task.Delay(retry * timeOut);
+				await Task.Delay(retry * retryDelay);
 			}
 
 			retry = 0;
@@ -202,7 +202,7 @@ namespace telvelio
 				{
 					break;
 				}
-				await Task.Delay(retry * timeOut);
+				await Task.Delay(retry * retryDelay);
 			}
 			
 			nextButton.IconVisible = true;
@@ -216,9 +216,9 @@ namespace telvelio
 				{
 					var section = AddSection("TickerSection", null, 2);
 
-					var noItemLabel = AddInfoLabel("TickerInfo");
-					noItemLabel.FontFamily = App.DefaultFont();
-					noItemLabel.TextColor = Theme.TextColor;
+					var tickerInfoLabel = AddInfoLabel("TickerInfo");
+					tickerInfoLabel.FontFamily = App.DefaultFont();
+					tickerInfoLabel.TextColor = Theme.TextColor;
 
 					foreach (var ticker in highlights.Result.List)
 					{

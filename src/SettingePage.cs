@@ -17,9 +17,9 @@ namespace telvelio
             var sec = AddSection("ThemeSection");            
             var themeswitch = AddSwitch("ThemeEnable");
             themeswitch.Switch.IsToggled = Theme.DarkTheme;
-            themeswitch.Switch.Toggled += async (a, b) =>
+            themeswitch.Switch.Toggled += async (sender, e) =>
             {
-                await ThemeManager.SwitchTheme((a as ExtendedSwitch).IsToggled);
+                await ThemeManager.SwitchTheme((sender as ExtendedSwitch).IsToggled);
             };
             AddTextButton("ThemeColors", ThemeColors);
             
@@ -74,7 +74,7 @@ namespace telvelio
 
             nts = AddSwitch("NTVibrate");
             nts.Switch.IsToggled = androidSettings.Vibrate;
-            var bttn = AddTextButton("NTColor", LedColor);
+            AddTextButton("NTColor", LedColor);
             nts = AddSwitch("UseLED");
             nts.Switch.IsToggled = androidSettings.UseLed;
             nts = AddSwitch("NTGroup");
@@ -107,13 +107,13 @@ namespace telvelio
             
             if (await Confirm("Sure"))
             {
-                var eww = new ExtendedWebView();
-                eww.IsVisible = false;
-                Absolute.Children.Add(eww, new Rectangle(0, 0, 1, 1));
+                var webView = new ExtendedWebView();
+                webView.IsVisible = false;
+                Absolute.Children.Add(webView, new Rectangle(0, 0, 1, 1));
 
-                await eww.ClearCache();
+                await webView.ClearCache();
 
-                Absolute.Children.Remove(eww);
+                Absolute.Children.Remove(webView);
 
             }
 
@@ -122,7 +122,7 @@ namespace telvelio
         /// <summary>
         /// Starts the system ringtone picker on the main activity. The chosen sound is not returned
         /// here; it comes back through AndroidNotificationSoundPickedEvent, published elsewhere for
-        /// request code 1336.
+        /// request code App.NotificationSoundPickerResultId.
         /// </summary>
         async private Task NotificationSound()
         {
@@ -140,8 +140,7 @@ namespace telvelio
                 intent.PutExtra(Android.Media.RingtoneManager.ExtraRingtoneExistingUri, Android.Net.Uri.Parse(sound));
             }
 
-            Android.App.Activity a = telvelio.Droid.MainActivity.Instance;
-            a.StartActivityForResult(intent, 1336);
+            telvelio.Droid.MainActivity.Instance.StartActivityForResult(intent, App.NotificationSoundPickerResultId);
         }
         /// <summary>
         /// An empty or null Uri leaves the stored sound unchanged, so cancelling the picker keeps
@@ -206,12 +205,12 @@ namespace telvelio
             CoreInfo.Settings.ShowAdultContent = tls.IsToggled;
 
 
-            var picj = GetView<ExtendedPicker>("TrendRateSelection");
+            var trendRatePicker = GetView<ExtendedPicker>("TrendRateSelection");
             // A selection that cannot be parsed as an integer leaves the previous trending rate in
             // place.
             try
             {
-                var sel = picj.GetSelection();
+                var sel = trendRatePicker.GetSelection();
                 CoreInfo.Settings.TimelineTrendingRate = Int32.Parse(sel);
             }
             catch

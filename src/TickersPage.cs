@@ -18,7 +18,7 @@ namespace telvelio
             var account = AddSection("AccountSection");
             EndSection(account);
 
-            var feed = AddSection("TelvelioSection");
+            var appSection = AddSection("TelvelioSection");
 
             var dnd = AddSwitch<DndSwitch>("DoNotDisturb");
             dnd.Switch.IsToggled = false;
@@ -60,7 +60,7 @@ namespace telvelio
                 btn = AddLinkButton("Contact", "https://newsapp.example/contact/");
                 btn.Label.Text = Tr.Get("AboutPage.Views.Contact");
             }
-            EndSection(feed);
+            EndSection(appSection);
 
             var help = AddSection("HelpSection");
             AddLinkButton("CreateTickerHelp", "https://newsapp.example/building/tutorial");
@@ -171,9 +171,9 @@ namespace telvelio
                 loginShowed = true;
                 AddTextButton("Profile", Profile);
 
-                var textbutton = App.ShowToolbarText ? T("Views.WriteMessage") : null;
-                var iconbutton = App.ShowToolbarIcon ? "icons/ic_create.png" : null;
-                var button = new ToolbarItem(textbutton, iconbutton, async () => await Write(null));
+                var toolbarText = App.ShowToolbarText ? T("Views.WriteMessage") : null;
+                var toolbarIcon = App.ShowToolbarIcon ? "icons/ic_create.png" : null;
+                var button = new ToolbarItem(toolbarText, toolbarIcon, async () => await Write(null));
                 // Signed-in users also get a toolbar shortcut for writing a message. The
                 // logged-out branch removes it again.
                 this.ToolbarItems.Add(button);

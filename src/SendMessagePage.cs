@@ -35,15 +35,15 @@ namespace telvelio
 		{
 			this.tickerList = tickerList;
 
-			string theme=null;
-			string themeName=T("Views.Send");
+			string sendIcon=null;
+			string sendText=T("Views.Send");
 			if (Device.OS == TargetPlatform.Windows) {
-				theme="icons/ic_white_arrow.png";
+				sendIcon="icons/ic_white_arrow.png";
 			}
 
 			// The toolbar Send starts disabled and is enabled only while the message editor holds
 			// non-whitespace text; Send() still rechecks everything through CanSend.
-			var send=new ToolbarItem(themeName, theme, async () => {
+			var send=new ToolbarItem(sendText, sendIcon, async () => {
 				await Send();
 			});
 

@@ -102,7 +102,7 @@ namespace telvelio {
         /// </summary>
         public static async Task FavouriteTapped(RPCMessage message) {
 
-            if (message.TickerId == -1337) {
+            if (message.TickerId == WelcomePage.WelcomeId) {
                 App.Instance.CurrentPage.Alert("NotAvailableInDemo");
                 return;
             }
@@ -421,7 +421,7 @@ namespace telvelio {
             tickerLogo.HeightRequest = tickerLogo.WidthRequest = AppConstants.TickerLogoSize;
             
 
-            if (message.MessageId == -1337) {
+            if (message.MessageId == WelcomePage.WelcomeId) {
                 tickerLogo.Source = ImageSource.FromFile("Images/welcomelogo.png");
             } 
 
@@ -636,7 +636,7 @@ namespace telvelio {
                     } catch {}
 
                     // The welcome message keeps its bundled logo instead of the ticker's.
-                    if (Message.MessageId == -1337) {
+                    if (Message.MessageId == WelcomePage.WelcomeId) {
                         tickerLogo.Source = ImageSource.FromFile("Images/welcomelogo.png");
                     } else {
                         tickerLogo.Source = TickerOptions.GetLogoSource(this.ticker.Logo);
@@ -670,7 +670,7 @@ namespace telvelio {
                 }
 
 
-                if (Message.MessageId != -1337) {
+                if (Message.MessageId != WelcomePage.WelcomeId) {
                     if (tickerLogo != null) {
 
                         try {
@@ -881,7 +881,7 @@ namespace telvelio {
             }catch{
             }
 
-            if (Message.MessageId != -1337)
+            if (Message.MessageId != WelcomePage.WelcomeId)
                 tickerLogo.Source = TickerOptions.GetLogoSource(ticker.Logo);
             else 
                 tickerLogo.Source = ImageSource.FromFile("Images/welcomelogo.png");

@@ -60,7 +60,7 @@ namespace telvelio
 			{
 				// -1337 marks the demo feed, whose only message is the welcome message. The catch
 				// covers a null feed, which is checked just below.
-				if (feed.FeedId == -1337)
+				if (feed.FeedId == WelcomePage.WelcomeId)
 				{
 					singleFeedMessages = new List<RPCMessage>();
 					singleFeedMessages.Add(WelcomePage.WelcomeMessage);
@@ -171,7 +171,7 @@ namespace telvelio
 			{
 				// A positive id or the demo id -1337 loads by id and revision; anything else loads
 				// by the identifier string.
-				if (tickerId > 0 || tickerId == -1337)
+				if (tickerId > 0 || tickerId == WelcomePage.WelcomeId)
 				{
 					tickerInfo = await TickerManager.GetTickerInfoAsync (tickerId, revision);
 				}
@@ -231,8 +231,8 @@ namespace telvelio
 			{
 				this.UnlockPage();
 
-				var cf2 = CreateCenteredFrame ("TickerAdultContent");
-				cf2.ShowCenteredFrame(true);
+				var centeredFrame = CreateCenteredFrame ("TickerAdultContent");
+				centeredFrame.ShowCenteredFrame(true);
 			}
 			else
 			{
@@ -255,8 +255,8 @@ namespace telvelio
 			// A single-feed page whose feed could not be found shows the empty frame.
 			if (tickerInfo == null || (showSingleFeed && singleFeed == null))
 			{
-				var cf2 = CreateCenteredFrame ("Empty");
-				cf2.ShowCenteredFrame(true);
+				var centeredFrame = CreateCenteredFrame ("Empty");
+				centeredFrame.ShowCenteredFrame(true);
 
 				return;
 			}
@@ -509,7 +509,7 @@ namespace telvelio
 					AddTextButton ("TickerAdmin", TickerAdmin);
 				}
 
-				if (ticker.TickerId != -1337)
+				if (ticker.TickerId != WelcomePage.WelcomeId)
 				{
 					AddTextButton ("Feedback", Feedback);
 				}
@@ -527,7 +527,7 @@ namespace telvelio
 				var shareButton = AddIconButton ("Share", async (data) =>
 					{
 						// -1337 marks the demo ticker, which cannot be shared.
-						if (ticker.TickerId == -1337)
+						if (ticker.TickerId == WelcomePage.WelcomeId)
 						{
 							Alert("NotAvailableInDemo");
 						}
@@ -615,10 +615,10 @@ namespace telvelio
 
 		private void UpdateSwitches ()
 		{
-			foreach (var ticker in tickerSwitches)
+			foreach (var switches in tickerSwitches)
 			{
-				var n = ticker.NotificationSwitch;
-				var s = ticker.SubscribeSwitch;
+				var n = switches.NotificationSwitch;
+				var s = switches.SubscribeSwitch;
 
 				if (s.IsToggled != tickerInfo.IsFeedSubscribed (n.Feed.FeedId))
 				{
@@ -686,7 +686,7 @@ namespace telvelio
 
 					// -1337 marks the demo ticker; subscribing is refused and the switch is turned
 					// back off without a server call.
-					if (tickerId == -1337)
+					if (tickerId == WelcomePage.WelcomeId)
 					{
 						Alert ("NotAvailableInDemo");
 

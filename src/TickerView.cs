@@ -324,7 +324,7 @@ namespace telvelio
 
 			tickerLogo = TickerOptions.GetLogo(ticker.Logo);
             // This ticker id gets the bundled welcome logo in place of the remote one.
-            if (ticker.TickerId == -1337)
+            if (ticker.TickerId == WelcomePage.WelcomeId)
 			{
 				tickerLogo.Source = Xamarin.Forms.ImageSource.FromFile("Images/welcomelogo.png");
 			}

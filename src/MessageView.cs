@@ -145,14 +145,14 @@ namespace telvelio {
             };
             // The viewer opens only when the image resolves to a URI.
             if (uri.Uri != null) {
-                var msv = message.Title;
+                var caption = message.Title;
                 // Without a title, the first line of the message body is used as the viewer
                 // caption; text with no newline, or starting with one, is used whole.
-                if (string.IsNullOrEmpty(msv)) {
-                    msv = message.Message;
-                    var lineEnd = msv.IndexOf('\n');
+                if (string.IsNullOrEmpty(caption)) {
+                    caption = message.Message;
+                    var lineEnd = caption.IndexOf('\n');
                     if (lineEnd > 0) {
-                        msv = msv.Substring(0, lineEnd);
+                        caption = caption.Substring(0, lineEnd);
                     }
                 }
                 // The usage report is sent without being awaited, so the viewer opens without
@@ -169,7 +169,7 @@ namespace telvelio {
 
                     await client.SendRequest<RPCTrendResponse>(trendLinkRequest).ConfigureAwait(false);
                 });
-                await App.Instance.PushModal(new ImagePage(uri, msv), false, true, true);
+                await App.Instance.PushModal(new ImagePage(uri, caption), false, true, true);
             }
         }
 
@@ -605,9 +605,8 @@ namespace telvelio {
 
             // CalculatedHeight and HeightRequest are kept equal; Update recomputes both the same
             // way.
-            double height = (int)(newHeight);
-            CalculatedHeight = height;
-            this.HeightRequest = height;
+            CalculatedHeight = newHeight;
+            this.HeightRequest = newHeight;
         }
 
         /// <summary>
@@ -972,7 +971,7 @@ namespace telvelio {
 
             MarkAsReadChanged();
 
-            this.HeightRequest = CalculatedHeight = (int)(newHeight);
+            this.HeightRequest = CalculatedHeight = newHeight;
 
         }
 

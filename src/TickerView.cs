@@ -361,9 +361,8 @@ namespace telvelio
 				Children.Add(ruler);
 				SetLayoutBounds(ruler, new Rectangle(AppConstants.BorderMargin, height - 0.5, App.ScreenWidth - 2 * AppConstants.BorderMargin, 0.5));
 			}
-			double h = height;
-			CalculatedHeight = h;
-			HeightRequest = h;
+			CalculatedHeight = height;
+			HeightRequest = height;
 		}
 
 		/// <summary>
@@ -382,9 +381,8 @@ namespace telvelio
 
 			height = (int)Math.Max(height, labelHeight);
 
-			double h = height;
-			HeightRequest = h;
-			CalculatedHeight = h;
+			HeightRequest = height;
+			CalculatedHeight = height;
 		}
 
 		public void ThemeChanged()

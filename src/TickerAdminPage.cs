@@ -30,13 +30,11 @@ namespace telvelio
     {
       // Each child page gets handlers that refresh this page as well as passing the change on to
       // the list page that opened it.
-      TickerAdminEvents  events=new TickerAdminEvents()
+      return new TickerAdminEvents()
       {
   Removed = Removed,
         Updated = Updated
       };
-
-      return events;
     }
     //--------------------------------------------------------------
     private void Removed(RPCTickerEx ticker)
@@ -55,7 +53,7 @@ namespace telvelio
          // pages all read this field.
          this.ticker = ticker;
          App.Instance.AddPersonalTicker(ticker);
-      tickerView.Update((RPCTicker)ticker);
+      tickerView.Update(ticker);
       UpdateFeeds();
       UpdateUsers();
     }

@@ -118,7 +118,7 @@ namespace telvelio
 
         protected Image AddImage(string name, Func<Task> action = null, Action<Image> style = null)
         {
-            var button = new ExtendedImage();
+            var image = new ExtendedImage();
             if (action != null)
             {
                 var tapRecognizer = new TapGestureRecognizer();
@@ -128,21 +128,21 @@ namespace telvelio
                 {
                     await action();
                 };
-                button.GestureRecognizers.Add(tapRecognizer);
+                image.GestureRecognizers.Add(tapRecognizer);
             }
             if (style != null)
             {
                 // style runs before the image enters the layout.
-                style(button);
+                style(image);
             }
-            AddView(button, name);
-            return button;
+            AddView(image, name);
+            return image;
         }
 
         protected BoxView AddBox(string name, Color color, Func<Task> action = null)
         {
-            var button = new BoxView();
-            button.Color = color;
+            var box = new BoxView();
+            box.Color = color;
             if (action != null)
             {
                 var tapRecognizer = new TapGestureRecognizer();
@@ -150,10 +150,10 @@ namespace telvelio
                 {
                     await action();
                 };
-                button.GestureRecognizers.Add(tapRecognizer);
+                box.GestureRecognizers.Add(tapRecognizer);
             }
-            AddView(button, name);
-            return button;
+            AddView(box, name);
+            return box;
         }
 
         /// <summary>
@@ -667,11 +667,11 @@ namespace telvelio
         {
             // A null or malformed url makes new Uri throw; the empty catch swallows it, so the tap
             // does nothing. Task.Delay(0) only gives the lambda something to await.
-            var button = AddIconButton(name, async tehUrl =>
+            var button = AddIconButton(name, async linkUrl =>
             {
                 try
                 {
-                    App.OpenUrl(new Uri(tehUrl));
+                    App.OpenUrl(new Uri(linkUrl));
                 }
                 catch {}
                 await Task.Delay(0);

@@ -331,7 +331,7 @@ namespace telvelio
             var page = TimeLinePage.Instance;
             if (page != null)
             {
-                var h = page.SetupLabel(label, maxWidth);
+                var h = page.MeasureLabelHeight(label, maxWidth);
                 if (h > 0)
                     return h * 1.0;
             }
@@ -1666,7 +1666,7 @@ namespace telvelio
 
                     var tl = TimeLinePage.Instance;
                     if (tl != null)
-                        tl.CheckStuff();
+                        tl.QueryAndCheckLaunchInfo();
 
                     return true;
                 }
@@ -1691,7 +1691,7 @@ namespace telvelio
 
                             var tl = TimeLinePage.Instance;
                             if (tl != null)
-                                tl.CheckStuff();
+                                tl.QueryAndCheckLaunchInfo();
 
                             return true;
                         }
@@ -1715,7 +1715,7 @@ namespace telvelio
 
                             var tl = TimeLinePage.Instance;
                             if (tl != null)
-                                tl.CheckStuff();
+                                tl.QueryAndCheckLaunchInfo();
 
                             return true;
                         }

@@ -86,8 +86,6 @@ namespace telvelio
 			};
 			listViewLayout.ListView.ItemTemplate = new TimeLineTemplateSelector();
 
-			listViewLayout.ListView.ItemTemplate = new TimeLineTemplateSelector();
-
 			if (Device.OS == TargetPlatform.Windows)
 			{
 				listViewLayout.ListView.IsPullToRefreshEnabled = false;
@@ -377,7 +375,7 @@ namespace telvelio
 			listViewLayout.Reset();
 		}
 
-		public double SetupLabel(Label label, double width)
+		public double MeasureLabelHeight(Label label, double width)
 		{
 			try
 			{
@@ -456,8 +454,7 @@ namespace telvelio
                         var item = FindMessageItem(pushInfo.TimeKey, pushInfo.MessageId);
 						if (item != null)
 						{
-							int ms = 50;
-							Device.StartTimer(TimeSpan.FromMilliseconds(ms), () => 
+							Device.StartTimer(TimeSpan.FromMilliseconds(50), () => 
 							{
 								listViewLayout.ListView.ScrollTo(item, ScrollToPosition.Start, false);
 								return false;
@@ -470,7 +467,7 @@ namespace telvelio
 							{
 								App.LaunchPushInfo = pushInfo;
 								App.LaunchSchemeInfo = schemeInfo;
-								CheckStuff();
+								QueryAndCheckLaunchInfo();
 								return;
 							}
 							else
@@ -523,7 +520,7 @@ namespace telvelio
 			}
 		}
 
-		public void CheckStuff(bool reRunQuery = false)
+		public void QueryAndCheckLaunchInfo(bool reRunQuery = false)
 		{
 			if (!CoreInfo.Settings.AppReady)
 				return;

@@ -87,9 +87,9 @@ namespace telvelio
         private async Task DeleteUser()
         {
             // Removal runs only after the user confirms; declining leaves everything unchanged.
-            bool res = await Confirm("Delete");
+            bool confirmed = await Confirm("Delete");
 
-            if(res)
+            if(confirmed)
             {
                 RPCUser user = CoreInfo.GetUser();
                 RPCSession session = CoreInfo.GetUserSession();

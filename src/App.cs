@@ -331,7 +331,7 @@ namespace telvelio
             var page = TimeLinePage.Instance;
             if (page != null)
             {
-                var h = page.SetupLabel(label, maxWidth);
+                var h = page.MeasureLabelHeight(label, maxWidth);
                 if (h > 0)
                     return h;
             }
@@ -1665,7 +1665,7 @@ namespace telvelio
 
                     var tl = TimeLinePage.Instance;
                     if (tl != null)
-                        tl.CheckStuff();
+                        tl.QueryAndCheckLaunchInfo();
 
                     return true;
                 }
@@ -1690,7 +1690,7 @@ namespace telvelio
 
                             var tl = TimeLinePage.Instance;
                             if (tl != null)
-                                tl.CheckStuff();
+                                tl.QueryAndCheckLaunchInfo();
 
                             return true;
                         }
@@ -1714,7 +1714,7 @@ namespace telvelio
 
                             var tl = TimeLinePage.Instance;
                             if (tl != null)
-                                tl.CheckStuff();
+                                tl.QueryAndCheckLaunchInfo();
 
                             return true;
                         }

@@ -102,7 +102,7 @@ namespace telvelio {
         /// </summary>
         public static async Task FavouriteTapped(RPCMessage message) {
 
-            if (message.TickerId == -1337) {
+            if (message.TickerId == WelcomePage.WelcomeId) {
                 App.Instance.CurrentPage.Alert("NotAvailableInDemo");
                 return;
             }
@@ -145,14 +145,14 @@ namespace telvelio {
             };
             // The viewer opens only when the image resolves to a URI.
             if (uri.Uri != null) {
-                var msv = message.Title;
+                var caption = message.Title;
                 // Without a title, the first line of the message body is used as the viewer
                 // caption; text with no newline, or starting with one, is used whole.
-                if (string.IsNullOrEmpty(msv)) {
-                    msv = message.Message;
-                    var lineEnd = msv.IndexOf('\n');
+                if (string.IsNullOrEmpty(caption)) {
+                    caption = message.Message;
+                    var lineEnd = caption.IndexOf('\n');
                     if (lineEnd > 0) {
-                        msv = msv.Substring(0, lineEnd);
+                        caption = caption.Substring(0, lineEnd);
                     }
                 }
                 // The usage report is sent without being awaited, so the viewer opens without
@@ -169,7 +169,7 @@ namespace telvelio {
 
                     await client.SendRequest<RPCTrendResponse>(trendLinkRequest).ConfigureAwait(false);
                 });
-                await App.Instance.PushModal(new ImagePage(uri, msv), false, true, true);
+                await App.Instance.PushModal(new ImagePage(uri, caption), false, true, true);
             }
         }
 
@@ -421,7 +421,7 @@ namespace telvelio {
             tickerLogo.HeightRequest = tickerLogo.WidthRequest = AppConstants.TickerLogoSize;
             
 
-            if (message.MessageId == -1337) {
+            if (message.MessageId == WelcomePage.WelcomeId) {
                 tickerLogo.Source = ImageSource.FromFile("Images/welcomelogo.png");
             } 
 
@@ -605,9 +605,8 @@ namespace telvelio {
 
             // CalculatedHeight and HeightRequest are kept equal; Update recomputes both the same
             // way.
-            double height = (int)(newHeight);
-            CalculatedHeight = height;
-            this.HeightRequest = height;
+            CalculatedHeight = newHeight;
+            this.HeightRequest = newHeight;
         }
 
         /// <summary>
@@ -636,7 +635,7 @@ namespace telvelio {
                     } catch {}
 
                     // The welcome message keeps its bundled logo instead of the ticker's.
-                    if (Message.MessageId == -1337) {
+                    if (Message.MessageId == WelcomePage.WelcomeId) {
                         tickerLogo.Source = ImageSource.FromFile("Images/welcomelogo.png");
                     } else {
                         tickerLogo.Source = TickerOptions.GetLogoSource(this.ticker.Logo);
@@ -670,7 +669,7 @@ namespace telvelio {
                 }
 
 
-                if (Message.MessageId != -1337) {
+                if (Message.MessageId != WelcomePage.WelcomeId) {
                     if (tickerLogo != null) {
 
                         try {
@@ -881,7 +880,7 @@ namespace telvelio {
             }catch{
             }
 
-            if (Message.MessageId != -1337)
+            if (Message.MessageId != WelcomePage.WelcomeId)
                 tickerLogo.Source = TickerOptions.GetLogoSource(ticker.Logo);
             else 
                 tickerLogo.Source = ImageSource.FromFile("Images/welcomelogo.png");
@@ -972,7 +971,7 @@ namespace telvelio {
 
             MarkAsReadChanged();
 
-            this.HeightRequest = CalculatedHeight = (int)(newHeight);
+            this.HeightRequest = CalculatedHeight = newHeight;
 
         }
 

@@ -196,7 +196,7 @@ namespace telvelio.system
             T response = default(T);
             string requestString = null;
 
-            var exe = new RPCError();
+            var rpcError = new RPCError();
 
             if (!NetSys.IsReachable())
             {
@@ -246,7 +246,7 @@ namespace telvelio.system
             }
             catch (Exception ex)
             {
-                exe.SetException(ex.Message, JsonQueryErrorTypes.cnnr, Exceptions.CannotResolveRequest, requestString);
+                rpcError.SetException(ex.Message, JsonQueryErrorTypes.cnnr, Exceptions.CannotResolveRequest, requestString);
                 return response;
             }
 
@@ -277,11 +277,11 @@ namespace telvelio.system
                         {
                             EH.Handle (ex, typeof(Client), GetExceptionPayload(rpcRequest));
 
-                            exe.ErrorType = "request_aborted";
-                            exe.Code = 12;
-                            exe.Comment = "request aborted " + uri.ToString();
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = "request_aborted";
+                            rpcError.Code = 12;
+                            rpcError.Comment = "request aborted " + uri.ToString();
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             // Leaving httpResponse null makes the curl result, if any, decide the
                             // content type below.
@@ -289,11 +289,11 @@ namespace telvelio.system
                         }
                         catch (MaintenanceModeException ex)
                         {
-                            exe.ErrorType = JsonQueryErrorTypes.shdnd;
-                            exe.Code = Exceptions.MaintenanceMode;
-                            exe.Comment = ex.Message;
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = JsonQueryErrorTypes.shdnd;
+                            rpcError.Code = Exceptions.MaintenanceMode;
+                            rpcError.Comment = ex.Message;
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             httpResponse = null;
                         }
@@ -301,37 +301,37 @@ namespace telvelio.system
                         {
                             EH.Handle (ex, typeof(Client), GetExceptionPayload(rpcRequest));
 
-                            exe.ErrorType = "request_aborted";
-                            exe.Code = 12;
-                            exe.Comment = "request aborted " + uri.ToString();
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = "request_aborted";
+                            rpcError.Code = 12;
+                            rpcError.Comment = "request aborted " + uri.ToString();
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             httpResponse = null;
                         }
                         catch (HttpRequestException ex)
                         {
-                            exe.ErrorType = JsonQueryErrorTypes.nrrsp;
-                            exe.Code = (int)Exceptions.CannotReceiveAnswer;
-                            exe.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = JsonQueryErrorTypes.nrrsp;
+                            rpcError.Code = (int)Exceptions.CannotReceiveAnswer;
+                            rpcError.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             // An error response is built here, but it is replaced by the
                             // HandleResponse result further on.
                             response = new T();
-                            response.SetError(exe);
+                            response.SetError(rpcError);
                         }
                         catch (Exception ex)
                         {
-                            exe.ErrorType = JsonQueryErrorTypes.nrrsp;
-                            exe.Code = (int)Exceptions.CannotReceiveAnswer;
-                            exe.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = JsonQueryErrorTypes.nrrsp;
+                            rpcError.Code = (int)Exceptions.CannotReceiveAnswer;
+                            rpcError.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             response = new T();
-                            response.SetError(exe);
+                            response.SetError(rpcError);
                         }
                     }
                 }
@@ -358,12 +358,12 @@ namespace telvelio.system
 
                     // A null result means an unknown content type or empty JSON, and it is turned
                     // into a no-answer error with the status line or reason phrase. If neither the
-                    // native nor the HTTP response exists, exe already holds the post's own error.
+                    // native nor the HTTP response exists, rpcError already holds the post's own error.
                     if (response == null)
                     {
                         if (httpResponse == null && curlResponse != null)
                         {
-                            exe.SetException (
+                            rpcError.SetException (
                                 curlResponse.GetStatusLine(),
                                 JsonQueryErrorTypes.nrrsp,
                                 Exceptions.CannotReceiveAnswer,
@@ -372,7 +372,7 @@ namespace telvelio.system
                         }
                         else if (httpResponse != null)
                         {
-                            exe.SetException(
+                            rpcError.SetException(
                                 httpResponse.ReasonPhrase,
                                 JsonQueryErrorTypes.nrrsp,
                                 Exceptions.CannotReceiveAnswer,
@@ -381,7 +381,7 @@ namespace telvelio.system
                         }
 
                         response = new T();
-                        response.SetError(exe);
+                        response.SetError(rpcError);
 
                         return response;
                     }
@@ -392,10 +392,10 @@ namespace telvelio.system
                     if (ex is TaskCanceledException)
                         return default(T);
                     
-                    exe.SetException (ex, JsonQueryErrorTypes.badr);
+                    rpcError.SetException (ex, JsonQueryErrorTypes.badr);
                     
                     response = new T();
-                    response.SetError(exe);
+                    response.SetError(rpcError);
                     return response;
                 }
             }

@@ -191,7 +191,6 @@ namespace telvelio.system
         /// </summary>
         public async Task<T> SendRequest<T> (RPCRequest rpcRequest, bool encrypt = false, CancellationToken token = new CancellationToken()) where T : IRPCResponse, new()
         {
-            string sign = null;
             byte[] packed = null;
             T response = default(T);
             string requestString = null;
@@ -258,7 +257,6 @@ namespace telvelio.system
 
 
             HttpResponseMessage httpResponse = null;
-            string responseString = null;
             
             try
             {
@@ -312,7 +310,7 @@ namespace telvelio.system
                         catch (HttpRequestException ex)
                         {
                             rpcError.ErrorType = JsonQueryErrorTypes.nrrsp;
-                            rpcError.Code = (int)Exceptions.CannotReceiveAnswer;
+                            rpcError.Code = Exceptions.CannotReceiveAnswer;
                             rpcError.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                             rpcError.Request = requestString;
                             rpcError.Payload = GetExceptionPayload(rpcRequest);
@@ -325,7 +323,7 @@ namespace telvelio.system
                         catch (Exception ex)
                         {
                             rpcError.ErrorType = JsonQueryErrorTypes.nrrsp;
-                            rpcError.Code = (int)Exceptions.CannotReceiveAnswer;
+                            rpcError.Code = Exceptions.CannotReceiveAnswer;
                             rpcError.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                             rpcError.Request = requestString;
                             rpcError.Payload = GetExceptionPayload(rpcRequest);

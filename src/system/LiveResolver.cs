@@ -101,10 +101,10 @@ namespace telvelio.system
         {
             var uri = string.Format("{0}://trend.newsapp.example/{1}/{2}.{3}.{4}{5}.class",
                 Schema,                     // 0
-                "trend/dataV2",             // 1
+                PathInfo.TrendDataV2,       // 1
                 (int)countryCode,           // 2
                 timeKey,                    // 3
-                (ushort)2,                  // 4
+                RPCVersion.ApiVersion,      // 4
                 excerpt ? ".excerpt" : string.Empty // 5
             );
 
@@ -115,10 +115,10 @@ namespace telvelio.system
         {
             var uri = string.Format("{0}://ads.newsapp.example/{1}/{2}.{3}.{4}.class",
                 Schema,                     // 0
-                "advertising/dataV2",       // 1
+                PathInfo.AdDataV2,          // 1
                 (int)countryCode,           // 2
                 adId,                       // 3
-                (ushort)2                   // 4
+                RPCVersion.ApiVersion       // 4
             );
 
             return new Uri(uri);

@@ -1,4 +1,5 @@
 using System;
+using telvelio.shared.RPC;
 
 namespace telvelio.system
 {
@@ -105,10 +106,10 @@ namespace telvelio.system
         {
             var uri = string.Format("{0}{1}/{2}.{3}.{4}{5}.class",
                 apiHost,                    // 0
-                "trend/dataV2",             // 1
+                PathInfo.TrendDataV2,       // 1
                 (int)countryCode,           // 2
                 timeKey,                    // 3
-                (ushort)2,                  // 4
+                RPCVersion.ApiVersion,      // 4
                 excerpt ? ".excerpt" : string.Empty // 5
             );
 
@@ -122,10 +123,10 @@ namespace telvelio.system
         {
             var uri = string.Format("{0}{1}/{2}.{3}.{4}.class",
                 apiHost,                    // 0
-                "advertising/dataV2",       // 1
+                PathInfo.AdDataV2,          // 1
                 (int)countryCode,           // 2
                 adId,                       // 3
-                (ushort)2                   // 4
+                RPCVersion.ApiVersion       // 4
             );
 
             return new Uri(uri);

@@ -226,7 +226,7 @@ namespace telvelio.system
 
                 // Only media-internal and save-image uploads use the multipart native post; all
                 // other paths skip straight to the HttpClient fallback.
-                if (path == "upload/mediainternal" || path == "upload/saveimage")
+                if (path == PathInfo.UploadMediaInternal || path == PathInfo.UploadSaveImageInternal)
                 {
                     content.LoadIntoBuffer();
 
@@ -416,11 +416,11 @@ namespace telvelio.system
         {
             var path = rpcRequest.Path;
 
-            if (path == "sync/postmessages" ||
-                path == "upload/mediainternal" ||
-                path == "upload/saveimage" ||
-                path == "sync/data" ||
-                path == "upload/status")
+            if (path == PathInfo.SyncPostMessages ||
+                path == PathInfo.UploadMediaInternal ||
+                path == PathInfo.UploadSaveImageInternal ||
+                path == PathInfo.SyncData ||
+                path == PathInfo.UploadServerStatus)
                 return null;
 
             return Json.ToNiceJson(rpcRequest);

@@ -78,19 +78,19 @@ namespace telvelio.system
         /// </summary>
         public override String ResolveRequest (shared.RPC.RPCRequest request)
         {
-            if (request.Path == "upload/mediainternal" || 
-                request.Path == "upload/image" || 
-                request.Path == "upload/status"  ||
-                request.Path == "upload/saveimage")
+            if (request.Path == PathInfo.UploadMediaInternal || 
+                request.Path == PathInfo.UploadImage || 
+                request.Path == PathInfo.UploadServerStatus  ||
+                request.Path == PathInfo.UploadSaveImageInternal)
                 return Schema + "://static" + MediaCluserId + ".newsapp.example/" + request.Path;
 
-            if (request.Path == "timeline/getmessages" ||
-                request.Path == "timeline/getmessage" ||
-                request.Path == "timeline/getfeedmessages")
+            if (request.Path == PathInfo.TimeLineGetMessages ||
+                request.Path == PathInfo.TimeLineGetMessage ||
+                request.Path == PathInfo.TimeLineGetFeedMessages)
                 return Schema + "://query." + Host + "/" + request.Path;
 
             // Community sync always uses plain http, whatever the schema.
-            if (request.Path == "community/sync")
+            if (request.Path == PathInfo.CommunitySync)
                 return "http://community." + Host + "/" + request.Path;
             
 
@@ -131,7 +131,7 @@ namespace telvelio.system
         {
             if (request != null)
             {
-                if (request.Path == "upload/image")
+                if (request.Path == PathInfo.UploadImage)
                     return TimeSpan.FromSeconds(60);
             }
 

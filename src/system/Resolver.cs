@@ -75,7 +75,7 @@ namespace telvelio.system
         public static string Resolve(RPCRequest request) {
             // Community sync goes to the selected community host and skips the subclass resolver;
             // the host string must end so that the path can be appended directly.
-            if (request.Path == "community/sync") {
+            if (request.Path == PathInfo.CommunitySync) {
                 return Current.CommunityHosts[Current.communtyHostIndex] + request.Path;
             }
             return Current.ResolveRequest(request);

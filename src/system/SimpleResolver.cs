@@ -75,9 +75,9 @@ namespace telvelio.system
                 return null;
 
             // Upload paths go to the media host, everything else to the API host.
-            if (request.Path == "upload/mediainternal" ||
-                request.Path == "upload/image" ||
-                request.Path == "upload/saveimage")
+            if (request.Path == PathInfo.UploadMediaInternal ||
+                request.Path == PathInfo.UploadImage ||
+                request.Path == PathInfo.UploadSaveImageInternal)
                 return mediaHost + request.Path;
 
             return apiHost + request.Path;
@@ -91,7 +91,7 @@ namespace telvelio.system
         {
             if (request != null)
             {
-                if (request.Path == "upload/image")
+                if (request.Path == PathInfo.UploadImage)
                     return TimeSpan.FromSeconds(30);
             }
 

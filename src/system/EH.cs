@@ -16,7 +16,7 @@ namespace telvelio.system
 		static bool init = false;
 		static object dataLock = new object();
 		static object fileLock = new object();
-		static Dictionary<long, ExceptionData> dataList = new Dictionary<long, ExceptionData>();
+		static Dictionary<long, ExceptionData> pendingEntries = new Dictionary<long, ExceptionData>();
 		static string logPath;
 		static string subSystem;
 
@@ -28,10 +28,10 @@ namespace telvelio.system
 			// and Handle never waits on disk.
 			lock (dataLock)
 			{
-				if (dataList.Count>0)
+				if (pendingEntries.Count>0)
 				{
-					exceptionList = dataList;
-					dataList = new Dictionary<long, ExceptionData>();
+					exceptionList = pendingEntries;
+					pendingEntries = new Dictionary<long, ExceptionData>();
 				}
 			}
 
@@ -164,7 +164,7 @@ namespace telvelio.system
 				lock (dataLock)
 				{
 					ExceptionData fileData;
-					if (!dataList.TryGetValue(id, out fileData))
+					if (!pendingEntries.TryGetValue(id, out fileData))
 					{
 						fileData = new ExceptionData();
 						fileData.Id = id;
@@ -174,7 +174,7 @@ namespace telvelio.system
 						fileData.Payload = payload;
 						// With noStack the stack still counts towards the id but is not stored.
 						if (!noStack) fileData.Stack = stack;
-						dataList[id] = fileData;
+						pendingEntries[id] = fileData;
 					}
 					fileData.TimeStamps.Add(Helper.UnixTimeStampUtcNow);
 				}

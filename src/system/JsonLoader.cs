@@ -57,7 +57,7 @@ namespace telvelio.system
 				{
 					if (res.EndsWith(resourceName))
 					{
-						using (var stream = (Stream)assembly.GetManifestResourceStream(res))
+						using (var stream = assembly.GetManifestResourceStream(res))
 						{
 							return new JsonLoader(stream, verbose);
 						}
@@ -156,14 +156,12 @@ namespace telvelio.system
 
 		public JToken GetToken(JTokenType tokenType, params string[] path)
 		{
-			JToken token = null;
-
 			if (rootObject != null)
 			{
 				return GetToken(rootObject, tokenType, 0, path);
 			}
 
-			return token;
+			return null;
 		}
 
 		public JArray GetArray(params string[] path)

@@ -19,8 +19,7 @@ namespace telvelio.bridgeservice
             var summary = item.Summary;
             if (summary != null)
             {
-                var cleanedSummary = summary;
-                cleanedSummary = CleanString(cleanedSummary, config.IgnoreLinkContent);
+                var cleanedSummary = CleanString(summary, config.IgnoreLinkContent);
                 if (!string.IsNullOrWhiteSpace(cleanedSummary))
                 {
                     msg.Text += cleanedSummary;
@@ -230,11 +229,10 @@ namespace telvelio.bridgeservice
 
         protected override Message ProcessSingleItem(FeedItem item, RssConfig config)
         {
-            var prConfig = (RssConfig)config;
             // The config Url must be an absolute URI, or the Uri constructor throws.
-            var url = new Uri(prConfig.Url);
+            var url = new Uri(config.Url);
             var parser = this.GetParser(url.Host);
-            return parser.SyndicationItem(item, prConfig);
+            return parser.SyndicationItem(item, config);
         }
     }
 }

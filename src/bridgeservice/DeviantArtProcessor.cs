@@ -63,21 +63,21 @@ namespace telvelio.bridgeservice
             }
 
             // image
-            var ir = FeedParser.GetImageSource(item.Summary, false);
+            var images = FeedParser.GetImageSource(item.Summary, false);
             // The first image found in the summary becomes the picture; images in the title are
             // ignored.
-            if (ir.Count > 0) 
-                message.ImageUrl = ir[0].AbsoluteUri;
+            if (images.Count > 0) 
+                message.ImageUrl = images[0].AbsoluteUri;
 
             // get author also from author tag
             try
             {
                 // Matches on local name only, so a "credit" element under any namespace is
                 // accepted.
-                var de = item.Element.Elements().Where(e => e.Name.LocalName == "credit").FirstOrDefault();
+                var credit = item.Element.Elements().Where(e => e.Name.LocalName == "credit").FirstOrDefault();
 
-                if (de != null)
-                    message.ImageCopyright = "By " + de.Value;
+                if (credit != null)
+                    message.ImageCopyright = "By " + credit.Value;
             }
             catch (Exception ex)
             {

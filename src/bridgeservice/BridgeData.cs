@@ -116,12 +116,12 @@ namespace telvelio.bridgeservice
 
 		protected override bool Equals(BridgeConfig data)
 		{
-			var fconfig = data as PinterestConfig;
-			if (fconfig == null)
+			var pconfig = data as PinterestConfig;
+			if (pconfig == null)
 				return false;
-			var equal = fconfig.User == User;
-			equal = equal && fconfig.Pinboard == Pinboard;
-			equal = equal && IncludeImage == fconfig.IncludeImage;
+			var equal = pconfig.User == User;
+			equal = equal && pconfig.Pinboard == Pinboard;
+			equal = equal && IncludeImage == pconfig.IncludeImage;
 			return equal;
 		}
 
@@ -192,12 +192,12 @@ namespace telvelio.bridgeservice
 
 		protected override bool Equals(BridgeConfig data)
 		{
-			var fconfig = data as DeviantArtConfig;
-			if (fconfig == null)
+			var daconfig = data as DeviantArtConfig;
+			if (daconfig == null)
 				return false;
-			var equal = fconfig.Name == Name;
-			equal = equal && Type == fconfig.Type;
-			equal = equal && IncludeImage == fconfig.IncludeImage;
+			var equal = daconfig.Name == Name;
+			equal = equal && Type == daconfig.Type;
+			equal = equal && IncludeImage == daconfig.IncludeImage;
 			return equal;
 		}
 
@@ -227,11 +227,11 @@ namespace telvelio.bridgeservice
 
 		protected override bool Equals(BridgeConfig config)
 		{
-			var bfconfig = config as InstagramConfig;
-			if (bfconfig == null)
+			var iconfig = config as InstagramConfig;
+			if (iconfig == null)
 				return false;
-			var eq = Account == bfconfig.Account;
-			eq = eq && IncludeImage == bfconfig.IncludeImage;
+			var eq = Account == iconfig.Account;
+			eq = eq && IncludeImage == iconfig.IncludeImage;
 			return eq;
 		}
 
@@ -298,10 +298,10 @@ namespace telvelio.bridgeservice
 
 		protected override bool Equals(BridgeConfig config)
 		{
-			var fconfig = config as TwitterConfig;
-			if (fconfig == null)
+			var tconfig = config as TwitterConfig;
+			if (tconfig == null)
 				return false;
-			var eq = Account == fconfig.Account;
+			var eq = Account == tconfig.Account;
 			return eq;
 		}
 	}

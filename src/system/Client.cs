@@ -191,12 +191,11 @@ namespace telvelio.system
         /// </summary>
         public async Task<T> SendRequest<T> (RPCRequest rpcRequest, bool encrypt = false, CancellationToken token = new CancellationToken()) where T : IRPCResponse, new()
         {
-            string sign = null;
             byte[] packed = null;
             T response = default(T);
             string requestString = null;
 
-            var exe = new RPCError();
+            var rpcError = new RPCError();
 
             if (!NetSys.IsReachable())
             {
@@ -227,7 +226,7 @@ namespace telvelio.system
 
                 // Only media-internal and save-image uploads use the multipart native post; all
                 // other paths skip straight to the HttpClient fallback.
-                if (path == "upload/mediainternal" || path == "upload/saveimage")
+                if (path == PathInfo.UploadMediaInternal || path == PathInfo.UploadSaveImageInternal)
                 {
                     content.LoadIntoBuffer();
 
@@ -246,7 +245,7 @@ namespace telvelio.system
             }
             catch (Exception ex)
             {
-                exe.SetException(ex.Message, JsonQueryErrorTypes.cnnr, Exceptions.CannotResolveRequest, requestString);
+                rpcError.SetException(ex.Message, JsonQueryErrorTypes.cnnr, Exceptions.CannotResolveRequest, requestString);
                 return response;
             }
 
@@ -258,7 +257,6 @@ namespace telvelio.system
 
 
             HttpResponseMessage httpResponse = null;
-            string responseString = null;
             
             try
             {
@@ -277,11 +275,11 @@ namespace telvelio.system
                         {
                             EH.Handle (ex, typeof(Client), GetExceptionPayload(rpcRequest));
 
-                            exe.ErrorType = "request_aborted";
-                            exe.Code = 12;
-                            exe.Comment = "request aborted " + uri.ToString();
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = "request_aborted";
+                            rpcError.Code = 12;
+                            rpcError.Comment = "request aborted " + uri.ToString();
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             // Leaving httpResponse null makes the curl result, if any, decide the
                             // content type below.
@@ -289,11 +287,11 @@ namespace telvelio.system
                         }
                         catch (MaintenanceModeException ex)
                         {
-                            exe.ErrorType = JsonQueryErrorTypes.shdnd;
-                            exe.Code = Exceptions.MaintenanceMode;
-                            exe.Comment = ex.Message;
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = JsonQueryErrorTypes.shdnd;
+                            rpcError.Code = Exceptions.MaintenanceMode;
+                            rpcError.Comment = ex.Message;
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             httpResponse = null;
                         }
@@ -301,37 +299,37 @@ namespace telvelio.system
                         {
                             EH.Handle (ex, typeof(Client), GetExceptionPayload(rpcRequest));
 
-                            exe.ErrorType = "request_aborted";
-                            exe.Code = 12;
-                            exe.Comment = "request aborted " + uri.ToString();
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = "request_aborted";
+                            rpcError.Code = 12;
+                            rpcError.Comment = "request aborted " + uri.ToString();
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             httpResponse = null;
                         }
                         catch (HttpRequestException ex)
                         {
-                            exe.ErrorType = JsonQueryErrorTypes.nrrsp;
-                            exe.Code = (int)Exceptions.CannotReceiveAnswer;
-                            exe.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = JsonQueryErrorTypes.nrrsp;
+                            rpcError.Code = Exceptions.CannotReceiveAnswer;
+                            rpcError.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             // An error response is built here, but it is replaced by the
                             // HandleResponse result further on.
                             response = new T();
-                            response.SetError(exe);
+                            response.SetError(rpcError);
                         }
                         catch (Exception ex)
                         {
-                            exe.ErrorType = JsonQueryErrorTypes.nrrsp;
-                            exe.Code = (int)Exceptions.CannotReceiveAnswer;
-                            exe.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
-                            exe.Request = requestString;
-                            exe.Payload = GetExceptionPayload(rpcRequest);
+                            rpcError.ErrorType = JsonQueryErrorTypes.nrrsp;
+                            rpcError.Code = Exceptions.CannotReceiveAnswer;
+                            rpcError.Comment = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
+                            rpcError.Request = requestString;
+                            rpcError.Payload = GetExceptionPayload(rpcRequest);
 
                             response = new T();
-                            response.SetError(exe);
+                            response.SetError(rpcError);
                         }
                     }
                 }
@@ -358,12 +356,12 @@ namespace telvelio.system
 
                     // A null result means an unknown content type or empty JSON, and it is turned
                     // into a no-answer error with the status line or reason phrase. If neither the
-                    // native nor the HTTP response exists, exe already holds the post's own error.
+                    // native nor the HTTP response exists, rpcError already holds the post's own error.
                     if (response == null)
                     {
                         if (httpResponse == null && curlResponse != null)
                         {
-                            exe.SetException (
+                            rpcError.SetException (
                                 curlResponse.GetStatusLine(),
                                 JsonQueryErrorTypes.nrrsp,
                                 Exceptions.CannotReceiveAnswer,
@@ -372,7 +370,7 @@ namespace telvelio.system
                         }
                         else if (httpResponse != null)
                         {
-                            exe.SetException(
+                            rpcError.SetException(
                                 httpResponse.ReasonPhrase,
                                 JsonQueryErrorTypes.nrrsp,
                                 Exceptions.CannotReceiveAnswer,
@@ -381,7 +379,7 @@ namespace telvelio.system
                         }
 
                         response = new T();
-                        response.SetError(exe);
+                        response.SetError(rpcError);
 
                         return response;
                     }
@@ -392,10 +390,10 @@ namespace telvelio.system
                     if (ex is TaskCanceledException)
                         return default(T);
                     
-                    exe.SetException (ex, JsonQueryErrorTypes.badr);
+                    rpcError.SetException (ex, JsonQueryErrorTypes.badr);
                     
                     response = new T();
-                    response.SetError(exe);
+                    response.SetError(rpcError);
                     return response;
                 }
             }
@@ -418,11 +416,11 @@ namespace telvelio.system
         {
             var path = rpcRequest.Path;
 
-            if (path == "sync/postmessages" ||
-                path == "upload/mediainternal" ||
-                path == "upload/saveimage" ||
-                path == "sync/data" ||
-                path == "upload/status")
+            if (path == PathInfo.SyncPostMessages ||
+                path == PathInfo.UploadMediaInternal ||
+                path == PathInfo.UploadSaveImageInternal ||
+                path == PathInfo.SyncData ||
+                path == PathInfo.UploadServerStatus)
                 return null;
 
             return Json.ToNiceJson(rpcRequest);

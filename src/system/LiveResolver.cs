@@ -78,19 +78,19 @@ namespace telvelio.system
         /// </summary>
         public override String ResolveRequest (shared.RPC.RPCRequest request)
         {
-            if (request.Path == "upload/mediainternal" || 
-                request.Path == "upload/image" || 
-                request.Path == "upload/status"  ||
-                request.Path == "upload/saveimage")
+            if (request.Path == PathInfo.UploadMediaInternal || 
+                request.Path == PathInfo.UploadImage || 
+                request.Path == PathInfo.UploadServerStatus  ||
+                request.Path == PathInfo.UploadSaveImageInternal)
                 return Schema + "://static" + MediaCluserId + ".newsapp.example/" + request.Path;
 
-            if (request.Path == "timeline/getmessages" ||
-                request.Path == "timeline/getmessage" ||
-                request.Path == "timeline/getfeedmessages")
+            if (request.Path == PathInfo.TimeLineGetMessages ||
+                request.Path == PathInfo.TimeLineGetMessage ||
+                request.Path == PathInfo.TimeLineGetFeedMessages)
                 return Schema + "://query." + Host + "/" + request.Path;
 
             // Community sync always uses plain http, whatever the schema.
-            if (request.Path == "community/sync")
+            if (request.Path == PathInfo.CommunitySync)
                 return "http://community." + Host + "/" + request.Path;
             
 
@@ -101,10 +101,10 @@ namespace telvelio.system
         {
             var uri = string.Format("{0}://trend.newsapp.example/{1}/{2}.{3}.{4}{5}.class",
                 Schema,                     // 0
-                "trend/dataV2",             // 1
+                PathInfo.TrendDataV2,       // 1
                 (int)countryCode,           // 2
                 timeKey,                    // 3
-                (ushort)2,                  // 4
+                RPCVersion.ApiVersion,      // 4
                 excerpt ? ".excerpt" : string.Empty // 5
             );
 
@@ -115,10 +115,10 @@ namespace telvelio.system
         {
             var uri = string.Format("{0}://ads.newsapp.example/{1}/{2}.{3}.{4}.class",
                 Schema,                     // 0
-                "advertising/dataV2",       // 1
+                PathInfo.AdDataV2,          // 1
                 (int)countryCode,           // 2
                 adId,                       // 3
-                (ushort)2                   // 4
+                RPCVersion.ApiVersion       // 4
             );
 
             return new Uri(uri);
@@ -131,7 +131,7 @@ namespace telvelio.system
         {
             if (request != null)
             {
-                if (request.Path == "upload/image")
+                if (request.Path == PathInfo.UploadImage)
                     return TimeSpan.FromSeconds(60);
             }
 

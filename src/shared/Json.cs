@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using System.Linq;
 
 namespace telvelio.shared
 {
@@ -22,7 +21,7 @@ namespace telvelio.shared
 		/// </summary>
 		public static string ToJsonWriteablePropertiesOnly(this Object data, params string[] ignoreList)
 		{
-			return JsonConvert.SerializeObject(data, new JsonSerializerSettings { ContractResolver = new WriteableOnlyContractResolver(ignoreList.ToArray()) });
+			return JsonConvert.SerializeObject(data, new JsonSerializerSettings { ContractResolver = new WriteableOnlyContractResolver(ignoreList) });
 		}
 
 		/// <summary>

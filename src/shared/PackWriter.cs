@@ -179,7 +179,7 @@ namespace telvelio.shared
 			// Null and empty lists both write count 0. Only the first item is type-checked, and a
 			// null first item throws.
 			if (value == null || value.Count == 0)
-				Write((int)0);
+				Write(0);
 			else
 			{
 				CheckGeneriyType(value.First());

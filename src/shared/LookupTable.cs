@@ -44,8 +44,7 @@ namespace telvelio.shared
 				var time = DateTime.UtcNow;
 				int hour = (time.Hour / lifeSpan) * lifeSpan;
 
-				int timeKey = (time.Year * 1000000) + (time.Month * 10000) + (time.Day * 100) + hour;
-				return timeKey;
+				return (time.Year * 1000000) + (time.Month * 10000) + (time.Day * 100) + hour;
 			}
 		}
 
@@ -67,7 +66,7 @@ namespace telvelio.shared
 		{
 			T item = default(T);
 
-			LookupPage[] tempList;
+			LookupPage[] snapshot;
 
 			lock (lookUpLock)
 			{
@@ -82,24 +81,22 @@ namespace telvelio.shared
 					}
 				}
 
-				tempList = pagesList.ToArray();
+				snapshot = pagesList.ToArray();
 			}
 
 			//Skip first.
 
-			for (int i = 1; i < tempList.Length; i++)
+			for (int i = 1; i < snapshot.Length; i++)
 			{
-				var page = tempList[i];
+				var page = snapshot[i];
 
 				if (page.Items.TryGetValue(id, out item))
 				{
 					if (i != 0)
 					{
-						T tempItem;
+						page.Items.TryRemove(id, out _);
 
-						page.Items.TryRemove(id, out tempItem);
-
-						tempList[0].Items.AddOrUpdate(id, item,
+						snapshot[0].Items.AddOrUpdate(id, item,
 												(dictid, dictinfo) => { return item; });
 
 					}
@@ -154,16 +151,15 @@ namespace telvelio.shared
 
 		public void ClearItem(long id)
 		{
-			LookupPage[] tempList;
+			LookupPage[] snapshot;
 			lock (lookUpLock)
 			{
-				tempList = pagesList.ToArray();
+				snapshot = pagesList.ToArray();
 			}
 
-			foreach (var page in tempList)
+			foreach (var page in snapshot)
 			{
-				T tempItem;
-				page.Items.TryRemove(id, out tempItem);
+				page.Items.TryRemove(id, out _);
 			}
 		}
 

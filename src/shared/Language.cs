@@ -14,11 +14,11 @@ namespace telvelio.shared
 		public string CountryString { get; private set; }
 		public TimeSpan UtcOffset { get; private set; }
 
-		public CountryInfo(CountryCodes code, string str, TimeSpan offdet)
+		public CountryInfo(CountryCodes code, string countryString, TimeSpan utcOffset)
 		{
 			CountryCode = code;
-			CountryString = str;
-			UtcOffset = offdet;
+			CountryString = countryString;
+			UtcOffset = utcOffset;
 		}
 	}
 

@@ -13,15 +13,15 @@ namespace telvelio.shared.RPC
 		/// </summary>
 		public static int GetCurrentId(CountryCodes country)
 		{
-			var cc = Language.GetCountryInfo(country);
-			long dt = Helper.UnixTimeStampUtcNow - 417139200L;
-			if (cc != null)
+			var countryInfo = Language.GetCountryInfo(country);
+			long seconds = Helper.UnixTimeStampUtcNow - 417139200L;
+			if (countryInfo != null)
 			{
-				dt += (long)cc.UtcOffset.TotalSeconds;
+				seconds += (long)countryInfo.UtcOffset.TotalSeconds;
 			}
-			dt += (long)startOffset.TotalSeconds;
-			// 86400 s per day; e.g. dt of 172800 gives id 2.
-			return (int)(dt / 86400L);
+			seconds += (long)startOffset.TotalSeconds;
+			// 86400 s per day; e.g. 172800 seconds give id 2.
+			return (int)(seconds / 86400L);
 		}
 
 		public static int DateTimeToId(DateTime date)

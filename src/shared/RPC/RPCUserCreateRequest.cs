@@ -16,12 +16,12 @@ namespace telvelio.shared.RPC
         }
         //--------------------------------------------------------------------------------
 
-        public static bool NameHasInvalidCharacters(string identifier) {
-            if (string.IsNullOrWhiteSpace(identifier)) {
+        public static bool NameHasInvalidCharacters(string name) {
+            if (string.IsNullOrWhiteSpace(name)) {
                 return true;
             }
             // Only ASCII letters and digits are allowed; underscore and spaces are not.
-            return !identifier.ToCharArray().All(c => (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || (c >= 'A' && c<='Z'));
+            return !name.ToCharArray().All(c => (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || (c >= 'A' && c<='Z'));
         }
         //--------------------------------------------------------------------------------
         public static void CheckName(ref RPCError error, string name) {

@@ -61,9 +61,7 @@ namespace telvelio.shared.RPC
 			Name = reader.ReadString();
 			Description = reader.ReadString();
 			MatureContent = reader.ReadBoolean();
-			DateTime v;
-			reader.Read(out v);
-			LastAccess = v;
+			LastAccess = reader.ReadDateTime();
 		}
 	}
 

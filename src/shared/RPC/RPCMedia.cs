@@ -96,7 +96,7 @@ namespace telvelio.shared.RPC
 
         public string GetPath()
         {
-            return GetPath (Info, shared.RPC.RPCMediaOptions.NONE);
+            return GetPath (Info, RPCMediaOptions.NONE);
         }
 
         public string GetPreviewPath()
@@ -117,16 +117,16 @@ namespace telvelio.shared.RPC
         /// </summary>
         public static string GetPath(byte[] info, RPCMediaOptions options = RPCMediaOptions.NONE)
         {
-            string fp = Convert.ToBase64String(info).Replace("=", string.Empty);
-            fp = fp.Replace("/", "M");
-            fp = fp.Replace("+", "L");
+            string encoded = Convert.ToBase64String(info).Replace("=", string.Empty);
+            encoded = encoded.Replace("/", "M");
+            encoded = encoded.Replace("+", "L");
 
             string path = string.Empty;
 
             for (int i = 0; i < 8; i++)
-                path += fp [i] + "/";
+                path += encoded [i] + "/";
 
-            path += fp.Substring(8);
+            path += encoded.Substring(8);
 
             if ((options & RPCMediaOptions.SMALLPREVIEW) != 0)
                 path += ".preview";

@@ -330,7 +330,7 @@ namespace telvelio.shared.RPC
 		public override void UnPack(PackReader reader)
 		{
 			base.UnPack(reader);
-			TickerIds = reader.ReadHashSet<long>((r) => { long v; r.Read(out v); return v; });
+			TickerIds = reader.ReadHashSet<long>(r => r.ReadInt64());
 		}
 	}
 

@@ -129,8 +129,7 @@ namespace telvelio.shared.RPC
 		}
 		public void UnPack(PackReader reader)
 		{
-			var code = reader.ReadByte();
-			StatusCode = (Code)code;
+			StatusCode = (Code)reader.ReadByte();
 		}
 	}
 	internal class RPCSyncCheckResponse : RPCResponse<RPCSyncCheckResult>

@@ -74,7 +74,7 @@ namespace telvelio.shared.RPC
                 RPCError.AddError(ref error, RPCError.IdentifierToShortOrEmpty, "2");
                 return;
             } else if (identifier.Length > 31) {
-                RPCError.AddError(ref error, "IdentifierToLong", "31");
+                RPCError.AddError(ref error, RPCError.IdentifierToLong, "31");
             } 
             if (IdentifierHasInvalidCharacters(identifier)) {
                 RPCError.AddError(ref error, RPCError.IdentifierInvalidCharacters);

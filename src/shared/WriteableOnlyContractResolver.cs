@@ -26,8 +26,7 @@ namespace telvelio.shared
 			IList<JsonProperty> props = base.CreateProperties(type, memberSerialization);
 			// Matching uses the JSON property name, so renamed members must be listed by their
 			// serialized name.
-			props = props.Where(p => p.Writable && !ignoreList.Contains(p.PropertyName)).ToList();
-			return props;
+			return props.Where(p => p.Writable && !ignoreList.Contains(p.PropertyName)).ToList();
 		}
 	}
 }

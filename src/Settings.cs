@@ -18,7 +18,7 @@ namespace telvelio
 		public bool TimeLineImagesDisabled = false;
 
 		/// <summary>
-		/// Default 4. The code here does not show how it is used.
+		/// Hours between trend excerpts in the timeline; 0 or less turns them off. Default 4.
 		/// </summary>
 		public int TimelineTrendingRate = 4;
 

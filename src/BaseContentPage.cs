@@ -334,8 +334,7 @@ namespace telvelio {
 		}
 
 		/// <summary>
-		/// Connection errors are skipped, presumably because the request layer reports them
-		/// separately. depth limits how many messages are shown, and all of them are joined into
+		/// Connection errors are skipped. depth limits how many messages are shown, and all of them are joined into
 		/// one dialog, one per line. If nothing is left to show, no dialog appears.
 		/// </summary>
 		public void ErrorMessage(Dictionary<string, string> errors, int depth = int.MaxValue) {

@@ -240,10 +240,10 @@ namespace telvelio
                 {
                     string version = Android.OS.Build.VERSION.Release;
                     string model = Android.OS.Build.Model;
-                    string osname = Android.OS.Build.Manufacturer;
+                    string manufacturer = Android.OS.Build.Manufacturer;
 
 
-                    osVersion = osname + "/" + model + "/" + version;
+                    osVersion = manufacturer + "/" + model + "/" + version;
                 }
                 catch
                 {
@@ -273,11 +273,11 @@ namespace telvelio
                     return md.Digest();
                 }
 
-                string deviceId = Android.OS.Build.Serial;
+                string serial = Android.OS.Build.Serial;
 
-                if (deviceId != null)
+                if (serial != null)
                 {
-                    md.Update(Encoding.UTF8.GetBytes(deviceId));
+                    md.Update(Encoding.UTF8.GetBytes(serial));
                     return md.Digest();
                 }
             }
@@ -473,7 +473,7 @@ namespace telvelio
         /// MediaStore. It does nothing when external storage is not mounted, and any exception is
         /// swallowed. Ticks in the file name keep names unique.
         /// </summary>
-        public static void SaveImageToPhotoLibrary(byte[] stream, string description)
+        public static void SaveImageToPhotoLibrary(byte[] imageData, string description)
         {
             try
             {
@@ -492,7 +492,7 @@ namespace telvelio
 
                     var imagePath = System.IO.Path.Combine(folderPath, filename);
 
-                    System.IO.File.WriteAllBytes(imagePath, stream);
+                    System.IO.File.WriteAllBytes(imagePath, imageData);
 
                     Android.Content.ContentValues cv = new Android.Content.ContentValues();
                     cv.Put(Android.Provider.MediaStore.Images.ImageColumns.Title, description);
@@ -1148,19 +1148,19 @@ namespace telvelio
             var path =  Path.Combine(storage.RootPath, crashDumpFile);
             if (File.Exists(path))
             {
-                var logLines = new List<RPCCrashDump>();
+                var dumps = new List<RPCCrashDump>();
 
                 var lines = File.ReadAllLines(path);
 
                 foreach (var line in lines)
                 {
-                    logLines.Add(JsonConvert.DeserializeObject<RPCCrashDump>(line));
+                    dumps.Add(JsonConvert.DeserializeObject<RPCCrashDump>(line));
                 }
 
-                if (logLines.Count > 0)
+                if (dumps.Count > 0)
                 {
                     var crashreq = new RPCDeviceCrashDumpRequest();
-                    crashreq.CrashDumps = logLines;
+                    crashreq.CrashDumps = dumps;
 
                     // Posted unencrypted and without toasts. ConfigureAwait(false) means the
                     // delete may run off the main thread.

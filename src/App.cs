@@ -605,8 +605,7 @@ namespace telvelio
 
         /// <summary>
         /// Returns def only when the key is absent, and null as def by default. TryGetValue
-        /// overwrites v with null on a miss, which would lose def, so the code reads it back
-        /// explicitly.
+        /// overwrites v with null on a miss, so def is assigned to it again.
         /// </summary>
         public object GetProp(string key, object def = null)
         {
@@ -857,7 +856,7 @@ namespace telvelio
         }
 
         /// <summary>
-        /// The body does not use T. The try/catch covers a source that OnSleep has set to null.
+        /// The try/catch covers a source that OnSleep has set to null.
         /// </summary>
         private void ResetolderCancellationTokens<T>() where T : IRPCResponse, new()
         {
@@ -877,8 +876,8 @@ namespace telvelio
 
         #region tickers
         /// <summary>
-        /// On a failed server pull this returns null. Otherwise it always returns CoreInfo's list,
-        /// not the local variable.
+        /// On a failed server pull this returns null. Otherwise it returns CoreInfo's list, sorted
+        /// by name.
         /// </summary>
         public async Task<List<RPCTickerEx>> GetPersonalTickerList(bool serverPull = false)
         {
@@ -1790,7 +1789,7 @@ namespace telvelio
 
         public static void ShareMessage(RPCMessage message, RPCTicker ticker)
         {
-            // The ticker id -1337 marks the demo ticker, which cannot be shared.
+            // The welcome ticker is the demo ticker, which cannot be shared.
             if (ticker.TickerId == WelcomePage.WelcomeId)
             {
                 App.Instance.CurrentPage.Alert("NotAvailableInDemo");

@@ -51,7 +51,7 @@ namespace telvelio
 
 
         /// <summary>
-        /// Centers the frame.
+        /// Adds the frame to the layout, or removes it when visible is false.
         /// </summary>
         /// <param name="visible">if set to <c>true</c> [visible].</param>
         public void ShowCenteredFrame (bool visible = true)

@@ -174,7 +174,7 @@ namespace telvelio
 			user = newUser;
 			userSession = newUserSession;
 
-			// Signing out, or any missing session, drops the cached personal sources so they
+			// Signing out, or any missing session, drops the cached personal tickers so they
 			// cannot carry over to another account.
 			if (user == null || userSession == null)
 			{

@@ -61,7 +61,7 @@ namespace telvelio
 
 		public void StoreInMemoryCache (object data)
 		{
-			// Only sources with CacheInMemory set store or read decoded data; the memory cache is
+			// Only sources with CacheInMemory set store or read cached data; the memory cache is
 			// keyed by file path.
 			if (!CacheInMemory) {
 				return;

@@ -334,12 +334,12 @@ namespace telvelio {
 		}
 
 		/// <summary>
-		/// Connection errors are skipped. depth limits how many messages are shown, and all of them are joined into
+		/// Connection errors are skipped. maxCount limits how many messages are shown, and all of them are joined into
 		/// one dialog, one per line. If nothing is left to show, no dialog appears.
 		/// </summary>
-		public void ErrorMessage(Dictionary<string, string> errors, int depth = int.MaxValue) {
+		public void ErrorMessage(Dictionary<string, string> errors, int maxCount = int.MaxValue) {
 			if(errors == null) return;
-			var strings = new List<string>();
+			var messages = new List<string>();
 			foreach(var error in errors) {
 				if(ErrorCode.ConnectionErrors.Contains(error.Key)) {
 					continue;
@@ -347,18 +347,18 @@ namespace telvelio {
 				var found = false;
 				string message = Tr.Get(this.pageName + ".Errors." + error.Key, out found, error.Value);
 				if(!found) message = Tr.Get("Errors." + error.Key, error.Value);
-				strings.Add(message);
-				if(strings.Count >= depth) break;
+				messages.Add(message);
+				if(messages.Count >= maxCount) break;
 			}
-			if(strings.Count > 0) {
-				string message = string.Join("\r\n", strings);
+			if(messages.Count > 0) {
+				string message = string.Join("\r\n", messages);
 				DisplayAlert(Tr.Get("Common.AppName"), message, T("Common.DialogOk"));
 			}
 		}
 
-		protected void ErrorMessage(RPCError rpcError, int depth = int.MaxValue) {
+		protected void ErrorMessage(RPCError rpcError, int maxCount = int.MaxValue) {
 			if(rpcError == null || rpcError.Codes == null) return;
-			ErrorMessage(rpcError.Codes, depth);
+			ErrorMessage(rpcError.Codes, maxCount);
 		}
 
 		async public Task<T> Post<T>(RPCRequest request, bool showErrorMessage = true, bool encrypted = false) where T : IRPCResponse, new() {

@@ -55,14 +55,14 @@ namespace telvelio
 			var data = response.Result;
 			if (data != null)
 			{
-				var enable = new RPCCloudEnableRequest();
-				enable.Device = CoreInfo.GetDevice();
-				enable.Session = CoreInfo.GetUserSession();
-				enable.UserId = CoreInfo.GetUserId(0);
+				var enableRequest = new RPCCloudEnableRequest();
+				enableRequest.Device = CoreInfo.GetDevice();
+				enableRequest.Session = CoreInfo.GetUserSession();
+				enableRequest.UserId = CoreInfo.GetUserId(0);
 
 				// The local subscriptions go to the cloud; the cloud's are merged in locally, so
 				// both sides end with the union. The merge never clears a flag either side had set.
-				enable.NewSubscriptions = TickerManager.GetAllSubscriptions().Values.ToList();
+				enableRequest.NewSubscriptions = TickerManager.GetAllSubscriptions().Values.ToList();
 
 				foreach (var ticker in data.TickerList)
 					TickerManager.AddTicker(ticker);
@@ -92,7 +92,7 @@ namespace telvelio
 
 				// Cloud is marked enabled only when this post returns true; otherwise the cloud
 				// tickers may already be merged but the method returns false.
-				if ((await App.Instance.Post<RPCBoolResponse>(enable)).Success)
+				if ((await App.Instance.Post<RPCBoolResponse>(enableRequest)).Success)
 				{
 					EnableCloud(data.LatestSyncId);
 

@@ -282,11 +282,11 @@ namespace telvelio
 				{
 					listFile.Item.TickerId = tickerId;
 
-					var last = listFile.Item.FirstMessage;
+					var newest = listFile.Item.FirstMessage;
 
 					// If the newest stored message is this one, nothing is saved or published; the
 					// index has already been updated above.
-					if (last != null && last.MessageId == messageId)
+					if (newest != null && newest.MessageId == messageId)
 						return;
 
 					listFile.Item.AddMessage(message);

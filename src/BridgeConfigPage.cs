@@ -295,9 +295,9 @@ namespace telvelio
         /// </summary>
         void AddSection(BridgeType bridgeType)
         {
-            string section = EnumHelper.EnumToString(bridgeType).ToLower();
+            string prefix = EnumHelper.EnumToString(bridgeType).ToLower();
 
-            currentSection = AddSection(section + ".Section");
+            currentSection = AddSection(prefix + ".Section");
         }
 
         void EndSection()
@@ -312,10 +312,10 @@ namespace telvelio
         /// </summary>
         void AddMain(BridgeType bridgeType)
         {
-            string section = EnumHelper.EnumToString(bridgeType).ToLower();
+            string prefix = EnumHelper.EnumToString(bridgeType).ToLower();
 
-            AddEntry(section + ".Main");
-            AddInfoLabel(section + ".MainDescription");
+            AddEntry(prefix + ".Main");
+            AddInfoLabel(prefix + ".MainDescription");
             AddSpacer(5);
         }
 
@@ -325,35 +325,35 @@ namespace telvelio
         /// </summary>
         void AddIncImg(BridgeType bridgeType)
         {
-            string section = EnumHelper.EnumToString(bridgeType).ToLower();
+            string prefix = EnumHelper.EnumToString(bridgeType).ToLower();
 
             AddSpacer(15);
-            AddSwitch(section + ".IncImage");
-            AddInfoLabel(section + ".IncImageDescription");
+            AddSwitch(prefix + ".IncImage");
+            AddInfoLabel(prefix + ".IncImageDescription");
         }
 
         string MainValue(BridgeType bridgeType)
         {
-            string section = EnumHelper.EnumToString(bridgeType).ToLower();
-            return GetView<Entry>(section + ".Main").Text;
+            string prefix = EnumHelper.EnumToString(bridgeType).ToLower();
+            return GetView<Entry>(prefix + ".Main").Text;
         }
 
         void SetMainValue(BridgeType bridgeType, string value)
         {
-            string section = EnumHelper.EnumToString(bridgeType).ToLower();
-            GetView<Entry>(section + ".Main").Text = value;
+            string prefix = EnumHelper.EnumToString(bridgeType).ToLower();
+            GetView<Entry>(prefix + ".Main").Text = value;
         }
 
         bool IncImage(BridgeType bridgeType)
         {
-            string section = EnumHelper.EnumToString(bridgeType).ToLower();
-            return GetView<Switch>(section + ".IncImage").IsToggled;
+            string prefix = EnumHelper.EnumToString(bridgeType).ToLower();
+            return GetView<Switch>(prefix + ".IncImage").IsToggled;
         }
 
         void SetIncImage(BridgeType bridgeType, bool value)
         {
-            string section = EnumHelper.EnumToString(bridgeType).ToLower();
-            GetView<Switch>(section + ".IncImage").IsToggled = value;
+            string prefix = EnumHelper.EnumToString(bridgeType).ToLower();
+            GetView<Switch>(prefix + ".IncImage").IsToggled = value;
         }
 
         Section AddRssSection()

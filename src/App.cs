@@ -646,8 +646,6 @@ namespace telvelio
         /// </summary>
         private T GetJsonProp<T>(string key, T def = default(T))
         {
-            T v = def;
-
             lock (PropertyLock)
             {
                 object json;
@@ -662,7 +660,7 @@ namespace telvelio
                 }
             }
 
-            return v;
+            return def;
         }
 
         private bool HasProp(string key)

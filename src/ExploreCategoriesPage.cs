@@ -32,10 +32,10 @@ namespace telvelio
                     continue;
                 }
 
-                bool hasCategory;
-                string translation = Tr.Get("Categories." + category.EnumToString(), out hasCategory);
+                bool hasTranslation;
+                string translation = Tr.Get("Categories." + category.EnumToString(), out hasTranslation);
                 // Categories without a translation entry are left out of the list.
-                if (hasCategory)
+                if (hasTranslation)
                 {
                     CategoryInfo info = new CategoryInfo();
                     info.Name = translation;
@@ -54,9 +54,9 @@ namespace telvelio
             // Adult
             if (CoreInfo.HasFeatureLevel(FeatureLevel.EnableMature) && CoreInfo.Settings.ShowAdultContent)
             {
-                bool hasCategory;
-                string translation = Tr.Get("Categories." + RPCTickerCategory.Adult.EnumToString(), out hasCategory);
-                if (hasCategory)
+                bool hasTranslation;
+                string translation = Tr.Get("Categories." + RPCTickerCategory.Adult.EnumToString(), out hasTranslation);
+                if (hasTranslation)
                 {
                     CategoryInfo info = new CategoryInfo();
                     info.Name = translation;

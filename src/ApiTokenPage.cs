@@ -24,7 +24,7 @@ namespace telvelio
 
 			AddSpacer();
 			var section = AddSection();
-			generate = AddTextButton("GenerateNew", Generate).Label;
+			generateLabel = AddTextButton("GenerateNew", Generate).Label;
 			AddSpacer();
 			AddInfoLabel();
 			AddLinkButton("OnlineInfo", "https://docs.example/building/usingapi/en");
@@ -34,16 +34,16 @@ namespace telvelio
 			AddSpacer();
 			AddSpacer();
 
-			revoke = AddSubmitButton("Revoke", Revoke, true);
-			revoke.Button.BorderColor= revoke.Button.BackgroundColor = Color.Red;
+			revokeButton = AddSubmitButton("Revoke", Revoke, true);
+			revokeButton.Button.BorderColor= revokeButton.Button.BackgroundColor = Color.Red;
 
 			AddSpacer();
 
-			// Must run after generate and revoke are assigned, since Update dereferences both.
+			// Must run after both fields are assigned, since Update dereferences them.
 			Update();
 		}
-		Label generate;
-		SubmitButton revoke;
+		Label generateLabel;
+		SubmitButton revokeButton;
 
 		async Task Generate()
 		{
@@ -89,13 +89,13 @@ namespace telvelio
 
 			if (hasToken)
 			{
-				revoke.Button.IsEnabled = true;
-				generate.Text = T("Views.GenerateNew");
+				revokeButton.Button.IsEnabled = true;
+				generateLabel.Text = T("Views.GenerateNew");
 			}
 			else
 			{
-				revoke.Button.IsEnabled = false;
-				generate.Text = T("Views.Generate");
+				revokeButton.Button.IsEnabled = false;
+				generateLabel.Text = T("Views.Generate");
 			}
 		}
 	}

@@ -8,13 +8,13 @@ namespace telvelio {
 			AddSpacer (0.5);
 
 			// color section
-			var updateSection = AddSection ("ColorSection");
+			var colorSection = AddSection ("ColorSection");
 			AddTextButton ("TextColor", TextColor);
 			AddTextButton ("NavigationColor", NavColor);
 			AddTextButton ("BackgroundColor", BgColor);
 			AddTextButton ("BackgroundMarkAsReadColor", BgColorRead);
 
-			EndSection (updateSection);
+			EndSection (colorSection);
 		}
 
 		async Task TextColor () {

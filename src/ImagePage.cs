@@ -68,7 +68,6 @@ namespace telvelio
 
 			var title = new ExtendedLabel() { HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 			title.TextColor = Color.White;
-			// The caption must not be null here, since an extension method is called on it.
 			title.Text = comment.ShortenString(80,100);
 			title.FontFamily = App.DefaultFont();
 			title.FontSize = (int)App.SmallTextSize;

@@ -41,8 +41,8 @@ namespace telvelio
             ListView.Footer = new BoxView { HeightRequest = 0 };
 
 			// Selection is cleared straight away so the row does not stay highlighted and the same
-			// item can be tapped again. Clearing raises this event with null, which the check
-			// above ignores.
+			// item can be tapped again. Clearing raises this event with null, which the null check
+			// at its start ignores.
 			ListView.ItemSelected += async (sender, e) =>
 			{
 				if (e.SelectedItem == null)

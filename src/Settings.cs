@@ -27,7 +27,8 @@ namespace telvelio
 		public bool TimelineEnableMarkAsRead = false;
 
 		/// <summary>
-		/// Zero is the default value.
+		/// Unix time (UTC) at which do-not-disturb ends, as last reported by the server; 0 when it
+		/// is off.
 		/// </summary>
 		public Int64 DoNotDisturb = 0;
 

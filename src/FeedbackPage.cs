@@ -176,33 +176,33 @@ namespace telvelio
             // EndSection, so every label here starts empty or hidden.
             section.HeaderText.FontSize--;
 
-            ExtendedLabel message = page.AddLabel(String.Empty);
-            message.FontSize = AppConstants.MessageTextSize + 1;
-            section.Message = message;
+            ExtendedLabel label = page.AddLabel(String.Empty);
+            label.FontSize = AppConstants.MessageTextSize + 1;
+            section.Message = label;
 
-            message = page.AddInfoLabel(String.Empty);
-            message.TextColor = Theme.BaseColor;
-            message.FontSize = App.SmallTextSize;
-            section.MessageDate = message;
+            label = page.AddInfoLabel(String.Empty);
+            label.TextColor = Theme.BaseColor;
+            label.FontSize = App.SmallTextSize;
+            section.MessageDate = label;
 
             section.Spacer = page.AddSpacer(10);
 
-            message = page.AddLabel("ReplyText");
-            message.FontFamily = App.DefaultFont(FontAttributes.Bold);
-            message.FontSize = AppConstants.MessageTextSize + 1;
-            message.IsVisible = false;
-            section.Reply = message;
+            label = page.AddLabel("ReplyText");
+            label.FontFamily = App.DefaultFont(FontAttributes.Bold);
+            label.FontSize = AppConstants.MessageTextSize + 1;
+            label.IsVisible = false;
+            section.Reply = label;
 
-            message = page.AddLabel(String.Empty);
-            message.FontSize = AppConstants.MessageTextSize + 1;
-            message.IsVisible = false;
-            section.ReplyMessage = message;
+            label = page.AddLabel(String.Empty);
+            label.FontSize = AppConstants.MessageTextSize + 1;
+            label.IsVisible = false;
+            section.ReplyMessage = label;
 
-            message = page.AddInfoLabel(String.Empty);
-            message.TextColor = Theme.BaseColor;
-            message.FontSize = App.SmallTextSize;
-            message.IsVisible = false;
-            section.ReplyDate = message;
+            label = page.AddInfoLabel(String.Empty);
+            label.TextColor = Theme.BaseColor;
+            label.FontSize = App.SmallTextSize;
+            label.IsVisible = false;
+            section.ReplyDate = label;
 
             // Buttons are only added on a FeedbackPage, because the Reply and Delete handlers cast
             // the page back to FeedbackPage; other pages get a plain section.

@@ -96,7 +96,7 @@ namespace telvelio
 	/// </summary>
 	class Social : IPackable
 	{
-		Dictionary<long, SocialInfo> socialList = new Dictionary<long, SocialInfo>();
+		Dictionary<long, SocialInfo> socialByMessageId = new Dictionary<long, SocialInfo>();
 		List<SocialInfo> socialItems = new List<SocialInfo>();
 
 		List<long> removed = new List<long>();
@@ -126,7 +126,7 @@ namespace telvelio
 
 			// Both collections must always be changed together. The indexer overwrites a duplicate
 			// id, but the list would still hold the older entry.
-			socialList [messageid] = social;
+			socialByMessageId [messageid] = social;
 			socialItems.Insert(0, social);
 
 			return social;
@@ -134,7 +134,7 @@ namespace telvelio
 
 		void RemoveItem(SocialInfo social)
 		{
-			socialList.Remove(social.MessageId);
+			socialByMessageId.Remove(social.MessageId);
 			socialItems.Remove(social);
 		}
 
@@ -180,7 +180,7 @@ namespace telvelio
 		public SocialInfo GetSocialInfo(long messageid)
 		{
 			SocialInfo social = null;
-			socialList.TryGetValue(messageid, out social);
+			socialByMessageId.TryGetValue(messageid, out social);
 			return social;
 		}
 
@@ -199,7 +199,7 @@ namespace telvelio
 				// RemovedItems instead.
 				if (count <= 1000) {
 					socialItems.Add(si);
-					socialList [si.MessageId] = si;
+					socialByMessageId [si.MessageId] = si;
 				} else {
 					removed.Add(si.MessageId);
 				}

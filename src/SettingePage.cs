@@ -194,15 +194,15 @@ namespace telvelio
 
             
             bool refreshtlp = false;
-            var tls = GetView<ExtendedSwitch>("TLImages");
-            if (CoreInfo.Settings.TimeLineImagesDisabled != tls.IsToggled) refreshtlp = true;
-            CoreInfo.Settings.TimeLineImagesDisabled = tls.IsToggled;
+            var swtch = GetView<ExtendedSwitch>("TLImages");
+            if (CoreInfo.Settings.TimeLineImagesDisabled != swtch.IsToggled) refreshtlp = true;
+            CoreInfo.Settings.TimeLineImagesDisabled = swtch.IsToggled;
 
-            tls = GetView<ExtendedSwitch>("TLSendMessage");
-            CoreInfo.Settings.TimelineShowSendMessage = tls.IsToggled;
+            swtch = GetView<ExtendedSwitch>("TLSendMessage");
+            CoreInfo.Settings.TimelineShowSendMessage = swtch.IsToggled;
 
-            tls = GetView<ExtendedSwitch>("AdultContent");
-            CoreInfo.Settings.ShowAdultContent = tls.IsToggled;
+            swtch = GetView<ExtendedSwitch>("AdultContent");
+            CoreInfo.Settings.ShowAdultContent = swtch.IsToggled;
 
 
             var trendRatePicker = GetView<ExtendedPicker>("TrendRateSelection");
@@ -221,31 +221,31 @@ namespace telvelio
              
 
             bool redofavoritestrending = false;
-            tls = GetView<ExtendedSwitch>("TrendingFullView");
+            swtch = GetView<ExtendedSwitch>("TrendingFullView");
             // Full-message trending also affects the timeline, so both pages are refreshed when it
             // changes.
-            if (CoreInfo.Settings.TrendingShowFullMessage != tls.IsToggled)
+            if (CoreInfo.Settings.TrendingShowFullMessage != swtch.IsToggled)
             {
                 redofavoritestrending = true;
                 refreshtlp = true;
             }
-            CoreInfo.Settings.TrendingShowFullMessage = tls.IsToggled;
+            CoreInfo.Settings.TrendingShowFullMessage = swtch.IsToggled;
 
-            tls = GetView<ExtendedSwitch>("TimelineMarkAsRead");
-            if (CoreInfo.Settings.TimelineEnableMarkAsRead != tls.IsToggled)
+            swtch = GetView<ExtendedSwitch>("TimelineMarkAsRead");
+            if (CoreInfo.Settings.TimelineEnableMarkAsRead != swtch.IsToggled)
                 refreshtlp = true;
-            CoreInfo.Settings.TimelineEnableMarkAsRead = tls.IsToggled;
+            CoreInfo.Settings.TimelineEnableMarkAsRead = swtch.IsToggled;
 
             // With mark-as-read turned off, the stored read marks are cleared.
             if (!CoreInfo.Settings.TimelineEnableMarkAsRead)
                 MarkAsReadManager.Clear();
             
 
-            tls = GetView<ExtendedSwitch>("IBEnabled");
-            CoreInfo.Settings.UseInternalBrowser = tls.IsToggled;
-            tls = GetView<ExtendedSwitch>("IBDisableImages");
-            if(tls!=null)
-                CoreInfo.Settings.BrowserDisableImages = tls.IsToggled;
+            swtch = GetView<ExtendedSwitch>("IBEnabled");
+            CoreInfo.Settings.UseInternalBrowser = swtch.IsToggled;
+            swtch = GetView<ExtendedSwitch>("IBDisableImages");
+            if(swtch!=null)
+                CoreInfo.Settings.BrowserDisableImages = swtch.IsToggled;
 
             // All settings are saved in one call before the pages are reset, so each reset sees
             // the new values.

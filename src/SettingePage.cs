@@ -121,7 +121,7 @@ namespace telvelio
 
         /// <summary>
         /// Starts the system ringtone picker on the main activity. The chosen sound is not returned
-        /// here; it comes back through AndroidNotificationSoundPickedEvent, published elsewhere for
+        /// here; it comes back through AndroidNotificationSoundPickedEvent, which App publishes for
         /// request code App.NotificationSoundPickerResultId.
         /// </summary>
         async private Task NotificationSound()

@@ -107,8 +107,8 @@ namespace telvelio
 
 		async Task Obsolete(RPCTicker ticker)
 		{
-			// -1 is passed as the feed id; only values above 0 pick a single feed, so the
-			// replacement ticker opens in full.
+			// -1 is passed as the revision, so the replacement ticker is reloaded from the server;
+			// the feed id keeps its default 0, so it opens in full.
 			await Navigation.PushAsync(new TickerPage(ticker.Replacement, -1));
 		}
 

@@ -70,7 +70,8 @@ namespace telvelio
     //--------------------------------------------------------------
     private async Task Subscriptions(object data)
     {
-      // Opens the subscriber view of this ticker; -1 and 0 are passed through as given.
+      // Opens the ticker's own page, where its feeds are subscribed; revision -1 reloads it from
+      // the server and feed id 0 shows all feeds.
       await Navigation.PushAsync(new TickerPage(ticker.TickerId, -1, 0));
     }
     //--------------------------------------------------------------

@@ -99,7 +99,8 @@ namespace telvelio
 
 		async System.Threading.Tasks.Task TickerAdmin()
 		{
-			// Passing true may cause a fetch; a null result leaves the user on this page.
+			// Passing true reloads the ticker from the server; a null result leaves the user on this
+			// page.
 			var ticker = await App.Instance.GetPersonalTicker(this.message.TickerId, true);
 			if (ticker != null)
 				await this.Navigation.PushAsync(new TickerAdminPage(ticker, false, null));

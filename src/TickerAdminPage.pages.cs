@@ -57,8 +57,7 @@ namespace telvelio
                 request.Session = session;
 
                 request.Ticker = ticker;
-                // Set from a freshly created ticker, so this holds whatever default the new object
-                // has.
+                // Set from a freshly created ticker, which has no id yet, so this sends 0.
                 request.TickerId = ticker.TickerId;
             }
             var response = await Post<RPCTickerCreateResponse>(request,true,false);

@@ -17,11 +17,11 @@ namespace telvelio
 
             AddSpacer(0.5);
 
-            Section secTitle = AddSection("Title");
+            Section section = AddSection("Title");
             var entTitle = AddEntry("TitleEntry");
-            EndSection(secTitle);
+            EndSection(section);
 
-            secTitle = AddSection("Identifier");
+            section = AddSection("Identifier");
             var entId = AddEntry("IdentifierEntry");
             // The identifier is regenerated on every title edit, overwriting any manual change to
             // the identifier entry.
@@ -29,7 +29,7 @@ namespace telvelio
             {
                 entId.Text = RPCTickerCreateRequest.ToValidIdentifier(e.NewTextValue);
             };
-            EndSection(secTitle);
+            EndSection(section);
 
             AddSubmitButton("Create", Create);
         }

@@ -317,8 +317,8 @@ namespace telvelio
 			{
 				var obsoleteSection = AddSection ("ObsoleteSection");
 
-				var field = AddInfoLabel ("ObsoleteInfo");
-				field.TextColor = Color.Red;
+				var label = AddInfoLabel ("ObsoleteInfo");
+				label.TextColor = Color.Red;
 
 				AddTextButton ("Obsolete", Obsolete, ticker);
 

@@ -265,7 +265,7 @@ namespace telvelio
 			}
 			catch {}
 		}
-		private void PlatformStuff()
+		private void AddForceRenewButton()
 		{
 			try
 			{
@@ -315,7 +315,7 @@ namespace telvelio
 			catch {};
 
 			/* ********************** PLATFORM STUFF *************************** */
-			PlatformStuff ();
+			AddForceRenewButton ();
 			/* ********************** END PLATFORM STUFF *************************** */		
 
 			EndSection (statussection);

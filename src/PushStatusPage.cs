@@ -152,7 +152,7 @@ namespace telvelio
 			}
 
 			bool success = remote == pushToken;
-			// Sends the hello request once more even on failure, so a later retry may see the IDs
+			// On failure the hello request is sent once more, so a later retry may see the IDs
 			// match.
 			if (!success) {
 				await App.Instance.SendHelloRequest (0, false, true);

@@ -25,12 +25,12 @@ namespace telvelio
 		/// <summary>
 		/// Cancelled when the test push event arrives, which ends the ten second wait early.
 		/// </summary>
-		private CancellationTokenSource token;
+		private CancellationTokenSource testWait;
 
 		public PushStatusPage() : base ("PushStatusPage", false)
 		{
 			AddSpacer (5);
-			token = new CancellationTokenSource ();
+			testWait = new CancellationTokenSource ();
 
 			PubSub.Subscribe <PushTestEvent> (this, PushTestResult);
 		}
@@ -44,7 +44,7 @@ namespace telvelio
 			testReceived = true;
 			try
 			{
-				token.Cancel();
+				testWait.Cancel();
 			}
 			catch {}
 		}
@@ -180,7 +180,7 @@ namespace telvelio
 				{
 					// A fresh source is needed on each run because an earlier test may have
 					// cancelled the old one.
-					token = new CancellationTokenSource();
+					testWait = new CancellationTokenSource();
 				}
 				catch {}
 				
@@ -219,7 +219,7 @@ namespace telvelio
 						{
 							// Waits up to ten seconds; a cancel from PushTestResult ends the delay
 							// and the catch swallows the exception.
-							await Task.Delay (10 * 1000, token.Token);
+							await Task.Delay (10 * 1000, testWait.Token);
 						}
 						catch {};
 

@@ -158,16 +158,16 @@ namespace telvelio {
                 // The usage report is sent without being awaited, so the viewer opens without
                 // waiting on the network.
                 Device.BeginInvokeOnMainThread(async () => {
-                    var trendLinkRequest = new RPCTrendImageRequest();
-                    trendLinkRequest.Device = CoreInfo.GetDevice();
-                    trendLinkRequest.MessageId = message.MessageId;
-                    trendLinkRequest.LanguageCode = App.LanguageCode;
-                    trendLinkRequest.CountryCode = App.RegionCode(false);
+                    var trendImageRequest = new RPCTrendImageRequest();
+                    trendImageRequest.Device = CoreInfo.GetDevice();
+                    trendImageRequest.MessageId = message.MessageId;
+                    trendImageRequest.LanguageCode = App.LanguageCode;
+                    trendImageRequest.CountryCode = App.RegionCode(false);
 
                     var client = new Client();
                     client.Verbose = false;
 
-                    await client.SendRequest<RPCTrendResponse>(trendLinkRequest).ConfigureAwait(false);
+                    await client.SendRequest<RPCTrendResponse>(trendImageRequest).ConfigureAwait(false);
                 });
                 await App.Instance.PushModal(new ImagePage(uri, caption), false, true, true);
             }

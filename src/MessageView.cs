@@ -139,12 +139,12 @@ namespace telvelio {
 
         public static async Task ImageTapped(RPCMessage message) {
 
-            var uri = new ExtendedUriImageSource() {
+            var imageSource = new ExtendedUriImageSource() {
                 Uri = system.Resolver.Resolve(message.Image, RPCMediaOptions.NONE),
                 LifeTime = TimeSpan.FromDays(1)
             };
             // The viewer opens only when the image resolves to a URI.
-            if (uri.Uri != null) {
+            if (imageSource.Uri != null) {
                 var caption = message.Title;
                 // Without a title, the first line of the message body is used as the viewer
                 // caption; text with no newline, or starting with one, is used whole.
@@ -169,7 +169,7 @@ namespace telvelio {
 
                     await client.SendRequest<RPCTrendResponse>(trendImageRequest).ConfigureAwait(false);
                 });
-                await App.Instance.PushModal(new ImagePage(uri, caption), false, true, true);
+                await App.Instance.PushModal(new ImagePage(imageSource, caption), false, true, true);
             }
         }
 

@@ -123,13 +123,13 @@ namespace telvelio
 			AbsoluteLayout.SetLayoutBounds(imageOverlay, new Rectangle(0, 0, 1, 1));
 			AbsoluteLayout.SetLayoutFlags(imageOverlay, AbsoluteLayoutFlags.All);
 			
-			var imageUploader=new ActivityIndicator {
+			var uploadIndicator=new ActivityIndicator {
 				Color=Theme.BaseColor,
 				IsRunning=true,
 			};
 
-			AbsoluteLayout.SetLayoutBounds(imageUploader, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
-			AbsoluteLayout.SetLayoutFlags(imageUploader, AbsoluteLayoutFlags.PositionProportional);
+			AbsoluteLayout.SetLayoutBounds(uploadIndicator, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+			AbsoluteLayout.SetLayoutFlags(uploadIndicator, AbsoluteLayoutFlags.PositionProportional);
 						
 			var camera = new ExtendedImage {
 				WidthRequest=50, 
@@ -172,7 +172,7 @@ namespace telvelio
 					};
 
 					absolute.Children.Add(imageOverlay);
-					absolute.Children.Add(imageUploader);
+					absolute.Children.Add(uploadIndicator);
 
 					var user=CoreInfo.GetUser();
 					var session=CoreInfo.GetUserSession();
@@ -253,7 +253,7 @@ namespace telvelio
 					// Runs on every path, including when no feed is selected, so the overlay and
 					// spinner are removed and uploading is cleared.
 					absolute.Children.Remove(imageOverlay);
-					absolute.Children.Remove(imageUploader);
+					absolute.Children.Remove(uploadIndicator);
 					uploading=false;
 
 				}, GetImageOptions());

@@ -183,19 +183,19 @@ namespace telvelio
 					// Without a feed selected nothing is uploaded, but the chosen picture still
 					// stays shown as the preview.
 					if (feedPicker.GetSelection() != null) {
-						var uploadToken=new RPCUploadTokenRequest {
+						var tokenRequest=new RPCUploadTokenRequest {
 							UserId=user.UserId,
 							TickerId=tickId,
 							Session=session
 						};
 
-						var uploadResult=await PostEncrypted<RPCUploadTokenResponse>(uploadToken);
+						var tokenResponse=await PostEncrypted<RPCUploadTokenResponse>(tokenRequest);
 
-						var tokenData=uploadResult.TokenData;
+						var tokenData=tokenResponse.TokenData;
 						RPCUploadImageResponse uploadImageResult=null;
 
 						if (tokenData != null) {
-							var uploadImage=new RPCUploadImageRequest {
+							var imageRequest=new RPCUploadImageRequest {
 								TokenData=tokenData,
 								Options=GetImageOptions(),
 								TargetType=RPCMediaType.JPG,
@@ -207,13 +207,13 @@ namespace telvelio
 								FileName=Path.GetFileName(imageInfo.Path),
 							};
 
-							uploadImage.AddFileInfo(fileInfo);
+							imageRequest.AddFileInfo(fileInfo);
 
 							// Loops only to follow cluster redirects: an inactive cluster with a
 							// next id other than ushort.MaxValue switches the media cluster and
 							// retries; every other outcome leaves through the break below.
 							while (true) {
-								uploadImageResult=await Post<RPCUploadImageResponse>(uploadImage, false, true);
+								uploadImageResult=await Post<RPCUploadImageResponse>(imageRequest, false, true);
 
 								if (!uploadImageResult.ClusterActive) {
 									var nextId=uploadImageResult.NextClusterId;

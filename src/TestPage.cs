@@ -18,7 +18,7 @@ namespace telvelio
             if (Device.OS == TargetPlatform.Windows)
                 NavigationPage.SetHasNavigationBar(this, false);
 
-            // Setting SkipiOSInset to true tells the StackPage base to skip the iOS inset for this
+            // Setting SkipiOSInset to true tells BaseContentPage to skip the iOS inset for this
             // page.
             base.SkipiOSInset = true;
 

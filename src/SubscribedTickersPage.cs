@@ -11,8 +11,8 @@ namespace telvelio
         }
 
         /// <summary>
-        /// Wraps each subscription's ticker in a view item, keeping the subscription order; no
-        /// subscriptions give an empty list.
+        /// Wraps each subscription's ticker in a view item, keeping the by-name order that
+        /// GetSubscriptons gives; no subscriptions give an empty list.
         /// </summary>
         protected async override Task<List<TickerExcerptViewItem>> GetTickers()
         {

@@ -13,7 +13,7 @@ namespace telvelio
         /// Filled once from Tr.GetDict on first use and kept for the process lifetime, so a later
         /// change to the translation dictionary is not picked up here.
         /// </summary>
-        static Dictionary<string,string> categoryList = null;
+        static Dictionary<string,string> categoryNames = null;
 
 		public static ExtendedImage GetImage(RPCMedia media, RPCMediaOptions options)
 		{
@@ -81,9 +81,9 @@ namespace telvelio
 
 		public static string GetCategory(RPCTickerCategory category)
 		{
-            if (categoryList == null)
+            if (categoryNames == null)
 			{
-                categoryList = Tr.GetDict("Categories");
+                categoryNames = Tr.GetDict("Categories");
 			}
 
 			// Returns null for an empty name, a blank name or one with no translation; callers
@@ -91,7 +91,7 @@ namespace telvelio
 			string c = EnumHelper.EnumToString(category);
 			if (!String.IsNullOrWhiteSpace(c))
 			{
-                if (categoryList.TryGetValue(c, out string dictionaryValue))
+                if (categoryNames.TryGetValue(c, out string dictionaryValue))
                 {
                     return dictionaryValue;
                 }

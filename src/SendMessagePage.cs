@@ -410,7 +410,7 @@ namespace telvelio
 			return new ImageOptions {
 				AsPNG=false,
 				ForceResize=false,
-				MaxSize=1000,
+				MaxSize=RPCMedia.MaxImageSize,
 				KeepAspect=true,
 			};
 		}

@@ -214,7 +214,7 @@ namespace telvelio
         {
             // Image options shared by the picker and the upload request so both produce the same
             // size and format.
-            return new ImageOptions() { AsPNG = true, ForceResize = true,MaxSize = 180, KeepAspect = false };
+            return new ImageOptions() { AsPNG = true, ForceResize = true,MaxSize = RPCMedia.TickerLogoSize, KeepAspect = false };
         }
 
         private async Task Save()

@@ -210,17 +210,17 @@ namespace telvelio
 							imageRequest.AddFileInfo(fileInfo);
 
 							// Loops only to follow cluster redirects: an inactive cluster with a
-							// next id other than ushort.MaxValue switches the media cluster and
-							// retries; every other outcome leaves through the break below.
+							// next id other than RPCMedia.InvalidClusterId switches the media cluster
+							// and retries; every other outcome leaves through the break below.
 							while (true) {
 								uploadImageResult=await Post<RPCUploadImageResponse>(imageRequest, false, true);
 
 								if (!uploadImageResult.ClusterActive) {
 									var nextId=uploadImageResult.NextClusterId;
 
-									// ushort.MaxValue marks that no other cluster is available, so
+									// RPCMedia.InvalidClusterId marks that no other cluster is available, so
 									// uploads are reported as disabled.
-									if (nextId != ushort.MaxValue) {		// just retry with new id
+									if (nextId != RPCMedia.InvalidClusterId) {		// just retry with new id
 										Resolver.Current.MediaCluserId=nextId;
 										continue;
 									}

@@ -736,24 +736,24 @@ namespace telvelio
 			///<summary>
 			/// Met à jour la notification d'un report
 			///</summary>
-			public Task<bool> SyncFeedNotification(long feedId, bool enable, bool tickerSync)
+			public Task<bool> SyncFeedNotification(long feedId, bool enable, bool syncCloud)
 			{
-				return SyncFeedSubscriptionsAsync(feedId, false, true, enable, tickerSync);
+				return SyncFeedSubscriptionsAsync(feedId, false, true, enable, syncCloud);
 			}
 			///<summary>
 			/// Met à jour l'abonnement d'un report
 			///</summary>
-			public Task<bool> SyncFeedSubscrition(long feedId, bool enable, bool tickerSync)
+			public Task<bool> SyncFeedSubscrition(long feedId, bool enable, bool syncCloud)
 			{
 				// Turning a feed off also clears its notification on the server; turning it on
 				// leaves notifications unchanged.
 				bool notification = false;
 				if (!enable)
 					notification = true;
-				return SyncFeedSubscriptionsAsync(feedId, true, notification, enable, tickerSync);
+				return SyncFeedSubscriptionsAsync(feedId, true, notification, enable, syncCloud);
 			}
 
-			async Task<bool> SyncFeedSubscriptionsAsync(long feedId, bool subscription, bool notification, bool enable, bool tickerSync)
+			async Task<bool> SyncFeedSubscriptionsAsync(long feedId, bool subscription, bool notification, bool enable, bool syncCloud)
 			{
 				// The ticker with id -1337 is built locally from WelcomePage and is never sent to
 				// the server for subscriptions.
@@ -778,7 +778,7 @@ namespace telvelio
 				request.TickerId = Ticker.TickerId;
 				request.FeedId = feedId;
 				request.Enable = enable;
-				request.Sync = tickerSync;
+				request.Sync = syncCloud;
 				request.Subscription = subscription;
 				request.Notification = notification;
 				request.AddTickerSubscription = addTicker;

@@ -139,12 +139,12 @@ namespace telvelio {
 
         public static async Task ImageTapped(RPCMessage message) {
 
-            var uri = new ExtendedUriImageSource() {
+            var imageSource = new ExtendedUriImageSource() {
                 Uri = system.Resolver.Resolve(message.Image, RPCMediaOptions.NONE),
                 LifeTime = TimeSpan.FromDays(1)
             };
             // The viewer opens only when the image resolves to a URI.
-            if (uri.Uri != null) {
+            if (imageSource.Uri != null) {
                 var caption = message.Title;
                 // Without a title, the first line of the message body is used as the viewer
                 // caption; text with no newline, or starting with one, is used whole.
@@ -158,18 +158,18 @@ namespace telvelio {
                 // The usage report is sent without being awaited, so the viewer opens without
                 // waiting on the network.
                 Device.BeginInvokeOnMainThread(async () => {
-                    var trendLinkRequest = new RPCTrendImageRequest();
-                    trendLinkRequest.Device = CoreInfo.GetDevice();
-                    trendLinkRequest.MessageId = message.MessageId;
-                    trendLinkRequest.LanguageCode = App.LanguageCode;
-                    trendLinkRequest.CountryCode = App.RegionCode(false);
+                    var trendImageRequest = new RPCTrendImageRequest();
+                    trendImageRequest.Device = CoreInfo.GetDevice();
+                    trendImageRequest.MessageId = message.MessageId;
+                    trendImageRequest.LanguageCode = App.LanguageCode;
+                    trendImageRequest.CountryCode = App.RegionCode(false);
 
                     var client = new Client();
                     client.Verbose = false;
 
-                    await client.SendRequest<RPCTrendResponse>(trendLinkRequest).ConfigureAwait(false);
+                    await client.SendRequest<RPCTrendResponse>(trendImageRequest).ConfigureAwait(false);
                 });
-                await App.Instance.PushModal(new ImagePage(uri, caption), false, true, true);
+                await App.Instance.PushModal(new ImagePage(imageSource, caption), false, true, true);
             }
         }
 

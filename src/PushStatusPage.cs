@@ -25,12 +25,12 @@ namespace telvelio
 		/// <summary>
 		/// Cancelled when the test push event arrives, which ends the ten second wait early.
 		/// </summary>
-		private CancellationTokenSource token;
+		private CancellationTokenSource testWait;
 
 		public PushStatusPage() : base ("PushStatusPage", false)
 		{
 			AddSpacer (5);
-			token = new CancellationTokenSource ();
+			testWait = new CancellationTokenSource ();
 
 			PubSub.Subscribe <PushTestEvent> (this, PushTestResult);
 		}
@@ -44,7 +44,7 @@ namespace telvelio
 			testReceived = true;
 			try
 			{
-				token.Cancel();
+				testWait.Cancel();
 			}
 			catch {}
 		}
@@ -152,7 +152,7 @@ namespace telvelio
 			}
 
 			bool success = remote == pushToken;
-			// Sends the hello request once more even on failure, so a later retry may see the IDs
+			// On failure the hello request is sent once more, so a later retry may see the IDs
 			// match.
 			if (!success) {
 				await App.Instance.SendHelloRequest (0, false, true);
@@ -180,7 +180,7 @@ namespace telvelio
 				{
 					// A fresh source is needed on each run because an earlier test may have
 					// cancelled the old one.
-					token = new CancellationTokenSource();
+					testWait = new CancellationTokenSource();
 				}
 				catch {}
 				
@@ -219,7 +219,7 @@ namespace telvelio
 						{
 							// Waits up to ten seconds; a cancel from PushTestResult ends the delay
 							// and the catch swallows the exception.
-							await Task.Delay (10 * 1000, token.Token);
+							await Task.Delay (10 * 1000, testWait.Token);
 						}
 						catch {};
 
@@ -265,7 +265,7 @@ namespace telvelio
 			}
 			catch {}
 		}
-		private void PlatformStuff()
+		private void AddForceRenewButton()
 		{
 			try
 			{
@@ -315,7 +315,7 @@ namespace telvelio
 			catch {};
 
 			/* ********************** PLATFORM STUFF *************************** */
-			PlatformStuff ();
+			AddForceRenewButton ();
 			/* ********************** END PLATFORM STUFF *************************** */		
 
 			EndSection (statussection);

@@ -123,13 +123,13 @@ namespace telvelio
 			AbsoluteLayout.SetLayoutBounds(imageOverlay, new Rectangle(0, 0, 1, 1));
 			AbsoluteLayout.SetLayoutFlags(imageOverlay, AbsoluteLayoutFlags.All);
 			
-			var imageUploader=new ActivityIndicator {
+			var uploadIndicator=new ActivityIndicator {
 				Color=Theme.BaseColor,
 				IsRunning=true,
 			};
 
-			AbsoluteLayout.SetLayoutBounds(imageUploader, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
-			AbsoluteLayout.SetLayoutFlags(imageUploader, AbsoluteLayoutFlags.PositionProportional);
+			AbsoluteLayout.SetLayoutBounds(uploadIndicator, new Rectangle(0.5, 0.5, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
+			AbsoluteLayout.SetLayoutFlags(uploadIndicator, AbsoluteLayoutFlags.PositionProportional);
 						
 			var camera = new ExtendedImage {
 				WidthRequest=50, 
@@ -172,7 +172,7 @@ namespace telvelio
 					};
 
 					absolute.Children.Add(imageOverlay);
-					absolute.Children.Add(imageUploader);
+					absolute.Children.Add(uploadIndicator);
 
 					var user=CoreInfo.GetUser();
 					var session=CoreInfo.GetUserSession();
@@ -183,19 +183,19 @@ namespace telvelio
 					// Without a feed selected nothing is uploaded, but the chosen picture still
 					// stays shown as the preview.
 					if (feedPicker.GetSelection() != null) {
-						var uploadToken=new RPCUploadTokenRequest {
+						var tokenRequest=new RPCUploadTokenRequest {
 							UserId=user.UserId,
 							TickerId=tickId,
 							Session=session
 						};
 
-						var uploadResult=await PostEncrypted<RPCUploadTokenResponse>(uploadToken);
+						var tokenResponse=await PostEncrypted<RPCUploadTokenResponse>(tokenRequest);
 
-						var tokenData=uploadResult.TokenData;
+						var tokenData=tokenResponse.TokenData;
 						RPCUploadImageResponse uploadImageResult=null;
 
 						if (tokenData != null) {
-							var uploadImage=new RPCUploadImageRequest {
+							var imageRequest=new RPCUploadImageRequest {
 								TokenData=tokenData,
 								Options=GetImageOptions(),
 								TargetType=RPCMediaType.JPG,
@@ -207,20 +207,20 @@ namespace telvelio
 								FileName=Path.GetFileName(imageInfo.Path),
 							};
 
-							uploadImage.AddFileInfo(fileInfo);
+							imageRequest.AddFileInfo(fileInfo);
 
 							// Loops only to follow cluster redirects: an inactive cluster with a
-							// next id other than ushort.MaxValue switches the media cluster and
-							// retries; every other outcome leaves through the break below.
+							// next id other than RPCMedia.InvalidClusterId switches the media cluster
+							// and retries; every other outcome leaves through the break below.
 							while (true) {
-								uploadImageResult=await Post<RPCUploadImageResponse>(uploadImage, false, true);
+								uploadImageResult=await Post<RPCUploadImageResponse>(imageRequest, false, true);
 
 								if (!uploadImageResult.ClusterActive) {
 									var nextId=uploadImageResult.NextClusterId;
 
-									// ushort.MaxValue marks that no other cluster is available, so
+									// RPCMedia.InvalidClusterId marks that no other cluster is available, so
 									// uploads are reported as disabled.
-									if (nextId != ushort.MaxValue) {		// just retry with new id
+									if (nextId != RPCMedia.InvalidClusterId) {		// just retry with new id
 										Resolver.Current.MediaCluserId=nextId;
 										continue;
 									}
@@ -253,7 +253,7 @@ namespace telvelio
 					// Runs on every path, including when no feed is selected, so the overlay and
 					// spinner are removed and uploading is cleared.
 					absolute.Children.Remove(imageOverlay);
-					absolute.Children.Remove(imageUploader);
+					absolute.Children.Remove(uploadIndicator);
 					uploading=false;
 
 				}, GetImageOptions());
@@ -410,7 +410,7 @@ namespace telvelio
 			return new ImageOptions {
 				AsPNG=false,
 				ForceResize=false,
-				MaxSize=1000,
+				MaxSize=RPCMedia.MaxImageSize,
 				KeepAspect=true,
 			};
 		}

@@ -17,11 +17,11 @@ namespace telvelio
 
             AddSpacer(0.5);
 
-            Section secTitle = AddSection("Title");
+            Section section = AddSection("Title");
             var entTitle = AddEntry("TitleEntry");
-            EndSection(secTitle);
+            EndSection(section);
 
-            secTitle = AddSection("Identifier");
+            section = AddSection("Identifier");
             var entId = AddEntry("IdentifierEntry");
             // The identifier is regenerated on every title edit, overwriting any manual change to
             // the identifier entry.
@@ -29,7 +29,7 @@ namespace telvelio
             {
                 entId.Text = RPCTickerCreateRequest.ToValidIdentifier(e.NewTextValue);
             };
-            EndSection(secTitle);
+            EndSection(section);
 
             AddSubmitButton("Create", Create);
         }
@@ -57,8 +57,7 @@ namespace telvelio
                 request.Session = session;
 
                 request.Ticker = ticker;
-                // Set from a freshly created ticker, so this holds whatever default the new object
-                // has.
+                // Set from a freshly created ticker, which has no id yet, so this sends 0.
                 request.TickerId = ticker.TickerId;
             }
             var response = await Post<RPCTickerCreateResponse>(request,true,false);
@@ -215,7 +214,7 @@ namespace telvelio
         {
             // Image options shared by the picker and the upload request so both produce the same
             // size and format.
-            return new ImageOptions() { AsPNG = true, ForceResize = true,MaxSize = 180, KeepAspect = false };
+            return new ImageOptions() { AsPNG = true, ForceResize = true,MaxSize = RPCMedia.TickerLogoSize, KeepAspect = false };
         }
 
         private async Task Save()

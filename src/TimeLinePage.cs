@@ -1144,8 +1144,8 @@ namespace telvelio
 
 			if (items.Count > 0)
 			{
-				var first = items.Last();
-				var message = first.Message;
+				var oldest = items.Last();
+				var message = oldest.Message;
 				var l = loader.LoaderInfo;
 				var newTimeKey = RPCMessage.ChangeTimeKey(message.TimeKey, -1);
 				int offset = RPCMessage.CalculateOffset(l.EndTimeKey, newTimeKey);
@@ -1181,8 +1181,8 @@ namespace telvelio
 
 				LockPage(true);
 
-				var messageOffset = 0;
-				TimeLineMessageViewItem messageItem = null;
+				var loaderIndex = 0;
+				TimeLineMessageViewItem loaderItem = null;
 				for (int i = 0; i < messageList.Count; i++)
 				{
 					var item = messageList[i];
@@ -1190,14 +1190,14 @@ namespace telvelio
 					{
 						if (ReferenceEquals(item.LoaderInfo, loaderInfo))
 						{
-							messageOffset = i;
-							messageItem = item;
+							loaderIndex = i;
+							loaderItem = item;
 							break;
 						}
 					}
 				}
 
-				if (messageItem != null)
+				if (loaderItem != null)
 				{
 					var timeKey = loaderInfo.StartTimeKey;
 					while (timeKey >= loaderInfo.EndTimeKey)
@@ -1242,7 +1242,7 @@ namespace telvelio
 						await UpdateTimeLineAsync(response);
 					}
 
-					PresentOlderMessages(messageItem, messageOffset);
+					PresentOlderMessages(loaderItem, loaderIndex);
 				}
 
 				UnlockPage();

@@ -85,7 +85,7 @@ namespace telvelio
 
 	class LoaderInfo
 	{
-		public int StartTimeKey; //  oldest message
-		public int EndTimeKey;   // most newest message
+		public int StartTimeKey; // newest time key still to load
+		public int EndTimeKey;   // oldest time key to load
 	}
 }

@@ -16,7 +16,7 @@ using telvelio.shared.RPC;
 namespace telvelio
 {
 	/// <summary>
-	/// One day-keyed slice of a timeline, kept in its own cache file; segments sort newest first.
+	/// One time-key window of a timeline, kept in its own cache file; segments sort newest first.
 	/// </summary>
 	class TimeLineSegment : IPackable, IComparer<TimeLineSegment>, IComparable<TimeLineSegment>
 	{
@@ -180,7 +180,7 @@ namespace telvelio
 		}
 
 		/// <summary>
-		/// Both comparisons are negated, so larger TimeKeys, the newer days, come first.
+		/// Both comparisons are negated, so larger TimeKeys, the newer windows, come first.
 		/// </summary>
 		public int Compare(TimeLineSegment a, TimeLineSegment b)
 		{

@@ -173,10 +173,10 @@ namespace telvelio
 
                 var toolbarText = App.ShowToolbarText ? T("Views.WriteMessage") : null;
                 var toolbarIcon = App.ShowToolbarIcon ? "icons/ic_create.png" : null;
-                var button = new ToolbarItem(toolbarText, toolbarIcon, async () => await Write(null));
+                var toolbarItem = new ToolbarItem(toolbarText, toolbarIcon, async () => await Write(null));
                 // Signed-in users also get a toolbar shortcut for writing a message. The
                 // logged-out branch removes it again.
-                this.ToolbarItems.Add(button);
+                this.ToolbarItems.Add(toolbarItem);
             }
             else
             {

@@ -227,10 +227,10 @@ namespace telvelio
 
 						TapGestureRecognizer tapGestureRecognizer;
 						tapGestureRecognizer = new TapGestureRecognizer();
-						tapGestureRecognizer.Command = new Command<RPCTicker>(async (RPCTicker tc) =>
+						tapGestureRecognizer.Command = new Command<RPCTicker>(async (RPCTicker tappedTicker) =>
 						{
 							App.Instance.EnableRemoteNotifications();
-							await TickerManager.OpenTickerPage(tc.TickerId, tc.Revision, this);
+							await TickerManager.OpenTickerPage(tappedTicker.TickerId, tappedTicker.Revision, this);
 						});
 						// Each tap gets its own ticker through the command parameter rather than
 						// through the loop variable.

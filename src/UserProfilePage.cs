@@ -19,14 +19,14 @@ namespace telvelio
 			this.askForSync = askForSync;
 		}
 
-		IconButton name;
+		IconButton nameButton;
 
 		async Task NameClicked()
 		{
 			await Task.Delay(0);
 		}
 
-		TextButton mail;
+		TextButton mailButton;
 		async Task MailClicked()
 		{
 			await Navigation.PushAsync(new UserChangeMailPage(UpdateViews));
@@ -188,9 +188,9 @@ namespace telvelio
 			}
 
 			section = AddSection("ProfileSection", null);
-			name = AddIconButton("Name", NameClicked);
-			name.Icon = string.Empty;
-			mail = AddTextButton("Email", MailClicked);
+			nameButton = AddIconButton("Name", NameClicked);
+			nameButton.Icon = string.Empty;
+			mailButton = AddTextButton("Email", MailClicked);
 			AddTextButton("ChangePW", ChangePw);
 			AddTextButton(nameof(UserToken), UserToken);
 
@@ -232,13 +232,13 @@ namespace telvelio
 
 		void UpdateViews()
 		{
-			var userState = CoreInfo.GetUser();
+			var user = CoreInfo.GetUser();
 
-			var name = userState != null ? GetString(userState.Name) : "-";
-			var mail = userState != null ? GetString(userState.Email) : "-";
+			var name = user != null ? GetString(user.Name) : "-";
+			var mail = user != null ? GetString(user.Email) : "-";
 
-			SetLabelText(this.name.Label, name, T("Views.Name"));
-			SetLabelText(this.mail.Label, mail, T("Views.Email"));
+			SetLabelText(this.nameButton.Label, name, T("Views.Name"));
+			SetLabelText(this.mailButton.Label, mail, T("Views.Email"));
 
 			var subscriptionsSwitch = GetView<ExtendedSwitch>("SubscriptionsSync");
 			subscriptionsSwitch.IsToggled = CoreInfo.Settings.AutoSyncSubscriptions;

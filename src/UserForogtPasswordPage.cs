@@ -36,8 +36,8 @@ namespace telvelio
 
         private async Task Send()
         {
-            ExtendedEntry name = GetView<ExtendedEntry>("Name");
-            string nameOrMail = name.Text;
+            ExtendedEntry nameEntry = GetView<ExtendedEntry>("Name");
+            string nameOrMail = nameEntry.Text;
             // Blank input never reaches the server; no lock is taken on this path.
             if (string.IsNullOrEmpty(nameOrMail))
             {

@@ -22,8 +22,8 @@ namespace telvelio
             AddInfoLabel("ResetInfo");
             EndSection(sec, false);
             sec = AddSection("NameSection");
-            ExtendedEntry name = AddEntry("Name");
-            name.Text = userName;
+            ExtendedEntry nameEntry = AddEntry("Name");
+            nameEntry.Text = userName;
             EndSection(sec, false);
             sec = AddSection("TokenSection");
             AddEntry("Token");

@@ -15,25 +15,25 @@ namespace telvelio {
         public UserLoginPage(Action loginSuccess) : base ("UserLoginPage", true) {
             this.loginSuccess = loginSuccess;
 
-            ExtendedImage tickerLogo = new ExtendedImage ();
-            tickerLogo.Source = ImageSource.FromFile ("logo.png");
-            tickerLogo.HorizontalOptions = LayoutOptions.Center;
-            tickerLogo.WidthRequest = 220;
-            tickerLogo.HeightRequest = 70;
+            ExtendedImage logo = new ExtendedImage ();
+            logo.Source = ImageSource.FromFile ("logo.png");
+            logo.HorizontalOptions = LayoutOptions.Center;
+            logo.WidthRequest = 220;
+            logo.HeightRequest = 70;
 
-            Section nameCell = AddSection ("Name");
+            Section nameSection = AddSection ("Name");
             // Inserting at index 0 reverses order, so the final layout is spacer, logo, spacer
             // above the name field.
-            nameCell.Layout.Children.Insert (0, new Spacer (15));
-            nameCell.Layout.Children.Insert (0, tickerLogo);
-            nameCell.Layout.Children.Insert (0, new Spacer (15));
+            nameSection.Layout.Children.Insert (0, new Spacer (15));
+            nameSection.Layout.Children.Insert (0, logo);
+            nameSection.Layout.Children.Insert (0, new Spacer (15));
             AddEntry ("NameEntry");
-            EndSection (nameCell);
+            EndSection (nameSection);
 
-            Section passwordCell = AddSection ("Password");
+            Section passwordSection = AddSection ("Password");
             Entry passwordEntry = AddEntry ("PasswordEntry");
             passwordEntry.IsPassword = true;
-            EndSection (passwordCell);
+            EndSection (passwordSection);
 
             AddSubmitButton ("Login", Login);
         }
@@ -82,9 +82,9 @@ namespace telvelio {
                     // The page below this one is captured before popping, because after PopAsync
                     // this page's Navigation no longer leads to the stack that receives the
                     // profile page.
-                    Page rootPage = Navigation.NavigationStack [Navigation.NavigationStack.Count - 2];
+                    Page previousPage = Navigation.NavigationStack [Navigation.NavigationStack.Count - 2];
                     await Navigation.PopAsync ();
-                    await rootPage.Navigation.PushAsync (new UserProfilePage (loginSuccess, true));
+                    await previousPage.Navigation.PushAsync (new UserProfilePage (loginSuccess, true));
                 } else {
                     UnlockPage ();
                 }

@@ -18,29 +18,29 @@ namespace telvelio {
             // Lets the terms-of-use link text wrap onto several lines instead of being cut off.
             TextButtonAutoHeight = true;
 
-            ExtendedImage tickerLogo = new ExtendedImage ();
-            tickerLogo.Source = ImageSource.FromFile ("logo.png");
-            tickerLogo.HorizontalOptions = LayoutOptions.Center;
-            tickerLogo.WidthRequest = 220;
-            tickerLogo.HeightRequest = 70;
+            ExtendedImage logo = new ExtendedImage ();
+            logo.Source = ImageSource.FromFile ("logo.png");
+            logo.HorizontalOptions = LayoutOptions.Center;
+            logo.WidthRequest = 220;
+            logo.HeightRequest = 70;
 
-            Section nameCell = AddSection ("Name");
+            Section nameSection = AddSection ("Name");
             // Inserted at index 0 in reverse, giving spacer, logo, spacer above the name field.
-            nameCell.Layout.Children.Insert (0, new Spacer (15));
-            nameCell.Layout.Children.Insert (0, tickerLogo);
-            nameCell.Layout.Children.Insert (0, new Spacer (15));
+            nameSection.Layout.Children.Insert (0, new Spacer (15));
+            nameSection.Layout.Children.Insert (0, logo);
+            nameSection.Layout.Children.Insert (0, new Spacer (15));
             AddEntry ("NameEntry");
-            EndSection (nameCell);
+            EndSection (nameSection);
 
-            Section passwordCell = AddSection ("Password");
+            Section passwordSection = AddSection ("Password");
             Entry passwordEntry = AddEntry ("PasswordEntry");
             passwordEntry.IsPassword = true;
-            EndSection (passwordCell);
+            EndSection (passwordSection);
 
-            Section mailCell = AddSection ("Mail");
+            Section mailSection = AddSection ("Mail");
             AddLabel ("MailInfo");
             AddEntry ("MailEntry");
-            EndSection (mailCell);
+            EndSection (mailSection);
 
             AddSubmitButton ("Register", Register);
 
@@ -94,9 +94,9 @@ namespace telvelio {
 
                     // Taken before PopAsync so the profile page is pushed onto the remaining stack
                     // in place of this page.
-                    Page rootPage = Navigation.NavigationStack [Navigation.NavigationStack.Count - 2];
+                    Page previousPage = Navigation.NavigationStack [Navigation.NavigationStack.Count - 2];
                     await Navigation.PopAsync ();
-                    await rootPage.Navigation.PushAsync (new UserProfilePage (registerSuccess, true));
+                    await previousPage.Navigation.PushAsync (new UserProfilePage (registerSuccess, true));
                 }
             }
         }

@@ -46,9 +46,9 @@ namespace telvelio.bridgeservice
 
 		public RssConfig() : base(BridgeType.RSS) { }
 
-		protected override bool Equals(BridgeConfig data)
+		protected override bool Equals(BridgeConfig config)
 		{
-			var rssConfig = data as RssConfig;
+			var rssConfig = config as RssConfig;
 			if (rssConfig == null)
 				return false;
 
@@ -109,9 +109,9 @@ namespace telvelio.bridgeservice
 		public YouTubeConfig() : base(BridgeType.YouTube) { }
 		private readonly Uri youTubeUri = new Uri("http://www.youtube.com/");
 
-		protected override bool Equals(BridgeConfig data)
+		protected override bool Equals(BridgeConfig config)
 		{
-			var yconfig = data as YouTubeConfig;
+			var yconfig = config as YouTubeConfig;
 			if (yconfig == null)
 				return false;
 

@@ -78,9 +78,9 @@ namespace telvelio.bridgeservice
 		public SourceType Type;
 		public bool IncludeImage = true;
 
-		protected override bool Equals(BridgeConfig data)
+		protected override bool Equals(BridgeConfig config)
 		{
-			var fconfig = data as FlickrConfig;
+			var fconfig = config as FlickrConfig;
 			if (fconfig == null)
 				return false;
 			var equal = UserGroup == fconfig.UserGroup;
@@ -114,9 +114,9 @@ namespace telvelio.bridgeservice
 
 		public PinterestConfig() : base(BridgeType.Pinterest) { }
 
-		protected override bool Equals(BridgeConfig data)
+		protected override bool Equals(BridgeConfig config)
 		{
-			var pconfig = data as PinterestConfig;
+			var pconfig = config as PinterestConfig;
 			if (pconfig == null)
 				return false;
 			var equal = pconfig.User == User;
@@ -190,9 +190,9 @@ namespace telvelio.bridgeservice
 		private const string galleryUrl = "http://backend.deviantart.com/rss.xml?q=gallery:{0}";
 		private const string journalUrl = "http://backend.deviantart.com/rss.xml?q=by:{0}&type=journal";
 
-		protected override bool Equals(BridgeConfig data)
+		protected override bool Equals(BridgeConfig config)
 		{
-			var daconfig = data as DeviantArtConfig;
+			var daconfig = config as DeviantArtConfig;
 			if (daconfig == null)
 				return false;
 			var equal = daconfig.Name == Name;

@@ -73,7 +73,7 @@ namespace telvelio.bridgeservice
         {
             get { return new[] { "*" }; }
         }
-        public abstract Message SyndicationItem(FeedItem item, RssConfig data);
+        public abstract Message SyndicationItem(FeedItem item, RssConfig config);
 
         /// <summary>
         /// Removes tags, tabs and carriage returns, joins lines into sentences, collapses

@@ -110,8 +110,8 @@ namespace telvelio.bridgeservice
                     status.Links = new List<string>();
                 }
 
-                var list = status.Links;
-                var isNew = list.Count == 0;
+                var links = status.Links;
+                var isNew = links.Count == 0;
                 var selectList = new List<T>();
 
                 int count = 0;
@@ -120,8 +120,8 @@ namespace telvelio.bridgeservice
                 foreach (var node in items)
                 {
                     count++;
-                    var result = GetLinkUrl(node);
-                    if (list.Contains(result))
+                    var linkUrl = GetLinkUrl(node);
+                    if (links.Contains(linkUrl))
                     {
                         continue;
                     }
@@ -131,7 +131,7 @@ namespace telvelio.bridgeservice
                         break;
                     }
 
-                    list.Insert(offset, result);
+                    links.Insert(offset, linkUrl);
                     offset++;
 
                     if (count <= 4)
@@ -140,9 +140,9 @@ namespace telvelio.bridgeservice
                     }
                 }
 
-                while (list.Count > 30)
+                while (links.Count > 30)
                 {
-                    list.RemoveAt(list.Count - 1);
+                    links.RemoveAt(links.Count - 1);
                 }
 
                 var lastAccess = status.LastAccess;

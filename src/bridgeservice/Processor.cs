@@ -34,8 +34,8 @@ namespace telvelio.bridgeservice
 		}
 
 		/// <summary>
-		/// Decodes HTML entities and drops line breaks and tabs; with space never set every other
-		/// character is kept.
+		/// Decodes HTML entities and drops line breaks and tabs; space is never set, so all other
+		/// characters are kept.
 		/// </summary>
 		public static string CleanTitle(string title)
 		{

@@ -1,7 +1,8 @@
 namespace telvelio.shared
 {
     /// <summary>
-    /// Values are international dialling codes; Unknown is 0.
+    /// Values are international dialling codes, except Canada, which shares 1 with the United
+    /// States and is 2 here; Unknown is 0.
     /// </summary>
     enum CountryCodes
     {

@@ -25,8 +25,7 @@ namespace telvelio.shared
 		}
 
 		/// <summary>
-		/// Plain Newtonsoft round trip with default settings; read-only properties written by
-		/// ToJson are skipped when read back only if they have no setter.
+		/// Plain Newtonsoft deserialization with default settings.
 		/// </summary>
 		public static T ToObject<T>(this string json)
 		{

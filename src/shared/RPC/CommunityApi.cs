@@ -58,13 +58,13 @@ namespace telvelio.shared.RPC
 	internal class FeedSyncItem : IPackable
 	{
 		/// <summary>
-		/// Ticker feed id.
+		/// Feed sync id.
 		/// </summary>
 		public Int64 SyncId;
 		/// <summary>
 		/// Sync operation.
 		/// </summary>
-		/// <see cref="RPCCommunitySyncType"/>
+		/// <see cref="CommunitySyncType"/>
 		public CommunitySyncType CommunitySyncType;
 		/// <summary>
 		/// Feed identifier.
@@ -97,7 +97,7 @@ namespace telvelio.shared.RPC
 		/// <summary>
 		/// Ticker bridge type to use for syncing.
 		/// </summary>
-		/// <see cref="RPCBridgeType"/>
+		/// <see cref="bridgeservice.BridgeType"/>
 		public bridgeservice.BridgeType BridgeType;
 		/// <summary>
 		/// Provider specific configuration.
@@ -149,7 +149,7 @@ namespace telvelio.shared.RPC
 		/// <summary>
 		/// Sync operation.
 		/// </summary>
-		/// <see cref="RPCCommunitySyncType"/>
+		/// <see cref="CommunitySyncType"/>
 		public CommunitySyncType CommunitySyncType;
 		/// <summary>
 		/// Ticker identifier.

@@ -30,9 +30,9 @@ namespace telvelio.bridgeservice
 
             // Every slash is stripped from the local path, so "/somepage/" becomes "somepage"; a
             // nested path would be joined into one name.
-            string path = new Uri(urlData.Url).LocalPath.Replace("/", string.Empty);
+            string pageName = new Uri(urlData.Url).LocalPath.Replace("/", string.Empty);
 
-            return new Uri("https://graph.facebook.com/v2.6/" + path + "/posts?limit=5&access_token=" + BridgeManager.FacebookAccessToken);
+            return new Uri("https://graph.facebook.com/v2.6/" + pageName + "/posts?limit=5&access_token=" + BridgeManager.FacebookAccessToken);
         }
 
         /// <summary>

@@ -72,15 +72,15 @@ namespace telvelio.bridgeservice
                 return base.GetUrl(urlData);
 
             // Slashes are removed, so "/user" becomes the screen name "user".
-            string path = new Uri(urlData.Url).LocalPath.Replace("/", string.Empty);
+            string screenName = new Uri(urlData.Url).LocalPath.Replace("/", string.Empty);
 
-            return new Uri("https://api.twitter.com/1.1/statuses/user_timeline.json?screen_name=" + path + "&exclude_replies=true&include_rts=false&trim_user=true");
+            return new Uri("https://api.twitter.com/1.1/statuses/user_timeline.json?screen_name=" + screenName + "&exclude_replies=true&include_rts=false&trim_user=true");
         }
 
         protected async override Task ProcessResponse(byte[] response, UrlData urlData)
         {
             string raw = Encoding.UTF8.GetString(response);
-            string path = new Uri(urlData.Url).LocalPath.Replace("/", string.Empty);
+            string screenName = new Uri(urlData.Url).LocalPath.Replace("/", string.Empty);
 
             if (TestMode)
             {
@@ -88,7 +88,7 @@ namespace telvelio.bridgeservice
 
                 // In test mode the page counts as valid when its HTML contains "@" plus the screen
                 // name.
-                if (raw.Contains("@" + path))
+                if (raw.Contains("@" + screenName))
                 {
                     l.Add(new Tweet
                     {

@@ -145,11 +145,11 @@ namespace telvelio.bridgeservice
         /// Messages with an image URL go to the image queue, the rest to the plain queue, under one
         /// lock.
         /// </summary>
-        public void QueueMessages(List<QueueItem> messageList)
+        public void QueueMessages(List<QueueItem> queueItems)
         {
             lock (listLock)
             {
-                foreach (var item in messageList)
+                foreach (var item in queueItems)
                 {
                     if (string.IsNullOrEmpty(item.Message.ImageUrl))
                     {

@@ -69,7 +69,7 @@ namespace telvelio.bridgeservice
             if (images.Count > 0) 
                 message.ImageUrl = images[0].AbsoluteUri;
 
-            // get author also from author tag
+            // get author also from credit tag
             try
             {
                 // Matches on local name only, so a "credit" element under any namespace is

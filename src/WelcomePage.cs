@@ -63,9 +63,8 @@ namespace telvelio
 		{
 			get
 			{
-				var ticker = WelcomeTicker;
 				// Relies on WelcomeTicker always holding exactly one feed.
-				return ticker.Feeds[0];
+				return WelcomeTicker.Feeds[0];
 			}
 		}
 

@@ -272,8 +272,7 @@ namespace telvelio.bridgeservice
 			var fconfig = config as FacebookConfig;
 			if (fconfig == null)
 				return false;
-			var eq = Account == fconfig.Account;
-			return eq;
+			return Account == fconfig.Account;
 		}
 	}
 
@@ -301,8 +300,7 @@ namespace telvelio.bridgeservice
 			var tconfig = config as TwitterConfig;
 			if (tconfig == null)
 				return false;
-			var eq = Account == tconfig.Account;
-			return eq;
+			return Account == tconfig.Account;
 		}
 	}
 

@@ -63,9 +63,8 @@ namespace telvelio
 		{
 			get
 			{
-				var ticker = WelcomeTicker;
 				// Relies on WelcomeTicker always holding exactly one feed.
-				return ticker.Feeds[0];
+				return WelcomeTicker.Feeds[0];
 			}
 		}
 
@@ -227,10 +226,10 @@ namespace telvelio
 
 						TapGestureRecognizer tapGestureRecognizer;
 						tapGestureRecognizer = new TapGestureRecognizer();
-						tapGestureRecognizer.Command = new Command<RPCTicker>(async (RPCTicker tc) =>
+						tapGestureRecognizer.Command = new Command<RPCTicker>(async (RPCTicker tappedTicker) =>
 						{
 							App.Instance.EnableRemoteNotifications();
-							await TickerManager.OpenTickerPage(tc.TickerId, tc.Revision, this);
+							await TickerManager.OpenTickerPage(tappedTicker.TickerId, tappedTicker.Revision, this);
 						});
 						// Each tap gets its own ticker through the command parameter rather than
 						// through the loop variable.

@@ -167,13 +167,13 @@ namespace telvelio.system
 
                 // This is the Base64 length of one block. For example, 128 bytes is not a multiple
                 // of 3, so the length is 128 / 3 * 4 + 4 = 172 characters.
-                int keySize = keyLength / 8 % 3 != 0 ? keyLength / 8 / 3 * 4 + 4 : keyLength / 8 / 3 * 4;
-				int chunkCount = data.Length / keySize;
+                int encodedBlockSize = keyLength / 8 % 3 != 0 ? keyLength / 8 / 3 * 4 + 4 : keyLength / 8 / 3 * 4;
+				int chunkCount = data.Length / encodedBlockSize;
 
 				ArrayList list = new ArrayList();
 				for (int i = 0; i < chunkCount; i++)
 				{
-					byte[] encryptBytes = Convert.FromBase64String(data.Substring(keySize * i, keySize));
+					byte[] encryptBytes = Convert.FromBase64String(data.Substring(encodedBlockSize * i, encodedBlockSize));
 					list.AddRange(rsa.Decrypt(encryptBytes, true));
 				}
 				return (byte[])list.ToArray(typeof(byte));

@@ -105,7 +105,7 @@ namespace telvelio.system
 				init = true;
 			}
 
-			AppDomain.CurrentDomain.UnhandledException += (sender, exception) => Handle(exception.ExceptionObject as Exception, sender != null ? sender.GetType() : typeof(EH), null, true);
+			AppDomain.CurrentDomain.UnhandledException += (sender, e) => Handle(e.ExceptionObject as Exception, sender != null ? sender.GetType() : typeof(EH), null, true);
 			TaskScheduler.UnobservedTaskException += (sender, e) => Handle(e.Exception, sender != null ? sender.GetType() : typeof(EH), null, true);
 
 			logPath = System.IO.Path.Combine(path,"log","raw");

@@ -234,8 +234,8 @@ namespace telvelio.shared.RPC
 		}
 
 		/// <summary>
-		/// Both checks run, so a request with no session and a bad FeedbackId adds two BadRequest
-		/// entries to the same error.
+		/// Needs a session, a positive UserId and a positive FeedbackId; any failure gives
+		/// BadRequest.
 		/// </summary>
 		public override RPCError HasError()
 		{
@@ -375,7 +375,7 @@ namespace telvelio.shared.RPC
 
 		/// <summary>
 		/// A reply needs a session, a positive UserId, a positive FeedbackId and non-whitespace
-		/// text; each failure adds its own BadRequest entry.
+		/// text; any failure gives BadRequest.
 		/// </summary>
 		public override RPCError HasError()
 		{

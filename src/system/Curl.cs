@@ -248,8 +248,7 @@ namespace telvelio.system
         }
 
         /// <summary>
-        /// Limits are per instance and read by the download and post calls; they do not change any
-        /// shown result.
+        /// Limits for the transfers of this instance.
         /// </summary>
         public int TimeOut = 5; // seconds
         public int MaxFileSize = 1024 * 1024 * 1; // 1 MByte

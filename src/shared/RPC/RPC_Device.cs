@@ -310,7 +310,7 @@ namespace telvelio.shared.RPC
 	class RPCDeviceGetTickerListRequest : RPCDeviceRequestBase
 	{
 		/// <summary>
-		/// This constant is declared but not enforced by Pack or HasError in this class.
+		/// The most ticker ids one request carries; the caller leaves the rest for a later request.
 		/// </summary>
 		public const int MaxTickerCount = 20;
 

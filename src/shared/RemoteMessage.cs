@@ -191,8 +191,7 @@ namespace telvelio.shared
         /// </summary>
         public String Prefix = string.Empty;
         /// <summary>
-        /// Prefix and TickerName default to empty and TickerLogo to null. Write(string) accepts
-        /// either.
+        /// Name of the ticker, the title of the notification.
         /// </summary>
         public String TickerName = string.Empty;
         public String TickerLogo;

@@ -79,7 +79,7 @@ namespace telvelio.shared.RPC
 	internal class RPCSyncCheckRequest : RPCRequest
 	{
 		/// <summary>
-		/// An uninitialized sync id.
+		/// The feed whose sync is checked.
 		/// </summary>
 		public long FeedId;
 

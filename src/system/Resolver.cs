@@ -74,7 +74,7 @@ namespace telvelio.system
 
         public static string Resolve(RPCRequest request) {
             // Community sync goes to the selected community host and skips the subclass resolver;
-            // the host string must end so that the path can be appended directly.
+            // the host string must end with a slash so that the path can be appended directly.
             if (request.Path == PathInfo.CommunitySync) {
                 return Current.CommunityHosts[Current.communtyHostIndex] + request.Path;
             }

@@ -49,7 +49,7 @@ namespace telvelio.shared
         /// <returns></returns>
         public static byte[] Pack(RemoteMessage message)
         {
-            // Layout is a 4-byte message type, then pack version 2 as two bytes, then the message
+            // Layout is a 4-byte message type, then the API version as two bytes, then the message
             // fields. Any failure goes to EH.Handle and null is returned.
             try
             {
@@ -63,7 +63,7 @@ namespace telvelio.shared
                     }
                     // Packable.Pack closes the stream, but MemoryStream.ToArray still works on a
                     // closed stream.
-                    Packable.Pack(2, stream, message);
+                    Packable.Pack(RPC.RPCVersion.ApiVersion, stream, message);
                     return stream.ToArray();
                 }
             }

@@ -31,9 +31,9 @@ namespace telvelio.shared.RPC
 		{
 			// Seconds since a fixed epoch shifted by the offset, then bucketed in 300 s; e.g. 900
 			// s past the epoch gives key 3. Negative results truncate toward zero.
-			int timeKey = (int)(Helper.UnixTimeStampUtcNow - 417139200L + offsetInSeconds);
+			int seconds = (int)(Helper.UnixTimeStampUtcNow - 417139200L + offsetInSeconds);
 
-			return timeKey / 300;
+			return seconds / 300;
 		}
 	}
 

@@ -89,7 +89,7 @@ namespace telvelio
 
         protected override void Initalize()
         {
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             var mainSection = AddSection("Bridge");
 

@@ -22,7 +22,7 @@ namespace telvelio
             this.events = events;
             this.ticker = ticker;
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             var section = AddSection("NameLabel");
             AddEntry("Name").Text = ticker.Name;

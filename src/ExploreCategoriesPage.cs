@@ -14,7 +14,7 @@ namespace telvelio
         public ExploreCategoriesPage()
           : base("ExplorePage", true)
         {
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             // collect categories
             List<CategoryInfo> categories = new List<CategoryInfo>();

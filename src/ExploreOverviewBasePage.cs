@@ -51,7 +51,7 @@ namespace telvelio
             this.empty = this.CreateCenteredFrame("Empty");
 
             // Empty space
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
         }
 
         private async Task MoreTickers(RPCExploreSection section)

@@ -141,7 +141,7 @@ namespace telvelio
             AddView(grid);
             // EndSection is called with false after the grid and spacers are added, closing the
             // section opened above.
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             EndSection(categoriesSection, false);
         }

@@ -118,7 +118,7 @@ namespace telvelio
             this.ticker = ticker;
             this.events = events;
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
         }
 
         void MoveUp(OrderView item)

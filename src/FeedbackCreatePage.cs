@@ -34,7 +34,7 @@ namespace telvelio
             AddInfoLabel("Info");
             EndSection(section);
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
             submit = AddSubmitButton("Send", Send);
 
             // The editor starts empty, so both submit buttons start disabled until TextChanged

@@ -32,7 +32,7 @@ namespace telvelio
 			};
 			var response = await Post<RPCFeedMessageReachResponse>(request);
 
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			var section = AddSection("Reach");
 			if (response.HasResult() && response.Result.HasStats)
 			{

@@ -89,9 +89,9 @@ namespace telvelio
 			layout.Children.Add (icon, 0, 0);
 			layout.Children.Add (label, 1, 0);
 
-			AddSpacer (0.5);
+			AddSpacer (App.SpacerHeight);
 			AddView (layout);
-			AddSpacer (0.5);
+			AddSpacer (App.SpacerHeight);
 			AddRuler ();
 
 			return new StatusInfo () { Layout = layout, Icon = icon, Label = label };

@@ -50,7 +50,7 @@ namespace telvelio
 			send.IsEnabled=false;
 			ToolbarItems.Add(send);
 
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			StackPage.Section section=AddSection("TickerSection");
 			feedPicker=new ExtendedPicker();
 			var dict=new Dictionary<string, string>();
@@ -80,7 +80,7 @@ namespace telvelio
 
 			AddView(tickerPicker);	
 			AddRuler();
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			AddView(feedPicker);
 			AddRuler();
 			EndSection(section, false);
@@ -91,7 +91,7 @@ namespace telvelio
 			title.Placeholder=T("Views.Title");
 			AddView(title);
 			AddRuler();
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			// editor and message refer to the same control; editor is the one focused in
 			// InitalizeDone.
 			editor = message = new ExtendedEditor();
@@ -103,10 +103,10 @@ namespace telvelio
 
 			AddView(editor);
 			AddRuler();
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			url=new ExtendedEntry();
 			url.Placeholder=T("Views.Url");
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			AddView(url);
 			AddRuler();
 			EndSection(section, false);
@@ -276,7 +276,7 @@ namespace telvelio
 			AddView(absolute);
 			AddRuler();
 			
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			imageCp=new ExtendedEntry();
 			imageCp.Placeholder=T("Views.Credits");
 			AddView(imageCp);

@@ -280,9 +280,9 @@ namespace telvelio
         }
 
         /// <summary>
-        /// The default height of .5 draws a hairline.
+        /// The default height, App.SpacerHeight, draws a hairline.
         /// </summary>
-        public Spacer AddSpacer(double height = .5, string name = null)
+        public Spacer AddSpacer(double height = App.SpacerHeight, string name = null)
         {
             var spacer = new Spacer(height);
             AddView(spacer, name);

@@ -22,7 +22,7 @@ namespace telvelio
             // page.
             base.SkipiOSInset = true;
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             // The toolbar close item and the Close text button both pop this page through
             // App.Instance.PopModal.

@@ -5,7 +5,7 @@ namespace telvelio {
 	class ThemePage : StackPage {
 		public ThemePage () : base ("ThemePage", true) {
 			// para
-			AddSpacer (0.5);
+			AddSpacer (App.SpacerHeight);
 
 			// color section
 			var colorSection = AddSection ("ColorSection");

@@ -15,7 +15,7 @@ namespace telvelio
         {
             this.events = events;
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             Section section = AddSection("Title");
             var entTitle = AddEntry("TitleEntry");
@@ -95,7 +95,7 @@ namespace telvelio
             this.ticker = ticker;
             this.events = events;
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             Section secInfo = AddSection("DeleteSection");
             AddLabel("Info");
@@ -160,7 +160,7 @@ namespace telvelio
             tickerView = new TickerView(ticker, false, true);
             AddView(tickerView);
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             var secLogo = AddSection("Logo");
             Xamarin.Forms.Image logo = new ExtendedImage();

@@ -295,7 +295,7 @@ namespace telvelio
 				this.Title = ticker.Name;
 			}
 
-			AddSpacer (0.5);
+			AddSpacer (App.SpacerHeight);
 
 			if (showSingleFeed == false)
 			{

@@ -23,7 +23,7 @@ namespace telvelio
 
             Title = T("AddTitle");
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             var section = AddSection("NameEmail");
             nameEmail = AddEntry("NameMailEntry");

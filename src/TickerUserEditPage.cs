@@ -26,7 +26,7 @@ namespace telvelio
 
             Title = T("EditTitle");
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
 
             var section = AddSection("Role");
             role = AddPicker("Roles");
@@ -35,9 +35,9 @@ namespace telvelio
 
             AddSubmitButton("Save", UpdateUser);
 
-            AddSpacer(0.5);
-            AddSpacer(0.5);
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
+            AddSpacer(App.SpacerHeight);
+            AddSpacer(App.SpacerHeight);
 
             var deleteSubmit = AddSubmitButton("Delete", DeleteUser);
             // Red border and background mark the delete button as the destructive action.
@@ -47,7 +47,7 @@ namespace telvelio
             // the toolbar so it is reached only through the confirmed button.
             ToolbarItems.Remove(ToolbarItems.Last());
 
-            AddSpacer(0.5);
+            AddSpacer(App.SpacerHeight);
         }
 
         private async Task UpdateUser()

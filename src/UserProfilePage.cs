@@ -157,7 +157,7 @@ namespace telvelio
 			Section section;
 
 			{
-				AddSpacer(0.5);
+				AddSpacer(App.SpacerHeight);
 
 				section = AddSection("TickerSyncSection", null);
 

@@ -10,7 +10,7 @@ namespace telvelio
 		public UserTokenPage()
 			: base("UserTokenPage")
 		{
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 			LockPage();
 		}
 		protected override async System.Threading.Tasks.Task InitalizeAsync()

@@ -103,7 +103,7 @@ namespace telvelio
 		{
 			SkipiOSInset = true;
 
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 
 			ShowErrorToasts = false;
 			Section section = AddSection("WelcomeSection");
@@ -114,7 +114,7 @@ namespace telvelio
 			nextButton.Label.Text = string.Empty;
 			nextButton.Layout.Padding = new Thickness(10, 0, 0, 10);
 
-			AddSpacer(0.5);
+			AddSpacer(App.SpacerHeight);
 
 			done = true;
 		}
